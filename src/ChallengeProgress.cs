@@ -1,0 +1,112 @@
+public class ChallengeProgress : UnityEngine.MonoBehaviour {
+    public AudioEvent revealAudio;
+    public UnityEngine.CanvasGroup canvasGroup;
+    public UnityEngine.UI.Image background;
+    public UnityEngine.UI.Text mapNameLabel;
+    public UnityEngine.UI.Image mapImage;
+    public bool hideCompleteIfPerfect;
+    public UnityEngine.UI.Image[] completedIndicators;
+    public UnityEngine.UI.Image[] perfectIndicators;
+    public NameValueLabel[] times;
+    public NameValueLabel[] shots;
+    public NameValueLabel[] attempts;
+    public UnityEngine.UI.Text[] timesValues;
+    public UnityEngine.UI.Text[] shotsValues;
+    public UnityEngine.UI.Text[] attemptsValues;
+    public UnityEngine.CanvasGroup[] skillContainers;
+    public UnityEngine.UI.Image[] lockedIndicators;
+    public UnityEngine.UI.Button[] difficultyButtons;
+    public ContainerPanel difficultyContainer;
+    private UnityEngine.Color backgroundColor;
+    public float animationTime = 0.25f;
+    public float revealSpeed = 0.5f;
+    public int revealAudioRowLimit = 5;
+    public ChallengeProgress() {
+    }
+    private void Awake() {
+        if ((UnityEngine.Object)background != (UnityEngine.Object)null) {
+            backgroundColor = ((UnityEngine.UI.Graphic)background).color;
+        }
+        if (GameState.shared.useLastMatchSettings) {
+            {
+                AudioPlayer audioPlayer;
+                int i = 0;
+                for (; i < difficultyButtons.Length; i++) {
+                    audioPlayer = ((UnityEngine.Component)difficultyButtons[i]).gameObject.GetComponent<AudioPlayer>();
+                    if ((UnityEngine.Object)audioPlayer != (UnityEngine.Object)null && GameState.shared.mods.botSkill == i + 1) {
+                        audioPlayer.skipFirstPlay = true;
+                    }
+                }
+            }
+        }
+    }
+    public void SetMap(MapInfo mapInfo) {
+        if ((UnityEngine.Object)mapNameLabel != (UnityEngine.Object)null) {
+            mapNameLabel.text = mapInfo.title;
+        }
+        if ((UnityEngine.Object)mapImage != (UnityEngine.Object)null) {
+            mapImage.sprite = DataManager.SpriteForMap(mapInfo, true);
+        }
+        ChallengeData challengeData;
+        string timeTaken, shotsFired, attemptsString;
+        bool isLocked;
+        bool hasFirstSelected = false;
+        for (int i = 0; i < Constants.MAX_BOT_SKILL; i++) {
+            isLocked = DataManager.shared.ChallengeLockedForMap(i + 1, mapInfo);
+            if (lockedIndicators.Length > i) {
+                ((UnityEngine.Component)lockedIndicators[i]).gameObject.SetActive(isLocked);
+            }
+            if (difficultyButtons.Length > i) {
+                ((UnityEngine.UI.Selectable)difficultyButtons[i]).interactable = !isLocked;
+                if ((UnityEngine.Object)difficultyContainer != (UnityEngine.Object)null && !isLocked && !hasFirstSelected) {
+                    difficultyContainer.firstSelected = ((UnityEngine.Component)difficultyButtons[i]).gameObject;
+                    hasFirstSelected = true;
+                }
+            }
+            challengeData = DataManager.shared.ChallengeDataForMap(mapInfo, i + 1);
+            ((UnityEngine.Component)completedIndicators[i]).gameObject.SetActive(!isLocked && challengeData.isComplete && (!hideCompleteIfPerfect || !challengeData.perfect));
+            ((UnityEngine.Component)perfectIndicators[i]).gameObject.SetActive(!isLocked && challengeData.perfect);
+            DG.Tweening.DOTween.Kill((object)completedIndicators[i], false);
+            ((UnityEngine.UI.Graphic)completedIndicators[i]).color = UnityEngine.Color.clear;
+            DG.Tweening.ShortcutExtensions46.DOColor(completedIndicators[i], UnityEngine.Color.white, animationTime);
+            timeTaken = challengeData.TimeTaken();
+            if (times.Length > i) {
+                times[i].SetNameValue(LocaleManager.Value("ui", "fastestTime", false), timeTaken, false);
+            }
+            if (timesValues.Length > i) {
+                timesValues[i].text = timeTaken;
+            }
+            shotsFired = challengeData.ShotsFired();
+            if (shots.Length > i) {
+                shots[i].SetNameValue(LocaleManager.Value("ui", "fewestShots", false), shotsFired, false);
+            }
+            if (shotsValues.Length > i) {
+                shotsValues[i].text = shotsFired;
+            }
+            attemptsString = challengeData.AttemptsString();
+            if (attempts.Length > i) {
+                attempts[i].SetNameValue(LocaleManager.Value("ui", "attempts", false), attemptsString, false);
+            }
+            if (attemptsValues.Length > i) {
+                attemptsValues[i].text = attemptsString;
+            }
+            if (skillContainers.Length > i) {
+                skillContainers[i].alpha = !isLocked && challengeData.isComplete ? 1f : 0.25f;
+            }
+        }
+    }
+    public void SetRowIndex(int rowIndex) {
+        ((UnityEngine.UI.Graphic)background).color = rowIndex % 2 == 0 ? backgroundColor : UnityEngine.Color.Lerp(backgroundColor, UnityEngine.Color.black, 0.2f);
+        DG.Tweening.DOTween.Kill((object)canvasGroup, false);
+        base.StopAllCoroutines();
+        base.StartCoroutine(Animate(rowIndex));
+    }
+    private System.Collections.IEnumerator Animate(int rowIndex) {
+        canvasGroup.alpha = 0f;
+        yield return new UnityEngine.WaitForSeconds(rowIndex * (revealSpeed / 2f));
+        if (rowIndex <= revealAudioRowLimit) {
+            AudioManager.Play(revealAudio, (System.Nullable<UnityEngine.Vector3>)UnityEngine.Vector3.zero, 1f - (float)rowIndex / (float)revealAudioRowLimit);
+        }
+        DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions46.DOFade(canvasGroup, 1f, revealSpeed), DG.Tweening.Ease.OutCubic);
+    }
+}

@@ -1,0 +1,93 @@
+public class ChoiceDialog : UnityEngine.MonoBehaviour {
+    public UnityEngine.CanvasGroup container;
+    public UIIcon icon;
+    public UnityEngine.UI.Text titleText;
+    public UnityEngine.UI.Text messageText;
+    public UnityEngine.UI.Button okButton;
+    public UnityEngine.UI.Button cancelButton;
+    public Transitioner transitioner;
+    private UIIconType type;
+    public ChoiceDialog() {
+    }
+    public string dialogID {
+        get;
+        private set;
+    }
+    public UnityEngine.GameObject selectedNext {
+        get;
+        private set;
+    }
+    private void Awake() {
+        type = UIIconType.None;
+        base.gameObject.SetActive(false);
+    }
+    public void Initialize(string newTitle = "", string newMessage = "", string okText = "OK", System.Action okAction = null, string cancelText = "Cancel", System.Action cancelAction = null, UIIconType newType = UIIconType.None, UnityEngine.GameObject selectedOnDismissal = null, string newID = "") {
+        dialogID = newID;
+        SetType(newType);
+        selectedNext = (UnityEngine.Object)selectedOnDismissal == (UnityEngine.Object)null ? UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject : selectedOnDismissal;
+        titleText.text = newTitle.ToUpper();
+        messageText.text = newMessage;
+        ((UnityEngine.Component)okButton).GetComponentInChildren<UnityEngine.UI.Text>().text = okText;
+        ((UnityEngine.Component)okButton).gameObject.SetActive(!((object)okAction == null));
+        if ((object)okAction != null) {
+            ((UnityEngine.Events.UnityEvent)okButton.onClick).AddListener(new UnityEngine.Events.UnityAction(() => {
+                PerformAction(okAction);
+                return;
+            } ));
+        }
+        if ((object)cancelAction == null) {
+            cancelAction = new System.Action(Dismiss);
+        }
+        ((UnityEngine.Component)cancelButton).GetComponentInChildren<UnityEngine.UI.Text>().text = cancelText;
+        ((UnityEngine.Events.UnityEvent)cancelButton.onClick).AddListener(new UnityEngine.Events.UnityAction(() => {
+            PerformAction(cancelAction);
+            return;
+        } ));
+    }
+    private void SetType(UIIconType newType) {
+        type = newType;
+        icon.SetType(type);
+    }
+    public void Show() {
+        ChoiceDialog[] dialogs = UnityEngine.Object.FindObjectsOfType<ChoiceDialog>();
+        {
+            ChoiceDialog dialog;
+            int i = dialogs.Length - 1;
+            for (; i >= 0; i--) {
+                dialog = dialogs[i];
+                if ((UnityEngine.Object)dialog != (UnityEngine.Object)this) {
+                    selectedNext = dialog.selectedNext;
+                    dialog.Dismiss();
+                }
+            }
+        }
+        base.gameObject.SetActive(true);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(((UnityEngine.Component)cancelButton).gameObject);
+        transitioner.Transition(true);
+    }
+    public void Dismiss() {
+        Dismiss(true);
+    }
+    private void Dismiss(bool updateSelection) {
+        EventManager eventManager = EventManager.shared;
+        System.Collections.Hashtable data = new System.Collections.Hashtable();
+        data.Add((object)"dialog", (object)this);
+        eventManager.TriggerEvent(Notifications.ChoiceDialogDismissedEvent, data);
+        if (updateSelection) {
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(selectedNext);
+            selectedNext = null;
+        }
+        UnityEngine.Object.Destroy((UnityEngine.Object)base.gameObject);
+    }
+    private void PerformAction(System.Action action = null) {
+        if ((object)action == null) {
+            return;
+        }
+        container.interactable = false;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(selectedNext);
+        action.Invoke();
+        if ((System.Delegate)action != (System.Delegate)new System.Action(Dismiss)) {
+            Dismiss(false);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+public class ControllerReference : UnityEngine.MonoBehaviour {
+    public UnityEngine.UI.Text playerLabel;
+    public QUAMEBEX.PlayerIndex playerIndex;
+    private System.Collections.Generic.List<ControllerInputLabel> inputLabels;
+    private UnityEngine.CanvasGroup canvasGroup;
+    public ControllerReference() {
+    }
+    private void Awake() {
+        inputLabels = System.Linq.Enumerable.ToList<ControllerInputLabel>((System.Collections.Generic.IEnumerable<ControllerInputLabel>)base.GetComponentsInChildren<ControllerInputLabel>(true));
+        for (int i = 0; i < inputLabels.Count; i++) {
+            inputLabels[i].SetPlayerIndex(playerIndex, false);
+        }
+        canvasGroup = base.GetComponent<UnityEngine.CanvasGroup>();
+    }
+    private void OnEnable() {
+        UpdateUI();
+    }
+    public void UpdateUI() {
+        canvasGroup.alpha = GameState.shared.PlayerForIndex(playerIndex) == null ? 0.25f : 1f;
+        ((UnityEngine.UI.Graphic)playerLabel).color = DataManager.ColorForPlayerIndex(playerIndex);
+        ((UnityEngine.Component)playerLabel).GetComponent<UnityEngine.UI.Shadow>().effectColor = ExtensionMethods.SetAlpha(DataManager.ColorForPlayerIndex(playerIndex), 0.5f);
+        playerLabel.text = string.Format("{0} {1}", (object)LocaleManager.Value("ui", "player", false).ToUpper(), (object)((int)playerIndex + 1));
+        for (int i = 0; i < inputLabels.Count; i++) {
+            inputLabels[i].RefreshDisplay(null);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using QUAMEBEX;
+
+public class ErrorMarker : NetworkBehaviour
+{
+	public AudioEvent errorAudio;
+
+	[SyncVar]
+	[HideInInspector]
+	public Color color;
+
+	private Flasher flasher;
+	private SpriteRenderer spriteRenderer;
+
+	private void Awake()
+	{
+		flasher = GetComponent<Flasher>();
+		spriteRenderer = GetComponent<SpriteRenderer>();
+	}
+
+	public override void OnStartClient()
+	{
+		base.OnStartClient();
+		AudioManager.Play(errorAudio, transform.position);
+		spriteRenderer.color = color;
+		flasher.Flash(-1);
+	}
+}

@@ -1,0 +1,7 @@
+public enum KeyboardLayoutState
+{
+    Idle = -1,
+    AboutToRemap = 0,
+    Remapping = 1,
+    DoneRemapping = 2
+}

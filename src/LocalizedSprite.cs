@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct LocalizedSprite
+{
+    public string locale;
+    public Sprite sprite;
+}

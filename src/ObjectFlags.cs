@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ObjectFlags : MonoBehaviour 
+{
+	public bool navmapIgnores = false;
+}

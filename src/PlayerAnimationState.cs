@@ -1,0 +1,6 @@
+public enum PlayerAnimationState
+{
+    Disappearing,
+    Stunned,
+    Firing
+}

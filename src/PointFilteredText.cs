@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PointFilteredText : MonoBehaviour 
+{
+	private void Start()
+	{
+		GetComponent<Text> ().mainTexture.filterMode = FilterMode.Point;
+	}
+}

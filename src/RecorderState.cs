@@ -1,0 +1,7 @@
+public enum RecorderState
+{
+    stopped,
+    recording,
+    replaying,
+    exporting
+}

@@ -1,0 +1,6 @@
+public enum ReturnMaterial
+{
+    None = -1,
+    SharedMaterial = 0,
+    StartingMaterial = 1,
+}

@@ -1,0 +1,5 @@
+public enum ScoreFormatType
+{
+    Integer = 0,
+    Float = 1
+}

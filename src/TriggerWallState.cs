@@ -1,0 +1,6 @@
+public enum TriggerWallState
+{
+    None = -1,
+    Down = 0,
+    Up = 1
+}
