@@ -1,0 +1,54 @@
+// The start: plays the Unity player's part. Registers the scenes, loads the boot scene (build index 0), runs
+// frames and takes typed commands from standard input, one a line (README): an input command for a player,
+// "wait N", "show", "quit". At the end of input it runs its remaining frames and exits.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+public static class Program {
+    public const int RemainingFrames = 60;
+
+    public static int Main(string[] args) {
+        Scenes.Register();
+        SceneManager.LoadScene(0);
+        Engine.Step();
+        string line;
+        while ((line = Console.ReadLine()) != null) {
+            if (!Command(line.Trim())) {
+                return 0;
+            }
+        }
+        Engine.Run(RemainingFrames);
+        return 0;
+    }
+
+    // Carries out one typed command; false when it asks to quit.
+    public static bool Command(string line) {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) {
+            return true;
+        }
+        switch (words[0]) {
+        case "quit":
+            return false;
+        case "wait":
+            Engine.Run(words.Length > 1 ? int.Parse(words[1]) : 1);
+            return true;
+        case "show":
+            Show();
+            return true;
+        }
+        Console.WriteLine("Unknown command: " + line);
+        return true;
+    }
+
+    static void Show() {
+        Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
+        foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()) {
+            if (text.enabled && !string.IsNullOrEmpty(text.text)) {
+                Console.WriteLine("  " + text.gameObject.name + ": " + text.text.Replace("\n", " | "));
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.EventSystems' event data and handler interfaces (BaseEventData, IEventSystemHandler,
+// ICancelHandler): the types an input module passes to the selected object's handlers.
+namespace UnityEngine.EventSystems {
+    public class BaseEventData {
+        public BaseEventData(EventSystem eventSystem) {
+        }
+    }
+
+    public interface IEventSystemHandler {
+    }
+
+    public interface ICancelHandler : IEventSystemHandler {
+        void OnCancel(BaseEventData eventData);
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem and BaseInputModule (headless): the most recently enabled
+// EventSystem is `current`; it keeps the selected GameObject and, each Update, lets the enabled input module on
+// its GameObject process input (the module moves the selection and submits to the selected object).
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine.EventSystems {
+    public class EventSystem : UIBehaviour {
+        static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
+
+        [NonSerialized] GameObject selected;
+
+        static EventSystem() {
+            Engine.Resetting += () => enabledSystems.Clear();
+        }
+
+        public static EventSystem current {
+            get { return enabledSystems.Count == 0 ? null : enabledSystems[enabledSystems.Count - 1]; }
+        }
+
+        public bool sendNavigationEvents { get; set; } = true;
+
+        public GameObject currentSelectedGameObject {
+            get { return selected; }
+        }
+
+        public void SetSelectedGameObject(GameObject selected) {
+            this.selected = selected;
+        }
+
+        protected void OnEnable() {
+            enabledSystems.Remove(this);
+            enabledSystems.Add(this);
+        }
+
+        protected void OnDisable() {
+            enabledSystems.Remove(this);
+        }
+
+        protected void Update() {
+            if (current != this) {
+                return;
+            }
+            BaseInputModule module = GetComponent<BaseInputModule>();
+            if (module != null && module.isActiveAndEnabled) {
+                module.Process();
+            }
+        }
+    }
+
+    public abstract class BaseInputModule : UIBehaviour {
+        public abstract void Process();
+    }
+}

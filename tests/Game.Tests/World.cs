@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts from an empty world with its own data folder, and boot's scenes registered.
+public abstract class World : IDisposable {
+    protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected World() {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+        Scenes.Register();
+    }
+
+    public void Dispose() {
+        Engine.Reset();
+        if (Directory.Exists(dataDir)) {
+            Directory.Delete(dataDir, true);
+        }
+    }
+}
