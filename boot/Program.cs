@@ -39,7 +39,11 @@ public static class Program {
             Show();
             return true;
         }
-        Console.WriteLine("Unknown command: " + line);
+        if (Rewired.StandIn.TypedInput.Execute(line)) {
+            Engine.Step();
+        } else {
+            Console.WriteLine("Unknown command: " + line);
+        }
         return true;
     }
 
