@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 // NOTE: Keys are completely deprecated, and will be removed
-public enum AchievementConditionType { Keys, TotalKills, PlayerKills, EnemyKills, EnemyTypeKills, HazardKills, Points, Time, PerfectChallenges, Hazards, DodgePercentage, Collectables, Deaths, CooperativePoints, Wins, MapsPlayed, PlanetsPlayed, CharactersUsed, ModesPlayed }
+public enum AchievementConditionType { Keys, TotalKills, PlayerKills, EnemyKills, EnemyTypeKills, HazardKills, Points, Time, PerfectChallenges, Hazards, DodgePercentage, Collectables, Deaths, CooperativePoints, Wins, MapsPlayed, PlanetsPlayed, CharactersUsed, ModesPlayed, MatchesPlayed, StepsTaken, ShotsFired, PowerupsCollected, OnlineMatchesPlayed, OnlineWins, OnlineLosses, Special }
 
 
 [System.Serializable]

@@ -167,7 +167,7 @@ public class AudioManager : MonoBehaviour {
       QueuedClip queuedClip = clipQueue[0];
       if (!replayInProgress || queuedClip.isReplay) {
         PlayQueuedClip(queuedClip);
-        EventManager.shared.TriggerEvent(Notifications.PlayedAudioEvent, new Hashtable() {
+        EventManager.shared.TriggerEvent(Notifications.AudioPlayedEvent, new Hashtable() {
           {"queuedClip", queuedClip}
         });
       }
@@ -324,7 +324,7 @@ public class AudioManager : MonoBehaviour {
     });
   }
 
-  public void TransitionSnapshots(AudioMixerSnapshot fromSnapshot, AudioMixerSnapshot toSnapshot, float transitionTime) {
+  public void TransitionSnapshots(AudioMixerSnapshot fromSnapshot, AudioMixerSnapshot toSnapshot, float transitionTime = 0f) {
     AudioMixerSnapshot[] snapshots = { fromSnapshot, toSnapshot };
     float[] weights = { 0f, 1f };
     audioMixer.updateMode = AudioMixerUpdateMode.UnscaledTime;

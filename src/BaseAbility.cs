@@ -215,7 +215,7 @@ public class BaseAbility : MonoBehaviour {
 			spamCounter += shouldAddSpam ? 1 : 0;
 		}
 
-		EventManager.shared.TriggerEvent(Notifications.PlayerUsedAbilityEvent, new Hashtable() {{"playerIndex", owner.playerIndex}, {"ability", this}});
+		EventManager.shared.TriggerEvent(Notifications.PlayerActivatedAbilityEvent, new Hashtable() {{"playerIndex", owner.playerIndex}, {"ability", this}});
 
 		return true;
 	}

@@ -132,6 +132,6 @@ public class Birds : NetworkBehaviour
         Vector3 newWaypoint = new Vector3(Random.value * 10f - 5f, Random.value * 10f - 5f, flockWaypoint.z);
         SetNewFlockWaypoint(newWaypoint);
 
-        Tools.CauseDisturbance(transform.position, QUAMEBEX.SIGDisturbanceType.Bump, playerController);
+        Tools.CauseDisturbance(transform.position, QUAMEBEX.QUAMEBEXDisturbanceType.Bump, playerController);
     }
 }

@@ -110,7 +110,7 @@ public class BuilderBlock : NetworkBehaviour
 		spriteRenderer.material.SetColor("_MaskColor", DataManager.ColorForPlayerIndex(owner.playerIndex));
 		GetComponent<DestructionEffects>().destructionEffects[0].colorTint = DataManager.ColorForPlayerIndex(owner.playerIndex);
 		GetComponent<ShotReflection>().owner = owner;
-		EventManager.shared.TriggerEvent(Notifications.BuilderBlockInitialized, new Hashtable()
+		EventManager.shared.TriggerEvent(Notifications.BuilderBlockCreatedEvent, new Hashtable()
 		{
 			{ "builderBlock", this },
 			{ "owner", owner }
@@ -128,4 +128,7 @@ public class BuilderBlock : NetworkBehaviour
 		}
 	}
 	#endregion
+
+	// weaver-generated SyncVar setters (UNet)
+	public PlayerIndex NetworkplayerIndex { get { return playerIndex; } set { playerIndex = value; } }
 }

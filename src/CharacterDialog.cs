@@ -54,13 +54,13 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
     }
     public void Show(CharacterInfo characterInfo, UnityEngine.Color characterColor, QUAMEBEX.PlayerIndex playerIndex) {
         hasBroadcastFinished = false;
-        QUAMEBEXPlayer player = GameState.shared.PlayerForIndex(playerIndex);
+        SIGPlayer player = GameState.shared.PlayerForIndex(playerIndex);
         this.characterInfo = characterInfo;
         isOnscreen = false;
         base.gameObject.SetActive(true);
         ((UnityEngine.Transform)rectTransform).position = hidePosition;
         finishedIndicator.SetActive(false);
-        skipLabel.SetPlayerIndex(player.type != PlayerType.Human ? GameState.shared.FirstLocalHumanPlayerIndex() : playerIndex, false);
+        skipLabel.SetPlayerIndex(player.type != QUAMEBEX.SIGPlayerType.Local ? GameState.shared.FirstLocalHumanPlayerIndex() : playerIndex, false);
         if ((UnityEngine.Object)characterInfo != (UnityEngine.Object)null) {
             title.text = characterInfo.Title().ToUpper();
             ((UnityEngine.UI.Graphic)title).color = characterColor;

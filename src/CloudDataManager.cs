@@ -77,7 +77,7 @@ public class CloudDataManager : MonoBehaviour {
       fetched[cloudDataType] = true;
     }
 
-    EventManager.shared.TriggerEvent(Notifications.CloudDataDidFetchEvent, new Hashtable() {
+    EventManager.shared.TriggerEvent(Notifications.CloudDataReceivedEvent, new Hashtable() {
       { "type", cloudDataType },
       { "value", data[cloudDataType] }
     });

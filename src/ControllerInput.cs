@@ -110,7 +110,7 @@ public class ControllerInput : MonoBehaviour {
 
 	//--------------------------------------------------------------
 	// EnableInput
-	public void EnableInput(bool inputsEnabled)
+	public void EnableInput(bool inputsEnabled = true)
 	{
 		for(int i = 0; i < this.inputsEnabled.Length; i++)
 		{

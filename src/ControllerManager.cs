@@ -115,7 +115,7 @@ public class ControllerManager : MonoBehaviour
     lastActiveController = (tempLastActiveController.type == ControllerType.Keyboard || tempLastActiveController.type == ControllerType.Joystick) ? tempLastActiveController : lastActiveController;
     if (lastActiveController != previousLastActiveController) {
       EventManager.shared.TriggerEvent(
-        Notifications.ControllerChangedType,
+        Notifications.LastControllerChangedEvent,
         new Hashtable {
           {"oldController", previousLastActiveController},
           {"newController", lastActiveController}
@@ -633,7 +633,7 @@ public class ControllerManager : MonoBehaviour
     return retv;
   }
 
-  public static void ControllerVibrateLight (Player rewiredPlayer) {
+  public static void ControllerVibrateLight (Player rewiredPlayer = null) {
     ControllerVibrate(rewiredPlayer, 0.75f, 0.1f);
   }
   public static void ControllerVibrateMedium (Player rewiredPlayer) {

@@ -26,4 +26,7 @@ public class ErrorMarker : NetworkBehaviour
 		spriteRenderer.color = color;
 		flasher.Flash(-1);
 	}
+
+	// weaver-generated SyncVar setters (UNet)
+	public Color Networkcolor { get { return color; } set { color = value; } }
 }

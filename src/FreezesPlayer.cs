@@ -72,7 +72,7 @@ public class FreezesPlayer : MonoBehaviour
             return;
         }
 
-        EventManager.shared.TriggerEvent(Notifications.PlayerDamageEvent, new System.Collections.Hashtable
+        EventManager.shared.TriggerEvent(Notifications.PlayerHitEvent, new System.Collections.Hashtable
         {
             {"playerIndex", playerController.playerIndex},
             {"playerController", playerController},

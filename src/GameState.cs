@@ -115,7 +115,7 @@ public class GameState : MonoBehaviour {
 			AudioManager.shared.TransitionSnapshots(pausedSnapshot, normalSnapshot);
 		}
 
-		Notifications pausedNotification = paused ? Notifications.PausedEvent : Notifications.UnpausedEvent;
+		Notifications pausedNotification = paused ? Notifications.GamePausedEvent : Notifications.GameUnpausedEvent;
 		EventManager.shared.TriggerEvent(pausedNotification);
 	}
 
@@ -215,7 +215,7 @@ public class GameState : MonoBehaviour {
 		if (player.playerController != null) {
 			Destroy(player.playerController.gameObject);
 			
-			EventManager.shared.TriggerEvent(Notifications.PlayerDeathEvent, new Hashtable {
+			EventManager.shared.TriggerEvent(Notifications.PlayerKilledEvent, new Hashtable {
 		    	{ "playerIndex", playerIndex },
 		        { "playerController", player.playerController },
 		        { "killer", null },
@@ -374,7 +374,7 @@ public class GameState : MonoBehaviour {
 				player.randomCharacter = player.characterInfo.randomCharacter;
 				RandomizeCharacters(true);
 
-				EventManager.shared.TriggerEvent(Notifications.PlayerCharacterChangedEvent, new Hashtable {
+				EventManager.shared.TriggerEvent(Notifications.PlayerChangedCharacterEvent, new Hashtable {
 		            { "player", player },
 		            { "characterInfo", player.characterInfo },
 		            { "playerIndex", playerIndex },
@@ -393,7 +393,7 @@ public class GameState : MonoBehaviour {
 		if (player == null) return;
 		
 		player.characterLocked = isLocked;
-		EventManager.shared.TriggerEvent(Notifications.PlayerCharacterLockedEvent,new Hashtable {
+		EventManager.shared.TriggerEvent(Notifications.PlayerLockedCharacterEvent,new Hashtable {
             { "player", player },
             { "isLocked", isLocked },
             { "playerIndex", player.playerIndex }

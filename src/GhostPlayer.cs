@@ -47,7 +47,7 @@ public class GhostPlayer : NetworkBehaviour {
 		EventManager.shared.StartListening(this, Notifications.PlayerBumpedEvent, PlayerBumpedEvent);
 		EventManager.shared.StartListening(this, Notifications.PlayerRemovedEvent, PlayerRemovedEvent);
 		mortality.OnModifyHealth += OnModifyHealth;
-		EventManager.shared.TriggerEvent(Notifications.PlayerGhostSpawned, new Hashtable {{"ghostPlayer", this }});
+		EventManager.shared.TriggerEvent(Notifications.GhostPlayerCreatedEvent, new Hashtable {{"ghostPlayer", this }});
 	}
 
 	void Update() {
@@ -192,7 +192,7 @@ public class GhostPlayer : NetworkBehaviour {
 		}
 	}
 
-	public void Interrupted(bool showPlayerToo, bool hideOwnerInstantly) {
+	public void Interrupted(bool showPlayerToo = true, bool hideOwnerInstantly = false) {
 		if(NetManager.shared.IsServer()) {
 			RpcInterrupted(showPlayerToo, hideOwnerInstantly);
 			DoInterrupted(showPlayerToo, hideOwnerInstantly);
@@ -220,7 +220,7 @@ public class GhostPlayer : NetworkBehaviour {
 		}
 	}
 
-	public void Die(bool wasInterrupted) {
+	public void Die(bool wasInterrupted = false) {
 		if(dead) {
 			return;
 		}

@@ -143,7 +143,7 @@ public class HeroProfilesController : MenuController {
 	
 	// ResetMap
 	void ResetMap() {
-		EventManager.shared.TriggerEvent(Notifications.MapGenerateEvent, new Hashtable {
+		EventManager.shared.TriggerEvent(Notifications.MapResetEvent, new Hashtable {
 			{ "mapContainer", mapContainer },
 			{ "mapInfo", mapContainer.GetComponent<MapInformation>().mapInfo }
 		});

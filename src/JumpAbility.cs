@@ -141,7 +141,7 @@ public class JumpAbility : BaseAbility
         InvincibleOn();
         CancelInvoke("InvincibleOff");
         Invoke("InvincibleOff", invincibilityTime);
-        EventManager.shared.TriggerEvent(Notifications.PlayerJumped, new Hashtable() { { "playerController", owner } });
+        EventManager.shared.TriggerEvent(Notifications.PlayerJumpedEvent, new Hashtable() { { "playerController", owner } });
 
         jumpHeight = defaultJumpHeight;
         if (CommonSceneController.shared != null)

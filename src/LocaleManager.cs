@@ -103,7 +103,7 @@ public class LocaleManager : MonoBehaviour {
 		return value.FormatText();
 	}
 
-	public void SetLocale(string newLocale, bool savePreference, bool isDefault) {
+	public void SetLocale(string newLocale, bool savePreference = true, bool isDefault = false) {
 		if (!supportedLocales.Contains(newLocale)) return;
 		
 		locale = newLocale;

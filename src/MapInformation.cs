@@ -47,7 +47,7 @@ public class MapInformation : MonoBehaviour
   void BuildNavMap()
   {
     // pre-mark blockers to be safe
-    EventManager.shared.TriggerEvent(Notifications.BeforeNavmap, new Hashtable { { "mapInformation", this } });
+    EventManager.shared.TriggerEvent(Notifications.StartBuildingNavMapEvent, new Hashtable { { "mapInformation", this } });
 
     MapNode node;
     var position = Vector3.zero;
@@ -62,7 +62,7 @@ public class MapInformation : MonoBehaviour
       }
 
     // post-mark blockers to be confident
-    EventManager.shared.TriggerEvent(Notifications.AfterNavmap, new Hashtable { { "mapInformation", this } });
+    EventManager.shared.TriggerEvent(Notifications.DoneBuildingNavMapEvent, new Hashtable { { "mapInformation", this } });
 
     navmapReady = true;
     mapCover = DataManager.shared.ObjectsOfType<Cover>();
@@ -134,7 +134,7 @@ public class MapInformation : MonoBehaviour
     return false;
   }
 
-  public Vector3 ClosestOpenLocation(Vector3 startPosition, bool includeStart, bool forceCardinal, int maxRange = -1)
+  public Vector3 ClosestOpenLocation(Vector3 startPosition, bool includeStart = false, bool forceCardinal = false, int maxRange = -1)
   {
     if (includeStart && !NodeBlocked(startPosition) && !PositionOccupied(startPosition))
       return startPosition;

@@ -123,7 +123,7 @@ public class MapSelector : ContainerPanel
         if ( animate ) this.slideAndFlash.Animate( direction );
 
         // Send an event that the map has changed.
-        EventManager.shared.TriggerEvent( Notifications.MapChangedEvent, new Hashtable() { { "mapInfo", GameState.shared.mapInfo } } );
+        EventManager.shared.TriggerEvent( Notifications.MapSelectedEvent, new Hashtable() { { "mapInfo", GameState.shared.mapInfo } } );
     }
 
     /// <summary>

@@ -114,7 +114,7 @@ public class Marker : NetworkBehaviour
 		AudioManager.Play (activationAudio, transform.position);
 		Invoke ("Flash", placementDelay);
 
-		EventManager.shared.TriggerEvent (Notifications.MarkerActivatedEvent, new Hashtable () {
+		EventManager.shared.TriggerEvent (Notifications.MarkerOwnedEvent, new Hashtable () {
 			{ "marker", this }, { "modifyScores", adjustsPlayerScore }
 		});
 	}

@@ -116,7 +116,7 @@ public class MatchListButton : MonoBehaviour
     public void Clicked()
     {
         AudioManager.Play( this.selectAudio );
-        EventManager.shared.TriggerEvent( Notifications.MatchSelectedEvent, new Hashtable() { { "button", this } } );
+        EventManager.shared.TriggerEvent( Notifications.NetMatchListClickedEvent, new Hashtable() { { "button", this } } );
     }
 
     /// <summary>
@@ -125,6 +125,6 @@ public class MatchListButton : MonoBehaviour
     public void Selected()
     {
         AudioManager.Play( this.selectAudio );
-        EventManager.shared.TriggerEvent( Notifications.MatchHighlightedEvent, new Hashtable() { { "button", this } } );
+        EventManager.shared.TriggerEvent( Notifications.NetMatchListSelectedEvent, new Hashtable() { { "button", this } } );
     }
 }

@@ -270,7 +270,7 @@ public class MatchSceneController : MonoBehaviour {
 
 	public void PowerupActivatedEvent(Hashtable data) {
 		PlayerController playerController = (PlayerController)data["playerController"];
-		if (playerController != null && GameState.shared.PlayerForIndex(playerController.playerIndex).type == QUAMEBEX.PlayerType.Local) {
+		if (playerController != null && GameState.shared.PlayerForIndex(playerController.playerIndex).type == QUAMEBEX.SIGPlayerType.Local) {
 			powerupsCollected++;
 		}
 	}
@@ -469,7 +469,7 @@ public class MatchSceneController : MonoBehaviour {
 		ScreenEffects.shared.Hiccup(0.25f);
 
 		GameObject mapContainer = GameObject.Find("Map Container");
-		EventManager.shared.TriggerEvent(Notifications.MapContainerCreatedEvent, new Hashtable() {
+		EventManager.shared.TriggerEvent(Notifications.MapResetEvent, new Hashtable() {
 			{ "mapContainer", mapContainer },
 			{ "mapInfo", mapContainer.GetComponent<MapInformation>().mapInfo }
 		});

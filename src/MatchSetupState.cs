@@ -6,5 +6,6 @@ enum MatchSetupState
     Options = 3,
     Players = 4,
     Continue = 5,
-    Count = 6
+    Count = 6,
+    TrackAuthoring = 7
 }

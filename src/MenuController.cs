@@ -33,7 +33,7 @@ public class MenuController : MonoBehaviour {
     if (transitionsIn) UIManager.ScreenTransitionIn();
     // transition out is handed via button's OnClick property.
     if (playMusicOnStart) PlayMusic();
-    EventManager.shared.TriggerEvent(Notifications.SceneEntered, new Hashtable() {{"scene", SceneManager.GetActiveScene().name}});
+    EventManager.shared.TriggerEvent(Notifications.MenuSceneLoadedEvent, new Hashtable() {{"scene", SceneManager.GetActiveScene().name}});
   }
   
   /// <summary>
@@ -62,7 +62,7 @@ public class MenuController : MonoBehaviour {
   /// Loads new scene.
   /// </summary>
   void NextScene () {
-    EventManager.shared.TriggerEvent(Notifications.SceneExited, new Hashtable() {{"scene", nextScene}});
+    EventManager.shared.TriggerEvent(Notifications.MenuSceneWillChangeEvent, new Hashtable() {{"scene", nextScene}});
     if (nextScene == "Exit") {
       Tools.Quit();
     } else {

@@ -16,7 +16,7 @@ public class NetDiscovery : NetworkDiscovery
             lanMatches = broadcastsReceived;
 
             //send the event
-            EventManager.shared.TriggerEvent(Notifications.OnReceivedNewLANBroadcast, new Hashtable { { "fromAddress", fromAddress } });
+            EventManager.shared.TriggerEvent(Notifications.NetReceivedLANBroadcastEvent, new Hashtable { { "fromAddress", fromAddress } });
     	}
 
         public int MatchCount()

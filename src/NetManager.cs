@@ -350,7 +350,7 @@ public class NetManager : PhotonNetworkManager {
     public void StartupHost() {
         StartupHost(null);
     }
-    public void StartupHost(MatchInfo newMatchInfo) {
+    public void StartupHost(UnityEngine.Networking.Match.MatchInfo newMatchInfo) {
         DebugManager.LOG_NET("Starting host...");
         networkPort = directPort;
         if (matchInfo!=null) {
@@ -378,7 +378,7 @@ public class NetManager : PhotonNetworkManager {
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         if (hasMatchInfo) {
-            matchInfo = (MatchInfo)data["matchInfo"];
+            matchInfo = (UnityEngine.Networking.Match.MatchInfo)data["matchInfo"];
             StartupHost(matchInfo);
         } else {
             StartupHost();
@@ -392,6 +392,12 @@ public class NetManager : PhotonNetworkManager {
 		}
     }
 
+    public void SpawnGameObject(GameObject objectToSpawn) {
+        if (shared.IsServer()) {
+            NetworkServer.Spawn(objectToSpawn);
+        }
+    }
+
     public void DestroyGameObject(GameObject objectToDestroy) {
         if (shared.IsServer()) {
             if (objectToDestroy.GetComponent<NetworkIdentity>() != null) {
@@ -402,7 +408,7 @@ public class NetManager : PhotonNetworkManager {
         }
     }
 
-    public void DebugPrintMatchInfo(MatchInfo matchInfo) {
+    public void DebugPrintMatchInfo(UnityEngine.Networking.Match.MatchInfo matchInfo) {
         DebugManager.LOG_NET("accessToken: " + (matchInfo.accessToken != null ? "[hidden]" : "null"));
         DebugManager.LOG_NET("address: " + matchInfo.address);
         DebugManager.LOG_NET("domain: " + matchInfo.domain);
@@ -423,7 +429,7 @@ public class NetManager : PhotonNetworkManager {
         base.OnServerReady(networkConnection);
         DebugManager.LOG_NET("Server readying client: {0}",networkConnection);
         NetManager.shared.SpawnObjects();
-        EventManager.shared.TriggerEvent(Notifications.NetClientHandoffEvent,new Hashtable() { { "networkConnection",networkConnection } });
+        EventManager.shared.TriggerEvent(Notifications.NetServerClientReadyEvent,new Hashtable() { { "networkConnection",networkConnection } });
         if (AllClientsReady()) {
 			EventManager.shared.TriggerEvent(Notifications.NetServerAllClientsReadyEvent);
 		}
@@ -651,7 +657,7 @@ public class NetManager : PhotonNetworkManager {
             while (((LoadBalancingClient)matchMaker.client).CloudRegion == null) yield return null;
             DebugManager.LOG_NET("Best region: {0}", ((LoadBalancingClient)matchMaker.client).CloudRegion);
 			PreferencesManager.SetString(PreferencesManager.netRegion, ((LoadBalancingClient)matchMaker.client).CloudRegion.ToUpper());
-            EventManager.shared.TriggerEvent(Notifications.NetUpdatedBestRegionEvent,new Hashtable() { {"regionCode",CurrentRegionCode()},{ "regionIndex",CurrentRegionIndex() } });
+            EventManager.shared.TriggerEvent(Notifications.NetRegionChangedEvent,new Hashtable() { {"regionCode",CurrentRegionCode()},{ "regionIndex",CurrentRegionIndex() } });
         }
 
         yield return null;
@@ -710,8 +716,8 @@ public class NetManager : PhotonNetworkManager {
         });
     }
 
-    MatchInfo matchMakerResponse;
-    public override void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo) {
+    UnityEngine.Networking.Match.MatchInfo matchMakerResponse;
+    public override void OnMatchCreate(bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) {
 		DebugManager.LOG_NET(matchInfo.ToString());
         matchMakerResponse = matchInfo;
         Hashtable data = new Hashtable();
@@ -824,7 +830,7 @@ public class NetManager : PhotonNetworkManager {
             });
         });
     }
-    public override void OnMatchJoined(bool success, string extendedInfo, MatchInfo matchInfo) {
+    public override void OnMatchJoined(bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) {
         if (success) {
             if (matchInfo.usingRelay) {
                 DebugManager.LOG_NET("using relay");
@@ -863,7 +869,7 @@ public class NetManager : PhotonNetworkManager {
                 Failed(NetManagerStatus.Failed);
                 return;
             }
-            matchMaker.JoinMatch(networkId, matchPassword, publicClientAddress, privateClientAddress, eloScoreForClient, RequestDomain() , (bool success, string extendedInfo, MatchInfo matchInfo) => {
+            matchMaker.JoinMatch(networkId, matchPassword, publicClientAddress, privateClientAddress, eloScoreForClient, RequestDomain() , (bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) => {
                 if (success) {
                     Utility.SetAccessTokenForNetwork(matchInfo.networkId, matchInfo.accessToken);
                     StartClient(matchInfo);

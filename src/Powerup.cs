@@ -41,7 +41,7 @@ public class Powerup : NetworkBehaviour
         Hashtable hash = new Hashtable();
         hash.Add("powerup", this);
         hash.Add("dropperID", dropperID);
-        EventManager.shared.TriggerEvent(Notifications.PowerupSpawnEvent, hash);
+        EventManager.shared.TriggerEvent(Notifications.PowerupCreatedEvent, hash);
 
         // Destroy other objects that may have spawned in the same location
         List<TeleportTarget> teleportTargets = DataManager.shared.ObjectsOfType<TeleportTarget>();
@@ -136,10 +136,10 @@ public class Powerup : NetworkBehaviour
         hash.Add("powerup", this);
         hash.Add("playerController", activator);
         hash.Add("dropperID", dropperID);
-        EventManager.shared.TriggerEvent(Notifications.PowerupActivateEvent, hash);
+        EventManager.shared.TriggerEvent(Notifications.PowerupActivatedEvent, hash);
 
         // Notify that a disturbance has occurred
-        Tools.CauseDisturbance(activator.transform.position, SIGDisturbanceType.Item, activator);
+        Tools.CauseDisturbance(activator.transform.position, QUAMEBEXDisturbanceType.Item, activator);
 
         if (duration <= 0f) {
             Done();
@@ -175,7 +175,7 @@ public class Powerup : NetworkBehaviour
         Hashtable hash = new Hashtable();
         hash.Add("powerup", this);
         hash.Add("dropperID", dropperID);
-        EventManager.shared.TriggerEvent(Notifications.PowerupDeactivateEvent, hash);
+        EventManager.shared.TriggerEvent(Notifications.PowerupDeactivatedEvent, hash);
 
         NetManager.shared.DestroyGameObject(gameObject);
     }

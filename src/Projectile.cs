@@ -224,7 +224,7 @@ public class Projectile : NetworkBehaviour
 			ParticleSystem.MainModule psMain = particles.main;
 			psMain.startColor = DataManager.ColorForPlayerIndex(owner.playerIndex);
 		}
-		EventManager.shared.TriggerEvent(Notifications.ProjectileOwnerSetEvent, new Hashtable()
+		EventManager.shared.TriggerEvent(Notifications.ProjectileOwnerChangedEvent, new Hashtable()
 		{
 			{"projectile", this},
 			{"owner", owner},
@@ -788,7 +788,7 @@ public class Projectile : NetworkBehaviour
 		{
 			Tools.CameraShake(0.25f);
 		}
-		EventManager.shared.TriggerEvent(Notifications.ProjectileDidDieEvent, new Hashtable()
+		EventManager.shared.TriggerEvent(Notifications.ProjectileDestroyedEvent, new Hashtable()
 		{
 			{"projectile", this},
 		});

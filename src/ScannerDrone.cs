@@ -380,7 +380,7 @@ public class ScannerDrone : NetworkBehaviour
                 }
             }
         }
-        EventManager.shared.TriggerEvent(Notifications.ObjectDestroyedEvent, new Hashtable() { { "scannerDrone", this } });
+        EventManager.shared.TriggerEvent(Notifications.ScannerDestroyedEvent, new Hashtable() { { "scannerDrone", this } });
         mortality.Kill();
     }
 
@@ -413,7 +413,7 @@ public class ScannerDrone : NetworkBehaviour
             targetedPlayers.Add(target);
 
             // EVENT
-            EventManager.shared.TriggerEvent(Notifications.ScannerReactedEvent, new Hashtable() {
+            EventManager.shared.TriggerEvent(Notifications.ScannerSpottedPlayerEvent, new Hashtable() {
                 { "scannerDrone", this },
                 { "playerController", controller },
                 { "owner", owner } 
@@ -483,4 +483,7 @@ public class ScannerDrone : NetworkBehaviour
         }
     }
 
+    // weaver-generated SyncVar setters (UNet)
+    public PlayerIndex NetworkplayerIndex { get { return playerIndex; } set { playerIndex = value; } }
+    public Vector2 NetworkpatrolDirection { get { return patrolDirection; } set { patrolDirection = value; } }
 } // ScannerDrone class

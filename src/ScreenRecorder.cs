@@ -288,7 +288,7 @@ public class ScreenRecorder : MonoBehaviour
     // stop replaying and get back to regular recording
     public void StopReplay()
     {
-        EventManager.shared.TriggerEvent(Notifications.ReplayPlaybackFinishing, new Hashtable {{"screenRecorder", this}});
+        EventManager.shared.TriggerEvent(Notifications.ReplayFinishedEvent, new Hashtable {{"screenRecorder", this}});
 
         // reset audio and video buffers
         for (var i = 0; i < bufferSize; i++) ClearAudioBufferAtIndex(i);
@@ -319,7 +319,7 @@ public class ScreenRecorder : MonoBehaviour
         StopAllCoroutines();
         StartCoroutine("ReplayCoroutine");
         
-        EventManager.shared.TriggerEvent(Notifications.ReplayPlaybackStarting, new Hashtable {{"screenRecorder", this}});
+        EventManager.shared.TriggerEvent(Notifications.ReplayStartedEvent, new Hashtable {{"screenRecorder", this}});
     }
     
     // PRIVATE -----
@@ -328,7 +328,7 @@ public class ScreenRecorder : MonoBehaviour
     private IEnumerator ExportCoroutine()
     {
         SetState(RecorderState.exporting);
-        EventManager.shared.TriggerEvent(Notifications.ReplayExportStarting, new Hashtable {{"screenRecorder", this}});
+        EventManager.shared.TriggerEvent(Notifications.ReplayExportStartedEvent, new Hashtable {{"screenRecorder", this}});
         
         var filename = "Invisigun Heroes - " + DateTime.Now.ToString("yyyyMMddHHmmssffff");
         var savepath = $"{Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)}{Path.DirectorySeparatorChar}{Application.productName}{Path.DirectorySeparatorChar}Replays{Path.DirectorySeparatorChar}";

@@ -99,6 +99,6 @@ public class ScreenWrapping : MonoBehaviour
 
     private void PostWrappedNotification()
     {
-        EventManager.shared.TriggerEvent(Notifications.ObjectWrappedEvent, new Hashtable {{"screenWrapping", this}});
+        EventManager.shared.TriggerEvent(Notifications.ObjectScreenWrappedEvent, new Hashtable {{"screenWrapping", this}});
     }
 }

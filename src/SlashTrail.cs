@@ -127,4 +127,8 @@ public class SlashTrail : NetworkBehaviour
 
 		Die();
 	}
+
+	// weaver-generated SyncVar setters (UNet)
+	public PlayerIndex NetworkplayerIndex { get { return playerIndex; } set { playerIndex = value; } }
+	public Vector3 Networkdirection { get { return direction; } set { direction = value; } }
 }

@@ -50,7 +50,7 @@ public class StagedCollision : MonoBehaviour
 
     void OnTriggerEnter2D(Collider2D collider2D)
     {
-        EventManager.shared.TriggerEvent(Notifications.StagedCollisionEvent, new Hashtable()
+        EventManager.shared.TriggerEvent(Notifications.StagedTriggerEvent, new Hashtable()
                                          {
                                              {"stagedCollision", this},
                                              {"handler", handler},

@@ -107,7 +107,7 @@ public class TeleportTarget : NetworkBehaviour
 	{
 		SetOwner(GameState.shared.PlayerForIndex(playerIndex).playerController);
 
-		EventManager.shared.TriggerEvent(Notifications.TeleportTargetAdd, new Hashtable() {{"teleportTarget", this}});
+		EventManager.shared.TriggerEvent(Notifications.TeleportTargetCreatedEvent, new Hashtable() {{"teleportTarget", this}});
 
 		if (startDeactivated)
 		{
@@ -160,4 +160,9 @@ public class TeleportTarget : NetworkBehaviour
 			Clear();
 		}
 	}
+
+	// weaver-generated SyncVar setters and RPC sender (UNet)
+	public PlayerIndex NetworkplayerIndex { get { return playerIndex; } set { playerIndex = value; } }
+	public bool NetworkstartDeactivated { get { return startDeactivated; } set { startDeactivated = value; } }
+	public void CallRpcSetActive(bool isActive, Vector3 location) { RpcSetActive(isActive, location); }
 }

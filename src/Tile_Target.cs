@@ -20,7 +20,7 @@ public class Tile_Target : Tile {
     player.Freeze(false);
 
     effectSpawner.Spawn("reached", DataManager.ColorForPlayerIndex(player.playerIndex), transform.position);
-    EventManager.shared.TriggerEvent(Notifications.TargetReached, new Hashtable(){
+    EventManager.shared.TriggerEvent(Notifications.TargetReachedEvent, new Hashtable(){
       { "playerController", player },
       { "target", this },
       { "location", transform.position }

@@ -70,7 +70,7 @@ public class Weapon : MonoBehaviour {
     newVelocity = (newVelocity < 0) ? velocity : newVelocity;
 
     var projectileRotation = Quaternion.FromToRotation(Vector3.right, direction.ToVector3());
-    var projectileObject = ObjectPool.shared.GetPooledObject(owner.isGhost ? ghostProjectile : projectile);
+    var projectileObject = ObjectPool.shared.GetPooledObject(owner.isGhost ? ghostProjectile : this.projectile);
     projectileObject.transform.position = location;
     projectileObject.transform.rotation = projectileRotation;
 

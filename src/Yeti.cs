@@ -223,4 +223,8 @@ public class Yeti : Tile {
 		}
 	}
 	#endregion collisions
+
+	// weaver-generated senders (UNet)
+	void CallRpcChooseNewYeti (int newIndex) { RpcChooseNewYeti(newIndex); }
+	void CallRpcSetState (YetiState newState) { RpcSetState(newState); }
 }

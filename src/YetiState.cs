@@ -1,5 +1,6 @@
 public enum YetiState
 {
+    none = -2,
     hiding = -1,
     entering = 0,
     idle = 1,

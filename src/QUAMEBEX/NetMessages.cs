@@ -3,10 +3,13 @@ namespace QUAMEBEX
     public enum PlayerIndex
     {
         None = -1,
+        Unassigned = -1,
         Player1 = 0,
         Player2 = 1,
         Player3 = 2,
         Player4 = 3,
+        PlayerFive = 4,
+        Count = 4,
         MaxPlayers=4
     }
 
@@ -96,7 +99,7 @@ namespace QUAMEBEX
         left = 4
     }
 
-    public enum QUAMEBEXPlayerType
+    public enum SIGPlayerType
     {
         None = -1,
         Local = 0,

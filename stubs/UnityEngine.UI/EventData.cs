@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems' event data and handler interfaces (BaseEventData, IEventSystemHandler,
-// ICancelHandler): the types an input module passes to the selected object's handlers.
+// ICancelHandler, ISelectHandler): the types an input module passes to the selected object's handlers.
 namespace UnityEngine.EventSystems {
     public class BaseEventData {
         public BaseEventData(EventSystem eventSystem) {
@@ -11,5 +11,9 @@ namespace UnityEngine.EventSystems {
 
     public interface ICancelHandler : IEventSystemHandler {
         void OnCancel(BaseEventData eventData);
+    }
+
+    public interface ISelectHandler : IEventSystemHandler {
+        void OnSelect(BaseEventData eventData);
     }
 }

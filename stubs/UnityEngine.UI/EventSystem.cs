@@ -26,7 +26,15 @@ namespace UnityEngine.EventSystems {
         }
 
         public void SetSelectedGameObject(GameObject selected) {
+            if (this.selected == selected) {
+                return;
+            }
             this.selected = selected;
+            if (selected != null) {
+                foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
+                    handler.OnSelect(new BaseEventData(this));
+                }
+            }
         }
 
         protected void OnEnable() {

@@ -20,6 +20,9 @@ namespace UnityEngine {
     public sealed class WaitForEndOfFrame : YieldInstruction {
     }
 
+    public sealed class WaitForFixedUpdate : YieldInstruction {
+    }
+
     public class AsyncOperation : YieldInstruction {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
@@ -32,6 +35,7 @@ namespace UnityEngine {
         internal readonly string methodName;
         internal bool done;
         internal bool waitEndOfFrame;
+        internal bool waitFixedStep;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         float resumeAt;
         int resumeFrame;
@@ -63,6 +67,7 @@ namespace UnityEngine {
             waitingFor = null;
             waitingOp = null;
             waitEndOfFrame = false;
+            waitFixedStep = false;
             running.Add(this);
             try {
                 while (!done && !owner.destroyed) {
@@ -108,6 +113,10 @@ namespace UnityEngine {
             } else if (yielded is WaitForEndOfFrame) {
                 waitEndOfFrame = true;
                 resumeFrame = Time.frameCount - 1;
+            } else if (yielded is WaitForFixedUpdate) {
+                waitFixedStep = true;
+                Engine.fixedStep.Add(this);
+                return;
             } else if (yielded is Coroutine other) {
                 waitingFor = other;
             } else if (yielded is AsyncOperation op) {

@@ -17,6 +17,7 @@ namespace UnityEngine.StandIn {
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Coroutine> endOfFrame = new List<Coroutine>();
+        internal static readonly List<Coroutine> fixedStep = new List<Coroutine>();
         internal static readonly List<InvokeCall> invokes = new List<InvokeCall>();
         internal static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
         internal static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
@@ -50,6 +51,7 @@ namespace UnityEngine.StandIn {
                 Time.inFixedStep = true;
                 Broadcast("FixedUpdate");
                 FixedStepped?.Invoke(Time.fixedDeltaTime);
+                ResumeCoroutines(fixedStep, true);
                 Time.inFixedStep = false;
             }
             RunStarts();
@@ -73,6 +75,7 @@ namespace UnityEngine.StandIn {
             behaviours.Clear();
             coroutines.Clear();
             endOfFrame.Clear();
+            fixedStep.Clear();
             invokes.Clear();
             destroys.Clear();
             scenes.Clear();
@@ -191,7 +194,7 @@ namespace UnityEngine.StandIn {
                 if (c.done) {
                     continue;
                 }
-                if (!c.Ready()) {
+                if (!endPhase && !c.Ready()) {
                     (c.waitEndOfFrame ? endOfFrame : coroutines).Add(c);
                     continue;
                 }

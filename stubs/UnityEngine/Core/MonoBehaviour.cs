@@ -103,7 +103,7 @@ namespace UnityEngine {
         }
 
         void StopWhere(Func<Coroutine, bool> match) {
-            foreach (Coroutine c in Engine.coroutines.Concat(Engine.endOfFrame).Concat(Coroutine.running).ToArray()) {
+            foreach (Coroutine c in Engine.coroutines.Concat(Engine.endOfFrame).Concat(Engine.fixedStep).Concat(Coroutine.running).ToArray()) {
                 if (c.owner == this && match(c)) {
                     c.done = true;
                 }

@@ -31,10 +31,16 @@ namespace UnityEngine {
         }
     }
 
+    public struct Resolution {
+        public int width;
+        public int height;
+    }
+
     public static class Screen {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
+        public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080 }; } }
 
         public static void SetResolution(int width, int height, bool fullscreen) {
             Screen.width = width;

@@ -1,0 +1,8 @@
+public enum AcademyState
+{
+    None,
+    Loading,
+    Active,
+    Defeat,
+    Victory
+}

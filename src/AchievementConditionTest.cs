@@ -1,0 +1,7 @@
+// How an achievement's stat value is compared with its conditionValue.
+public enum AchievementConditionTest
+{
+    AtLeast,
+    Exactly,
+    AtMost
+}

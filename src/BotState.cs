@@ -1,0 +1,10 @@
+// What a BotBehavior is doing.
+public enum BotState {
+	Idle,
+	Seeking,
+	Wandering,
+	RunningAway,
+	FiringAtTarget,
+	ActivatingAbility,
+	Dead
+}

@@ -1,0 +1,8 @@
+// The names are the remote message files (CloudDataManager fetches <name>.txt).
+public enum CloudDataType
+{
+    BroadcastMessage,
+    Version,
+    ReleaseNotes,
+    MatchmakingNote
+}

@@ -1,0 +1,6 @@
+public enum ConstantMotionType
+{
+    None,
+    Circular,
+    Linear
+}

@@ -1,0 +1,7 @@
+public enum ControllerLabelVisibilityOptions
+{
+    Always,
+    Never,
+    Keyboard,
+    Device
+}

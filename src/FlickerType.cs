@@ -1,0 +1,5 @@
+public enum FlickerType
+{
+    Random,
+    Cycle
+}
