@@ -17,6 +17,12 @@ namespace UnityEngine {
             if (types.TryGetValue(name, out Type found)) {
                 return found;
             }
+            if (types.Count == 0) {
+                try {
+                    Assembly.Load("Assembly-CSharp");
+                } catch (System.IO.IOException) {
+                }
+            }
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
                 Type[] all;
                 try {
@@ -66,7 +72,7 @@ namespace UnityEngine {
                 string typeName = c.GetProperty("type").GetString();
                 Type type = FindType(typeName);
                 if (type == null) {
-                    Debug.LogError("Prefab " + name + ": no component type " + typeName);
+                    Debug.LogError("Prefab " + go.name + ": no component type " + typeName);
                     continue;
                 }
                 Component component = go.transform.GetType() == type ? go.transform : go.AddComponent(type);
@@ -82,6 +88,7 @@ namespace UnityEngine {
 
         internal static void Fill(object target, JsonElement json, GameObject prefab) {
             Type type = target.GetType();
+            Defaults(target, 0);
             foreach (JsonProperty p in json.EnumerateObject()) {
                 if (p.Name == "type" || p.Name == "$type") {
                     continue;
@@ -105,6 +112,30 @@ namespace UnityEngine {
                     continue;
                 }
                 Debug.LogError("Asset field " + type.Name + "." + p.Name + " doesn't exist");
+            }
+        }
+
+        // Unity's serializer never leaves a script's serialized field null: strings are empty, arrays and lists
+        // empty, serializable classes made.
+        static void Defaults(object target, int depth) {
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(target) != null) {
+                        continue;
+                    }
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) {
+                        f.SetValue(target, "");
+                    } else if (ft.IsArray) {
+                        f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    } else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
+                        f.SetValue(target, Activator.CreateInstance(ft));
+                    } else if (depth < 4 && ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) {
+                        object value = Activator.CreateInstance(ft);
+                        Defaults(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
             }
         }
 

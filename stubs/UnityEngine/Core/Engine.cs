@@ -34,6 +34,20 @@ namespace UnityEngine.StandIn {
             scenes.Add(new KeyValuePair<string, Action>(name, build));
         }
 
+        // Builds objects into the world from a description in the prefab format of Resources (the host's scene files).
+        public static GameObject Build(string json, string name) {
+            using (var doc = System.Text.Json.JsonDocument.Parse(json)) {
+                GameObject template = AssetReader.BuildPrefab(doc.RootElement, name);
+                GameObject built = Cloner.CloneHierarchy(template);
+                built.name = template.name;
+                template.DestroyNow();
+                if (building == null) {
+                    built.RefreshActive();
+                }
+                return built;
+            }
+        }
+
         public static void Run(int frames) {
             for (int i = 0; i < frames; i++) {
                 Step();
