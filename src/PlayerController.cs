@@ -74,7 +74,6 @@ public class PlayerController : NetworkBehaviour {
 	public BaseAbility ability { get; private set; }
 
 	BotBehavior botBehavior;
-	EffectSpawner effectSpawner;
 	Weapon weaponPrefab;
 	BaseAbility abilityPrefab;
 
@@ -89,6 +88,7 @@ public class PlayerController : NetworkBehaviour {
 	float showUntil;
 	bool lastFire;
 	bool lastAbility;
+	bool aiming;                               // the direction pressed with a shot or the ability only aims
 	PlayerIndex lastAttacker = PlayerIndex.None;
 
 	float stunEndTime;
@@ -115,7 +115,6 @@ public class PlayerController : NetworkBehaviour {
 		inputs = GetComponent<ControllerInput>();
 		rbody2D = GetComponent<Rigidbody2D>();
 		botBehavior = GetComponent<BotBehavior>();
-		effectSpawner = GetComponent<EffectSpawner>();
 		if (bodyCollider == null) {
 			bodyCollider = GetComponent<Collider2D>();
 		}
@@ -256,9 +255,6 @@ public class PlayerController : NetworkBehaviour {
 		HideInstantly();
 		if (respawning) {
 			Show(defaultShowTime);
-			if (effectSpawner != null) {
-				effectSpawner.Spawn("spawn", transform.position);
-			}
 		}
 
 		EventManager.shared.TriggerEvent(Notifications.PlayerSpawnedEvent, new Hashtable() {
@@ -310,6 +306,7 @@ public class PlayerController : NetworkBehaviour {
 		lastFire = inputStates.fire;
 		lastAbility = inputStates.ability;
 
+		aiming = fire || useAbility;
 		if (fire) {
 			EventManager.shared.TriggerEvent(Notifications.PlayerAttemptedFireEvent, new Hashtable() { { "playerIndex", playerIndex } });
 			Fire();
@@ -368,9 +365,11 @@ public class PlayerController : NetworkBehaviour {
 			if (moving) {
 				ReachedTarget();
 			}
-			if (!forcedMove && !isSoftStunned && CanAct() && (weapon == null || !weapon.Recoiling(Time.time))) {
+			bool aimingNow = aiming || (inputStates.fire && !lastFire) || (inputStates.ability && !lastAbility);
+			if (!forcedMove && !isSoftStunned && !aimingNow && CanAct() && (weapon == null || !weapon.Recoiling(Time.time))) {
 				Step(MovementDirection());
 			}
+			aiming = false;
 		}
 
 		stillTime = moving ? 0f : stillTime + deltaTime;
