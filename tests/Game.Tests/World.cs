@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -13,6 +15,17 @@ public abstract class World : IDisposable {
         Engine.Reset();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
         Scenes.Register();
+    }
+
+    // The boot scene, as the player starts it: the persistent managers are up.
+    protected void Boot() {
+        SceneManager.LoadScene(0);
+        Engine.Step();
+    }
+
+    protected static void Load(string scene, int frames = 2) {
+        SceneManager.LoadScene(scene);
+        Engine.Run(frames);
     }
 
     public void Dispose() {

@@ -52,7 +52,13 @@ namespace UnityEngine.SceneManagement {
         }
 
         internal static void RaiseLoaded(Scene scene, LoadSceneMode mode) {
-            sceneLoaded?.Invoke(scene, mode);
+            foreach (UnityAction<Scene, LoadSceneMode> listener in sceneLoaded?.GetInvocationList() ?? new System.Delegate[0]) {
+                try {
+                    listener(scene, mode);
+                } catch (System.Exception e) {
+                    Engine.LogException(e);
+                }
+            }
         }
 
         internal static void ClearListeners() {
