@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.WWW, Ping and the legacy Network class: WWW does a real HTTP GET and Ping a real ICMP
-// echo, each on a background task; a coroutine that yields a WWW waits until it is done. The legacy networking
-// is never started, so this process is never its client.
+// echo, each on a background task, to this machine only (no traffic leaves it); a coroutine that yields a
+// WWW waits until it is done. The legacy networking is never started, so this process is never its client.
 using System;
 using System.Collections;
 using System.Net.Http;
@@ -16,6 +16,12 @@ namespace UnityEngine {
 
         public WWW(string url) {
             this.url = url;
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !Ping.Local(uri.Host)) {
+                failure = "Cannot resolve destination host";
+                done = true;
+                return;
+            }
             Task.Run(async () => {
                 try {
                     using (HttpResponseMessage response = await client.GetAsync(url)) {
@@ -52,6 +58,10 @@ namespace UnityEngine {
 
         public Ping(string address) {
             ip = address;
+            if (!Local(address)) {
+                done = true;
+                return;
+            }
             Task.Run(async () => {
                 try {
                     using (var ping = new System.Net.NetworkInformation.Ping()) {
@@ -64,6 +74,12 @@ namespace UnityEngine {
                 }
                 done = true;
             });
+        }
+
+        // This machine has no network beyond itself: only its own addresses are reached.
+        internal static bool Local(string host) {
+            System.Net.IPAddress parsed;
+            return host == "localhost" || System.Net.IPAddress.TryParse(host.Trim('[', ']'), out parsed) && System.Net.IPAddress.IsLoopback(parsed);
         }
 
         public string ip { get; private set; }
