@@ -161,7 +161,7 @@ public class NetManager : PhotonNetworkManager {
     }
 
     void NetStoppedLANBroadcastListeningEvent(Hashtable data) {
-        SetStatus(discovery.MatchCount() == 0 ? NetManagerStatus.FetchedAllLAN : NetManagerStatus.FetchedAll);
+        SetStatus(NetManagerStatus.FetchedAllLAN);
     }
 
     public string GUID() {

@@ -87,7 +87,7 @@ namespace DG.Tweening {
         }
 
         public static void Kill(this Tween t, bool complete = false) {
-            t.Kill(complete);
+            t?.Kill(complete);
         }
     }
 }

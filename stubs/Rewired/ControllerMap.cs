@@ -1,7 +1,8 @@
 // Stand-in for Rewired's controller maps (ControllerMap, ActionElementMap, ElementAssignment) and for the game's
 // Rewired Input Manager data: the actions by id (InputActionType's order, then the two movement axes) and the
-// default keyboard maps, category "Default", one layout per local player and one for the System player. A key
-// bound to Up/Down/Left/Right also drives the movement axis that way. Maps save to and load from XML.
+// default keyboard maps, category "Default", one layout per local player and one for the System player (Start,
+// Escape and the menus' Cancel/Left/Right, which still answer while the player layouts sit with a non-playing
+// Assigner). A key bound to Up/Down/Left/Right also drives the movement axis that way. Maps save to and load from XML.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace Rewired {
             "Up=I Left=J Down=K Right=L Fire=O Ability=P Submit=U Cancel=Y Start=H",
             "Up=UpArrow Left=LeftArrow Down=DownArrow Right=RightArrow Fire=RightControl Ability=RightShift Submit=Space Cancel=LeftControl Start=LeftShift",
             "Up=T Left=C Down=V Right=B Fire=N Ability=M Submit=R Cancel=X Start=Z",
-            "Start=Return Escape=Escape"
+            "Start=Return Escape=Escape Cancel=Escape Left=LeftArrow Right=RightArrow"
         };
 
         internal static int ActionId(string name) {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem and BaseInputModule (headless): the most recently enabled
 // EventSystem is `current`; it keeps the selected GameObject and, each Update, lets the enabled input module on
-// its GameObject process input (the module moves the selection and submits to the selected object).
+// its GameObject process input (the module moves the selection and submits to the selected object). When the module
+// first runs with nothing selected, the inspector's first selected object is selected.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -10,6 +11,8 @@ namespace UnityEngine.EventSystems {
         static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
 
         [NonSerialized] GameObject selected;
+        [NonSerialized] bool activated;
+        GameObject m_FirstSelected;
 
         static EventSystem() {
             Engine.Resetting += () => enabledSystems.Clear();
@@ -52,6 +55,12 @@ namespace UnityEngine.EventSystems {
             }
             BaseInputModule module = GetComponent<BaseInputModule>();
             if (module != null && module.isActiveAndEnabled) {
+                if (!activated) {
+                    activated = true;
+                    if (selected == null) {
+                        SetSelectedGameObject(m_FirstSelected);
+                    }
+                }
                 module.Process();
             }
         }

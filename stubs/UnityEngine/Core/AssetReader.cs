@@ -90,7 +90,7 @@ namespace UnityEngine {
             Type type = target.GetType();
             Defaults(target, 0);
             foreach (JsonProperty p in json.EnumerateObject()) {
-                if (p.Name == "type" || p.Name == "$type") {
+                if (p.Name == "$type" || (p.Name == "type" && target is Component)) {
                     continue;
                 }
                 FieldInfo field = null;

@@ -148,8 +148,10 @@ namespace UnityEngine {
             return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         }
 
+        // The object it is called on is searched whether it is active or not, as in Unity.
         public T GetComponentInChildren<T>(bool includeInactive = false) {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            T own = GetComponent<T>();
+            return own != null ? own : GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) {

@@ -78,12 +78,15 @@ namespace UnityEngine {
             }
             using (JsonDocument doc = JsonDocument.Parse(text, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })) {
                 JsonElement root = doc.RootElement;
-                if (root.TryGetProperty("components", out _)) {
+                if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("components", out _)) {
                     GameObject prefab = AssetReader.BuildPrefab(root, name);
                     if (typeof(Component).IsAssignableFrom(type)) {
                         return prefab.GetComponent(type);
                     }
                     return prefab;
+                }
+                if (type == typeof(Object) && (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("$type", out _))) {
+                    return new TextAsset { text = text, name = name };
                 }
                 Type assetType = root.TryGetProperty("$type", out JsonElement t) ? AssetReader.FindType(t.GetString()) : type;
                 if (assetType == null || !type.IsAssignableFrom(assetType) || !typeof(ScriptableObject).IsAssignableFrom(assetType)) {
