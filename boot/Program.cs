@@ -1,6 +1,7 @@
 // The start: plays the Unity player's part. Registers the scenes, loads the boot scene (build index 0), runs
 // frames and takes typed commands from standard input, one a line (README): an input command for a player,
-// "wait N", "show", "quit". At the end of input it runs its remaining frames and exits.
+// "wait N", "show" (the scene, the selected widget and the texts), "quit". At the end of input it runs its
+// remaining frames and exits.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,7 +49,8 @@ public static class Program {
     }
 
     static void Show() {
-        Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
+        GameObject selected = UnityEngine.EventSystems.EventSystem.current == null ? null : UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+        Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]" + (selected == null ? "" : " selected: " + selected.name));
         foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()) {
             if (text.enabled && !string.IsNullOrEmpty(text.text)) {
                 Console.WriteLine("  " + text.gameObject.name + ": " + text.text.Replace("\n", " | "));

@@ -8,6 +8,7 @@ public class TitleController : MenuController
 
     void Start()
     {
+        ControllerManager.shared.Reset();
         EventSystem.current.SetSelectedGameObject(firstSelected.gameObject);
     }
 

@@ -30,7 +30,7 @@ namespace UnityEngine {
                 } catch (ReflectionTypeLoadException e) {
                     all = e.Types.Where(t => t != null).ToArray();
                 }
-                found = all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name && typeof(Object).IsAssignableFrom(t)) ?? all.FirstOrDefault(t => t.Name == name);
+                found = all.FirstOrDefault(t => (t.FullName == name || t.Name == name) && typeof(Object).IsAssignableFrom(t));
                 if (found != null) {
                     break;
                 }

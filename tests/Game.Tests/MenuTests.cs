@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// The menus, played through boot's typed commands as a person would.
+public class MenuTests : World {
+    static string Active { get { return SceneManager.GetActiveScene().name; } }
+
+    static void Type(params string[] lines) {
+        foreach (string line in lines) {
+            Program.Command(line);
+        }
+    }
+
+    static string Texts() {
+        return string.Join("\n", Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled).Select(t => t.text));
+    }
+
+    static void RunUntil(string scene, int frames = 900) {
+        for (int i = 0; i < frames && Active != scene; i++) {
+            Engine.Step();
+        }
+        Engine.Run(30);
+        Assert.Equal(scene, Active);
+    }
+
+    // The title's item that many places below the first, opened.
+    void Open(int downs, string scene) {
+        Boot();
+        RunUntil("TitleScene");
+        for (int i = 0; i < downs; i++) {
+            Type("1 Move Vertical -1 1", "wait 1");
+        }
+        Type("1 Submit");
+        RunUntil(scene, 120);
+    }
+
+    // As if the player had moved the selection there, then pressed Submit.
+    static void Press(string path) {
+        EventSystem.current.SetSelectedGameObject(GameObject.Find(path));
+        Type("1 Submit", "wait 20");
+    }
+
+    [Fact]
+    public void TheStartGoesThroughLoadingToTheTitle() {
+        Boot();
+        Assert.Contains("expires on", Texts());
+        RunUntil("LoadingScene", 400);
+        RunUntil("TitleScene");
+
+        Assert.Contains("VERSUS", Texts());
+        Assert.Equal("Versus", EventSystem.current.currentSelectedGameObject.name);
+    }
+
+    [Fact]
+    public void OptionsChangedAreSavedAndReadBack() {
+        Open(7, "OptionsScene");
+        Type("1 Submit", "wait 5");
+        Press("Menu/Bloom");
+        Type("1 Cancel", "wait 5");
+        RunUntil("TitleScene", 200);
+
+        string saved = File.ReadAllText(Path.Combine(dataDir, "preferences.txt"));
+        Assert.Contains("fullscreen=False", saved);
+        Assert.Contains("bloom=False", saved);
+        Assert.False(PreferencesManager.GetBool(PreferencesManager.fullscreen));
+    }
+
+    [Fact]
+    public void AKeyPressedForAnActionIsMappedAndSaved() {
+        Open(7, "OptionsScene");
+        Press("Menu/Keyboard Layouts");
+        Press("Keyboard Layouts/P1/Up");
+        Type("key Alpha1", "wait 10");
+        Press("Keyboard Layouts/Save");
+
+        Assert.Contains("Alpha1", File.ReadAllText(Path.Combine(dataDir, "keyboardLayout_9002_0.xml")));
+    }
+
+    [Theory]
+    [InlineData(4, "HeroProfilesScene", "DASH")]
+    [InlineData(5, "FieldGuideScene", "Blizzard")]
+    [InlineData(6, "ProgressScene", "First Blood")]
+    [InlineData(8, "ChangelogScene", "full changelog")]
+    [InlineData(9, "CreditsScene", "Sombr Studio")]
+    public void EachExtraScreenShowsItsContentAndCancelGoesBack(int downs, string scene, string shown) {
+        Open(downs, scene);
+        Engine.Run(300);
+        Assert.Contains(shown, Texts());
+
+        Type("key Escape", "1 Cancel", "wait 5");
+        RunUntil("TitleScene", 200);
+    }
+
+    [Fact]
+    public void AJoinCodeWithNoMatchBehindItIsAnsweredWithNoMatch() {
+        Open(2, "JoinScene");
+        Type("1 Submit", "wait 30");
+        foreach (char digit in "103123456") {
+            Type("key Alpha" + digit, "wait 2");
+        }
+        Type("1 Submit", "wait 240");
+
+        Assert.Contains("103-123-456", Texts());
+        Assert.Contains("No match found", Texts());
+    }
+}
