@@ -26,10 +26,6 @@ namespace UnityEngine.Audio {
             return true;
         }
 
-        public bool GetFloat(string name, out float value) {
-            return parameters.TryGetValue(name, out value);
-        }
-
         public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) {
         }
     }

@@ -125,13 +125,5 @@ namespace UnityEngine {
         public void CancelInvoke(string methodName) {
             Engine.invokes.RemoveAll(c => c.owner == (object)this && c.method == methodName);
         }
-
-        public bool IsInvoking(string methodName) {
-            return Engine.invokes.Any(c => c.owner == (object)this && c.method == methodName);
-        }
-
-        public static void print(object message) {
-            Debug.Log(message);
-        }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.SceneManagement {
         public int buildIndex { get; }
         public string name { get { return sceneName ?? ""; } }
         internal int handle { get; }
-        public bool isLoaded { get { return handle > 0; } }
     }
 
     public static class SceneManager {

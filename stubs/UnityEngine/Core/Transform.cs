@@ -40,20 +40,12 @@ namespace UnityEngine {
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale {
             get {
                 Vector3 s = localScale;
                 return parentTransform == null ? s : Scale(parentTransform.lossyScale, s);
             }
         }
-
-        public Vector3 right { get { return Rotate(rotation, new Vector3(1f, 0f, 0f)); } }
-        public Vector3 up { get { return Rotate(rotation, new Vector3(0f, 1f, 0f)); } }
 
         public Vector3 TransformPoint(Vector3 point) {
             Vector3 local = localPosition + Rotate(localRotation, Scale(localScale, point));
@@ -123,26 +115,6 @@ namespace UnityEngine {
             }
         }
 
-        public void SetAsFirstSibling() {
-            if (parentTransform != null) {
-                parentTransform.children.Remove(this);
-                parentTransform.children.Insert(0, this);
-            }
-        }
-
-        public int GetSiblingIndex() {
-            return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        }
-
-        public bool IsChildOf(Transform other) {
-            for (Transform t = this; t != null; t = t.parentTransform) {
-                if (t == other) {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public void Translate(Vector3 translation) {
             Translate(translation, Space.Self);
         }
@@ -187,12 +159,6 @@ namespace UnityEngine {
             }
             children = new List<Transform>();
             parentTransform = null;
-        }
-
-        internal void CopyLocal(Transform from) {
-            localPosition = from.localPosition;
-            localRotation = from.localRotation;
-            localScale = from.localScale;
         }
 
         static float Div(float a, float b) {

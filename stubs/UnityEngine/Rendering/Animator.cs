@@ -20,18 +20,8 @@ namespace UnityEngine {
             floats[name] = value;
         }
 
-        public float GetFloat(string name) {
-            floats.TryGetValue(name, out float value);
-            return value;
-        }
-
         public void SetBool(string name, bool value) {
             bools[name] = value;
-        }
-
-        public bool GetBool(string name) {
-            bools.TryGetValue(name, out bool value);
-            return value;
         }
 
         public void SetTrigger(string name) {

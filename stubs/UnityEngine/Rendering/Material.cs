@@ -48,10 +48,5 @@ namespace UnityEngine {
         public void SetColor(string name, Color value) {
             colors[name] = value;
         }
-
-        public Color GetColor(string name) {
-            colors.TryGetValue(name, out Color value);
-            return value;
-        }
     }
 }

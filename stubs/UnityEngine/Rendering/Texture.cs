@@ -102,19 +102,11 @@ namespace UnityEngine {
         public bool autoGenerateMips { get; set; } = true;
         public bool useMipMap { get; set; }
 
-        [NonSerialized] bool created;
-
         public bool Create() {
-            created = true;
             return true;
         }
 
-        public bool IsCreated() {
-            return created;
-        }
-
         public void Release() {
-            created = false;
             pixels = null;
         }
     }
