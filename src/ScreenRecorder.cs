@@ -331,7 +331,7 @@ public class ScreenRecorder : MonoBehaviour
         EventManager.shared.TriggerEvent(Notifications.ReplayExportStartedEvent, new Hashtable {{"screenRecorder", this}});
         
         var filename = "Invisigun Heroes - " + DateTime.Now.ToString("yyyyMMddHHmmssffff");
-        var savepath = $"{Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)}{Path.DirectorySeparatorChar}{Application.productName}{Path.DirectorySeparatorChar}Replays{Path.DirectorySeparatorChar}";
+        var savepath = $"{Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create)}{Path.DirectorySeparatorChar}{Application.productName}{Path.DirectorySeparatorChar}Replays{Path.DirectorySeparatorChar}";
         var filepath = savepath + filename + ".gif";
         new FileInfo(filepath).Directory.Create();
         
