@@ -19,21 +19,11 @@ public class MatchTests : World {
         return GameState.shared.players[index].playerController;
     }
 
-    static void Type(params string[] lines) {
-        foreach (string line in lines) {
-            Program.Command(line);
-        }
-    }
-
     static void Until(Func<bool> done, int frames = 1200) {
         for (int i = 0; i < frames && !done(); i++) {
             Engine.Step();
         }
         Assert.True(done());
-    }
-
-    static string Texts() {
-        return string.Join("\n", UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled).Select(t => t.text));
     }
 
     // As the lobby leaves it: player 1 at the keyboard against bots on the first map; player 1 readies up.

@@ -11,16 +11,6 @@ using Xunit;
 public class MenuTests : World {
     static string Active { get { return SceneManager.GetActiveScene().name; } }
 
-    static void Type(params string[] lines) {
-        foreach (string line in lines) {
-            Program.Command(line);
-        }
-    }
-
-    static string Texts() {
-        return string.Join("\n", Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled).Select(t => t.text));
-    }
-
     static void RunUntil(string scene, int frames = 900) {
         for (int i = 0; i < frames && Active != scene; i++) {
             Engine.Step();

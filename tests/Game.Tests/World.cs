@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -21,6 +22,17 @@ public abstract class World : IDisposable {
     protected void Boot() {
         SceneManager.LoadScene(0);
         Engine.Step();
+    }
+
+    // Typed commands, as boot takes them from standard input.
+    protected static void Type(params string[] lines) {
+        foreach (string line in lines) {
+            Program.Command(line);
+        }
+    }
+
+    protected static string Texts() {
+        return string.Join("\n", UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled).Select(t => t.text));
     }
 
     protected static void Load(string scene, int frames = 2) {
