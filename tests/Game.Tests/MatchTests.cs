@@ -100,13 +100,14 @@ public class MatchTests : World {
     }
 
     [Fact]
-    public void APowerupPickedUpSpeedsThePlayerUntilItsNextLife() {
+    public void APowerupPickedUpIsCountedAndSpeedsThePlayerUntilItsNextLife() {
         Play(1, 1);
         PlayerController me = Player(0);
         GameObject powerup = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Powerups/RunVelocity"), me.transform.position, Quaternion.identity);
         NetworkServer.Spawn(powerup);
         Engine.Run(2);
         Assert.Equal(2f, me.powerups.runVelocity);
+        Assert.Equal(1, me.matchStats.matchPowerupsCollected);
 
         me.Hit(PlayerIndex.Player2, -Constants.PLAYER_HEALTH);
         Until(() => !me.mortality.dead, 300);
