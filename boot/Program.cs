@@ -1,7 +1,7 @@
 // The start: plays the Unity player's part. Registers the scenes, loads the boot scene (build index 0), runs
 // frames and takes typed commands from standard input, one a line (README): an input command for a player,
 // "wait N", "show" (the scene, the selected widget and the texts), "quit". At the end of input it runs its
-// remaining frames and exits.
+// remaining frames and exits; it exits as well when the game quits (the title's Exit).
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,11 +16,13 @@ public static class Program {
         Engine.Step();
         string line;
         while ((line = Console.ReadLine()) != null) {
-            if (!Command(line.Trim())) {
+            if (!Command(line.Trim()) || Engine.QuitRequested) {
                 return 0;
             }
         }
-        Engine.Run(RemainingFrames);
+        for (int i = 0; i < RemainingFrames && !Engine.QuitRequested; i++) {
+            Engine.Step();
+        }
         return 0;
     }
 

@@ -27,7 +27,7 @@ namespace UnityEngine {
         public static bool isConsolePlatform { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; }
-        public static bool quitRequested { get; private set; }
+        internal static bool quitRequested;
 
         public static bool CanStreamedLevelBeLoaded(string levelName) {
             return Engine.SceneIndex(levelName) >= 0;

@@ -29,6 +29,9 @@ namespace UnityEngine.StandIn {
         static readonly List<AsyncOperation> pendingOps = new List<AsyncOperation>();
         static float fixedAccumulator;
 
+        // The game asked to quit (Application.Quit): the player would close.
+        public static bool QuitRequested { get { return Application.quitRequested; } }
+
         public static void RegisterScene(string name, Action build) {
             scenes.RemoveAll(s => s.Key == name);
             scenes.Add(new KeyValuePair<string, Action>(name, build));
@@ -99,6 +102,7 @@ namespace UnityEngine.StandIn {
             activeScene = new Scene(-1, "", 0);
             fixedAccumulator = 0f;
             Time.Reset();
+            Application.quitRequested = false;
             SceneManager.ClearListeners();
         }
 
