@@ -1,17 +1,14 @@
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 // Reuses instances of often spawned prefabs (projectiles, effects). Instances live under the pool,
 // inactive while unused; GetPooledObject hands one out inactive (the caller places and activates it)
-// and makes a new one when all are in use. Initialize pre-makes pooledAmount of each pooledObjects prefab.
+// and makes a new one when all are in use.
 public class ObjectPool : MonoBehaviour
 {
     public static ObjectPool shared;
 
-    public GameObject[] pooledObjects = new GameObject[0];
-    public int pooledAmount = 5;
     public float loadingProgress = 0.0f;
 
     Dictionary<GameObject, List<GameObject>> pools = new Dictionary<GameObject, List<GameObject>>();
@@ -33,7 +30,8 @@ public class ObjectPool : MonoBehaviour
             return;
         }
         initialized = true;
-        StartCoroutine(InitializeCoroutine());
+        loadingProgress = 1.0f;
+        EventManager.shared.TriggerEvent(Notifications.ObjectsPooledEvent);
     }
 
     public GameObject GetPooledObject(GameObject prefab)
@@ -63,23 +61,6 @@ public class ObjectPool : MonoBehaviour
             }
         }
         Destroy(instance);
-    }
-
-    IEnumerator InitializeCoroutine()
-    {
-        int total = pooledObjects.Length * pooledAmount;
-        int created = 0;
-        for (int i = 0; i < pooledObjects.Length; i++) {
-            for (int j = PoolFor(pooledObjects[i]).Count; j < pooledAmount; j++) {
-                CreateInstance(pooledObjects[i]);
-                created++;
-            }
-            loadingProgress = total > 0 ? (float)((i + 1) * pooledAmount) / total : 1f;
-            yield return null;
-        }
-        loadingProgress = 1.0f;
-        DebugManager.LOG_POOL("{0} objects pooled", created);
-        EventManager.shared.TriggerEvent(Notifications.ObjectsPooledEvent);
     }
 
     GameObject CreateInstance(GameObject prefab)

@@ -22,7 +22,6 @@ public class Slash : NetworkBehaviour {
 	public int maxPowerLevel = 1;
 	public float reflectionVelocityMultiplier = 1f;
 	public float reflectionTime = 0.1f;
-	public GameObject powerIndicator;
 
 	[HideInInspector]
 	public float slashTime;
@@ -51,9 +50,6 @@ public class Slash : NetworkBehaviour {
 
 	public void SetPower(int newPowerLevel, bool spent = false) {
 		powerLevel = Mathf.Clamp(newPowerLevel, 0, maxPowerLevel);
-		if (powerIndicator != null) {
-			powerIndicator.SetActive(powerLevel > 0);
-		}
 	}
 
 	// a new swing: the second swing of a double slash is drawn mirrored

@@ -55,18 +55,10 @@ namespace Rewired.StandIn {
             return false;
         }
 
-        public static void Press(int player, string action) {
-            Hold(player, action, 1, 1);
-        }
-
         public static void Hold(int player, string action, float value, int frames) {
             if (!Feed(player, action, value, frames)) {
                 throw new ArgumentException("player " + player + " has no key for " + action + " " + value + " (" + frames + " frames)");
             }
-        }
-
-        public static void Release(int player, string action) {
-            Hold(player, action, 0, 0);
         }
 
         static bool Feed(int player, string action, float value, int frames) {

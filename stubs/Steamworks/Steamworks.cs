@@ -2,7 +2,6 @@
 // never fire and every call answers false, zero or empty.
 namespace Steamworks {
     public enum EResult {
-        k_EResultOK = 1
     }
 
     public enum EFriendFlags {

@@ -8,7 +8,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.Networking {
     public struct NetworkBroadcastResult {
-        public string serverAddress;
         public byte[] broadcastData;
     }
 
@@ -89,7 +88,7 @@ namespace UnityEngine.Networking {
             foreach (NetworkDiscovery server in live.ToArray()) {
                 foreach (NetworkDiscovery listener in live.ToArray()) {
                     if (server.isServer && !listener.isServer && server.running && listener.running && server.broadcastVersion == listener.broadcastVersion) {
-                        listener.broadcastsReceived[Loopback] = new NetworkBroadcastResult { serverAddress = Loopback, broadcastData = server.sent };
+                        listener.broadcastsReceived[Loopback] = new NetworkBroadcastResult { broadcastData = server.sent };
                         try {
                             listener.OnReceivedBroadcast(Loopback, Encoding.Unicode.GetString(server.sent));
                         } catch (Exception e) {

@@ -16,7 +16,6 @@ namespace UnityEngine.Networking.Types {
     }
 
     public enum NodeID : ushort {
-        Invalid = 0
     }
 
     public class NetworkAccessToken {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
     public enum TextAnchor {
-        UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight
+        UpperLeft, MiddleLeft, MiddleRight
     }
 
     public struct TextGenerationSettings {

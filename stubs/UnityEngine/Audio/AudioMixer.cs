@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Audio {
     public enum AudioMixerUpdateMode {
-        Normal = 0,
         UnscaledTime = 1
     }
 

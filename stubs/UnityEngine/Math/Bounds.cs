@@ -1,14 +1,12 @@
-// Stand-in for UnityEngine.Bounds: an axis-aligned box given by centre and size.
+// Stand-in for UnityEngine.Bounds: an axis-aligned box, of which the game reads only the size.
 namespace UnityEngine
 {
     public struct Bounds
     {
-        public Vector3 center;
         public Vector3 size;
 
-        public Bounds(Vector3 center, Vector3 size)
+        public Bounds(Vector3 size)
         {
-            this.center = center;
             this.size = size;
         }
     }

@@ -8,18 +8,6 @@ namespace UnityEngine {
             "Dead", "Hidden"
         };
 
-        int mask;
-
-        public int value { get { return mask; } set { mask = value; } }
-
-        public static implicit operator int(LayerMask mask) {
-            return mask.mask;
-        }
-
-        public static implicit operator LayerMask(int value) {
-            return new LayerMask { mask = value };
-        }
-
         public static int NameToLayer(string layerName) {
             for (int i = 0; i < names.Length; i++) {
                 if (names[i] != null && names[i] == layerName) {
@@ -27,10 +15,6 @@ namespace UnityEngine {
                 }
             }
             return -1;
-        }
-
-        public static string LayerToName(int layer) {
-            return layer >= 0 && layer < names.Length && names[layer] != null ? names[layer] : "";
         }
 
         public static int GetMask(params string[] layerNames) {

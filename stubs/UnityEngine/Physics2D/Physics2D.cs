@@ -82,25 +82,13 @@ namespace UnityEngine {
             }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) {
-            return (layerMasks[layer1] & (1 << layer2)) == 0;
-        }
-
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) {
             return Select(layerMask, s => Contains(s, point.x, point.y));
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) {
-            return First(OverlapPointAll(point, layerMask));
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) {
             Shape q = new Shape { x = point.x, y = point.y, hx = radius, hy = radius, r = radius };
             return Select(layerMask, s => Overlap(q, s, out _));
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) {
-            return First(OverlapCircleAll(point, radius, layerMask));
         }
 
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
@@ -111,32 +99,16 @@ namespace UnityEngine {
             foreach (Entry e in Colliders(false)) {
                 float t;
                 if (Queried(e, layerMask) && Ray(e.s, origin.x, origin.y, dx, dy, distance, out t)) {
-                    hits.Add(new RaycastHit2D { hitCollider = e.c, hitPoint = new Vector2(origin.x + dx * t, origin.y + dy * t),
-                                                hitDistance = t });
+                    hits.Add(new RaycastHit2D { hitCollider = e.c, hitDistance = t });
                 }
             }
             hits.Sort((p, q) => p.hitDistance.CompareTo(q.hitDistance));
             return hits.ToArray();
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
-                                           int layerMask = DefaultRaycastLayers) {
-            RaycastHit2D[] hits = RaycastAll(origin, direction, distance, layerMask);
-            return hits.Length > 0 ? hits[0] : default(RaycastHit2D);
-        }
-
         public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) {
             Vector2 d = new Vector2(end.x - start.x, end.y - start.y);
             return RaycastAll(start, d, (float)Math.Sqrt(d.x * d.x + d.y * d.y), layerMask);
-        }
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) {
-            RaycastHit2D[] hits = LinecastAll(start, end, layerMask);
-            return hits.Length > 0 ? hits[0] : default(RaycastHit2D);
-        }
-
-        static Collider2D First(Collider2D[] found) {
-            return found.Length > 0 ? found[0] : null;
         }
 
         static bool Queried(Entry e, int layerMask) {
@@ -259,13 +231,13 @@ namespace UnityEngine {
                 return;
             }
             bool exit = phase == "Exit";
-            Deliver(c.a, "OnCollision" + phase + "2D", Collision(c.b, exit, h.px, h.py, h.nx, h.ny));
-            Deliver(c.b, "OnCollision" + phase + "2D", Collision(c.a, exit, h.px, h.py, -h.nx, -h.ny));
+            Deliver(c.a, "OnCollision" + phase + "2D", Collision(c.b, exit, h.px, h.py));
+            Deliver(c.b, "OnCollision" + phase + "2D", Collision(c.a, exit, h.px, h.py));
         }
 
-        static Collision2D Collision(Entry other, bool exit, float px, float py, float nx, float ny) {
+        static Collision2D Collision(Entry other, bool exit, float px, float py) {
             ContactPoint2D[] points = exit ? new ContactPoint2D[0]
-                : new[] { new ContactPoint2D { at = new Vector2(px, py), towards = new Vector2(nx, ny) } };
+                : new[] { new ContactPoint2D { at = new Vector2(px, py) } };
             return new Collision2D { other = other.c, otherBody = other.body, points = points };
         }
 

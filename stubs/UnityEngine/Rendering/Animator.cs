@@ -11,7 +11,6 @@ namespace UnityEngine {
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public void Play(string stateName) {
         }

@@ -1,30 +1,17 @@
-// Stand-in for UnityEngine.Material and UnityEngine.Shader (headless): a material keeps the properties set on it
-// by name and reads them back (an unset one reads as zero); a copy takes its source's values. Nothing is shaded.
+// Stand-in for UnityEngine.Material (headless): a material keeps the properties set on it by name and reads them
+// back (an unset one reads as zero); a copy takes its source's values. Nothing is shaded.
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public class Shader : Object {
-        public static Shader Find(string name) {
-            return new Shader { name = name };
-        }
-    }
-
     public class Material : Object {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
-        public Shader shader { get; set; }
-
         public Material() {
-        }
-
-        public Material(Shader shader) {
-            this.shader = shader;
         }
 
         public Material(Material source) {
             name = source.name;
-            shader = source.shader;
             floats = new Dictionary<string, float>(source.floats);
             colors = new Dictionary<string, Color>(source.colors);
             mainTexture = source.mainTexture;

@@ -38,7 +38,6 @@ namespace UnityEngine {
         }
 
         public string url { get; private set; }
-        public bool isDone { get { return done; } }
         public string text { get { return done ? body : ""; } }
         public string error { get { return done ? failure : null; } }
 

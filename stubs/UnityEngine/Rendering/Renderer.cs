@@ -38,7 +38,7 @@ namespace UnityEngine {
         }
 
         public virtual Bounds bounds {
-            get { return new Bounds(transform.position, Vector3.zero); }
+            get { return new Bounds(Vector3.zero); }
         }
 
         static void SendVisibility() {
@@ -71,7 +71,7 @@ namespace UnityEngine {
                 }
                 Vector3 scale = transform.localScale;
                 Vector3 size = sprite.bounds.size;
-                return new Bounds(transform.position, new Vector3(size.x * Mathf.Abs(scale.x), size.y * Mathf.Abs(scale.y), 0f));
+                return new Bounds(new Vector3(size.x * Mathf.Abs(scale.x), size.y * Mathf.Abs(scale.y), 0f));
             }
         }
     }

@@ -6,14 +6,12 @@ using System;
 namespace UnityEngine {
     public enum FilterMode {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureFormat {
         RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public enum RenderTextureFormat {
@@ -45,9 +43,6 @@ namespace UnityEngine {
         public Texture2D() {
         }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) {
-        }
-
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
             this.width = width;
             this.height = height;
@@ -59,10 +54,6 @@ namespace UnityEngine {
 
         public Color32[] GetPixels32() {
             return (Color32[])Pixels().Clone();
-        }
-
-        public void SetPixels32(Color32[] colors) {
-            Array.Copy(colors, Pixels(), width * height);
         }
 
         // Copies a rectangle of the active RenderTexture (the blank screen when none is active) into this texture.
