@@ -103,8 +103,6 @@ public class AchievementsManager : MonoBehaviour {
 				return owner.isGhost;
 			case "hidden":
 				return !owner.Visible();
-			case "stunned":
-				return owner.isStunned;
 			default:
 				return string.IsNullOrEmpty(condition);
 		}

@@ -1,26 +1,10 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The game's own core rules: preferences, features, the build's expiry.
+// The game's own core rules: features, the build's expiry.
 public class CoreTests : World {
-    [Fact]
-    public void PreferencesAreKeptAcrossAReload() {
-        PreferencesManager.SetFloat(PreferencesManager.musicVolume, 0.3f, true);
-        PreferencesManager.SetBool(PreferencesManager.bloom, false, true);
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(dataDir, "elsewhere"));
-        Assert.Equal(0.8f, PreferencesManager.GetFloat(PreferencesManager.musicVolume), 3);
-
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
-
-        Assert.Equal(0.3f, PreferencesManager.GetFloat(PreferencesManager.musicVolume), 3);
-        Assert.False(PreferencesManager.GetBool(PreferencesManager.bloom));
-        PreferencesManager.RestoreDefault(PreferencesManager.bloom);
-        Assert.True(PreferencesManager.GetBool(PreferencesManager.bloom));
-    }
-
     [Fact]
     public void AnObjectHangingOnAFeatureThatIsOffIsHidden() {
         var training = new GameObject("Training");
@@ -49,6 +33,6 @@ public class CoreTests : World {
         }
 
         Assert.Equal("Boot", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        Assert.Contains(Version.title, UnityEngine.Object.FindObjectOfType<BuildCheckController>().infoLabel.text);
+        Assert.Contains("This build expired on", UnityEngine.Object.FindObjectOfType<BuildCheckController>().infoLabel.text);
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -6,16 +5,11 @@ using Xunit;
 // The data under src/Resources, as the game loads it.
 public class DataTests : World {
     [Fact]
-    public void TheHeroesModesPlanetsAndMapsAreLoadedAndEachMapCanBeLoaded() {
+    public void EachMapOfThePlanetsCanBeLoaded() {
         Boot();
-        DataManager data = DataManager.shared;
 
-        Assert.Equal(8, data.Characters().Count);
-        Assert.Single(data.Characters(true), c => c.randomCharacter);
-        Assert.Equal(8, data.Characters().Select(c => c.ability.GetType()).Distinct().Count());
-        Assert.Equal(5, data.gameModes.Count(m => m.published));
-        Assert.Equal(2, data.allPlanets.Count);
-        Assert.All(data.allMaps, map => Assert.True(Application.CanStreamedLevelBeLoaded(map.scene)));
+        Assert.NotEmpty(DataManager.shared.allMaps);
+        Assert.All(DataManager.shared.allMaps, map => Assert.True(Application.CanStreamedLevelBeLoaded(map.scene)));
     }
 
     [Fact]

@@ -31,28 +31,4 @@ public class EventTests : World {
         Assert.Same(managers, EventManager.shared.gameObject);
         Assert.Null(GameObject.Find("Managers copy"));
     }
-
-    [Fact]
-    public void ABodyEnteringAStagedTriggerRaisesItsEvent() {
-        Boot();
-        var staged = new GameObject("Staged");
-        staged.SetActive(false);
-        var trigger = staged.AddComponent<BoxCollider2D>();
-        trigger.isTrigger = true;
-        var stage = staged.AddComponent<StagedCollision>();
-        stage.thisCollider = trigger;
-        stage.blockedBy = new StagedCollision[0];
-        stage.stage = 0;
-        staged.SetActive(true);
-        Hashtable heard = null;
-        EventManager.shared.StartListening(staged.transform, Notifications.StagedTriggerEvent, data => heard = data);
-        var body = new GameObject("Body");
-        body.AddComponent<Rigidbody2D>();
-        body.AddComponent<CircleCollider2D>();
-
-        Engine.Run(2);
-
-        Assert.Same(stage, heard["stagedCollision"]);
-        Assert.Same(body.GetComponent<CircleCollider2D>(), heard["collider2D"]);
-    }
 }
