@@ -105,6 +105,13 @@ public class NetMessenger : NetworkBehaviour {
 			return;
 		}
 
+		// the places still free in the match: of the four, and of the remote slots when hosting online
+		int freeSlots = (int)PlayerIndex.Count - GameState.shared.players.Count;
+		if (NetManager.shared.remoteSlots > 0) {
+			freeSlots = Mathf.Min(freeSlots, NetManager.shared.remoteSlots - GameState.shared.players.Count(player => player.connectionGUID != NetManager.shared.GUIDForLocalConnection()));
+		}
+		NetManager.shared.freeSlots = freeSlots;
+
 		List<CharacterInfo> characters = DataManager.shared.Characters(true);
 		QUAMEBEXPlayerStruct[] players = GameState.shared.players.Select(player => new QUAMEBEXPlayerStruct() {
 			playerIndex = (int)player.playerIndex,

@@ -99,4 +99,26 @@ public class MenuTests : World {
         Assert.Contains("103-123-456", Texts());
         Assert.Contains("No match found", Texts());
     }
+
+    // A direct-IP join to 127.0.0.1 reaches the game's own host in its lobby (its Versus lobby, hosting for direct IP);
+    // the host's connection check lets it in while places are free and answers "full" once the players took all four.
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(4, false)]
+    public void ADirectIPJoinToTheLobbyPassesTheConnectionCheckUntilThePlacesAreTaken(int players, bool passes) {
+        Open(0, "MatchSetupScene");
+        for (int i = 0; i < 6; i++) {
+            Type("1 Submit", "wait 20");
+        }
+        RunUntil("PlayerSetupScene", 120);
+        for (int i = 1; i <= players; i++) {
+            Type(i + " Submit", "wait 20");
+        }
+
+        NetManager.shared.JoinIPMatch("127.0.0.1");
+        Engine.Run(120);
+
+        Assert.Equal(passes ? NetManagerStatus.Connected : NetManagerStatus.Disconnected, NetManager.shared.status);
+        Assert.Equal(!passes, Texts().Contains("That match has no free slots."));
+    }
 }
