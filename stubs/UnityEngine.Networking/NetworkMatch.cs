@@ -1,6 +1,7 @@
 // Stand-in for UNet's matchmaker as Photon Thunder offers it (headless): NetworkMatch is the matchmaker of this
 // process. Matches created here are kept in a list that ListMatches and JoinMatch answer from, one frame later as a
-// server would; a match that is not in the list cannot be joined. Its Photon client joins the in-process lobby.
+// server would; a match that is not in the list cannot be joined, nor one with as many clients connected as its
+// size (the matchSize it was created with). Its Photon client joins the in-process lobby.
 // Also MatchInfo/MatchInfoSnapshot, the Types ids and access tokens, and Utility's token table.
 using System;
 using System.Collections;
@@ -89,6 +90,7 @@ namespace UnityEngine.Networking.Match {
             public bool listed;
             public int domain;
             public int port;
+            public uint size;
         }
 
         static readonly List<Hosted> hosted = new List<Hosted>();
@@ -114,7 +116,8 @@ namespace UnityEngine.Networking.Match {
                 password = matchPassword ?? string.Empty,
                 listed = matchAdvertise,
                 domain = domain,
-                port = manager != null ? manager.networkPort : 0
+                port = manager != null ? manager.networkPort : 0,
+                size = matchSize
             };
             hosted.Add(match);
             MatchInfo info = Info(match, match.host);
@@ -132,8 +135,9 @@ namespace UnityEngine.Networking.Match {
 
         public Coroutine JoinMatch(NetworkID netId, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback) {
             Hosted match = hosted.Find(m => m.id == netId && m.domain == requestDomain && m.password == (matchPassword ?? string.Empty));
-            MatchInfo info = match == null ? null : Info(match, (NodeID)(++lastNode));
-            return Answer(() => callback(info != null, info != null ? string.Empty : "Match not found", info));
+            bool full = match != null && NetworkServer.Clients(match.id) >= match.size;
+            MatchInfo info = match == null || full ? null : Info(match, (NodeID)(++lastNode));
+            return Answer(() => callback(info != null, info != null ? string.Empty : full ? "Match full" : "Match not found", info));
         }
 
         public Coroutine DestroyMatch(NetworkID netId, int requestDomain, BasicResponseDelegate callback) {

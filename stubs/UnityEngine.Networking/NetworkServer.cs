@@ -146,6 +146,11 @@ namespace UnityEngine.Networking {
             return true;
         }
 
+        // The clients connected to the match this server serves.
+        internal static int Clients(NetworkID servedMatch) {
+            return servedMatch == match ? all.FindAll(c => c != null && !c.local).Count : 0;
+        }
+
         internal static void Drop(NetworkConnection conn, bool notify) {
             int index = all.IndexOf(conn);
             if (index < 0) {
