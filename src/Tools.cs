@@ -198,15 +198,15 @@ public static class Tools
 
     #region Physics queries
 
-    // Colliders (triggers too) at a point, on the named layers or on all.
+    // What blocks the tile at a point: its solid colliders (not triggers), on the named layers or on all.
     public static Collider2D[] CollidersAtPosition(Vector3 position, string[] layers = null)
     {
-        return CollidersAtPosition(position, layers == null ? -1 : LayerMask.GetMask(layers), true, -1);
+        return CollidersAtPosition(position, layers == null ? -1 : LayerMask.GetMask(layers), false, -1);
     }
 
     public static Collider2D[] CollidersAtPosition(Vector3 position, int layer)
     {
-        return CollidersAtPosition(position, layer < 0 ? 0 : 1 << layer, true, -1);
+        return CollidersAtPosition(position, layer < 0 ? 0 : 1 << layer, false, -1);
     }
 
     // ignoredLayer -1 ignores none.
