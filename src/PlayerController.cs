@@ -264,7 +264,7 @@ public class PlayerController : NetworkBehaviour {
 	}
 
 	public void Respawn() {
-		NetworknextSpawnPosition = GameState.shared.RandomSpawnPosition();
+		NetworknextSpawnPosition = GameState.shared.LivePlayers().Length > 0 ? GameState.shared.RandomSpawnPosition() : spawnPosition;
 		Spawn(true);
 	}
 
