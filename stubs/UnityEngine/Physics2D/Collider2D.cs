@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Collider2D, BoxCollider2D and CircleCollider2D (headless): axis-aligned boxes and circles
-// (world position + offset, scaled by lossyScale, no rotation) that Physics2D tests in its step and its queries.
+// Stand-in for UnityEngine.Collider2D, BoxCollider2D and CircleCollider2D (headless): boxes and circles (world position
+// + offset, scaled by lossyScale and turned by the rotation; a turned box is kept as its axis-aligned bounds) that
+// Physics2D tests in its step and its queries.
 using System;
 
 namespace UnityEngine {
@@ -13,7 +14,8 @@ namespace UnityEngine {
 
         internal Shape Shape() {
             Vector3 p = transform.position, k = transform.lossyScale;
-            Shape s = new Shape { x = p.x + offset.x * k.x, y = p.y + offset.y * k.y, r = -1 };
+            Vector3 o = transform.rotation * new Vector3(offset.x * k.x, offset.y * k.y, 0);
+            Shape s = new Shape { x = p.x + o.x, y = p.y + o.y, r = -1 };
             Size(ref s, Math.Abs(k.x), Math.Abs(k.y));
             return s;
         }
@@ -26,8 +28,10 @@ namespace UnityEngine {
         public Vector2 size = new Vector2(1, 1);
 
         internal override void Size(ref Shape s, float kx, float ky) {
-            s.hx = size.x * kx / 2;
-            s.hy = size.y * ky / 2;
+            Vector3 ax = transform.rotation * new Vector3(size.x * kx / 2, 0, 0);
+            Vector3 ay = transform.rotation * new Vector3(0, size.y * ky / 2, 0);
+            s.hx = Math.Abs(ax.x) + Math.Abs(ay.x);
+            s.hy = Math.Abs(ax.y) + Math.Abs(ay.y);
         }
     }
 
