@@ -108,6 +108,7 @@ public class MatchTests : World {
         Engine.Run(2);
         Assert.Equal(2f, me.powerups.runVelocity);
         Assert.Equal(1, me.matchStats.matchPowerupsCollected);
+        Assert.True(powerup.activeInHierarchy);
 
         me.Hit(PlayerIndex.Player2, -Constants.PLAYER_HEALTH);
         Until(() => !me.mortality.dead, 300);
