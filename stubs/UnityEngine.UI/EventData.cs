@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems' event data and handler interfaces (BaseEventData, IEventSystemHandler,
-// ICancelHandler, ISelectHandler): the types an input module passes to the selected object's handlers.
+// ICancelHandler, ISelectHandler, IDeselectHandler): the types an input module or event system passes to the
+// selected object's handlers.
 namespace UnityEngine.EventSystems {
     public class BaseEventData {
         public BaseEventData(EventSystem eventSystem) {
@@ -15,5 +16,9 @@ namespace UnityEngine.EventSystems {
 
     public interface ISelectHandler : IEventSystemHandler {
         void OnSelect(BaseEventData eventData);
+    }
+
+    public interface IDeselectHandler : IEventSystemHandler {
+        void OnDeselect(BaseEventData eventData);
     }
 }

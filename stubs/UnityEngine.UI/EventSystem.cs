@@ -32,7 +32,13 @@ namespace UnityEngine.EventSystems {
             if (this.selected == selected) {
                 return;
             }
+            GameObject left = this.selected;
             this.selected = selected;
+            if (left != null) {
+                foreach (IDeselectHandler handler in left.GetComponents<IDeselectHandler>()) {
+                    handler.OnDeselect(new BaseEventData(this));
+                }
+            }
             if (selected != null) {
                 foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
                     handler.OnSelect(new BaseEventData(this));
