@@ -42,7 +42,7 @@ public static class Tools
     // The folder the game runs from.
     public static string GamePath()
     {
-        return System.AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        return Directory.GetCurrentDirectory();
     }
 
     // The value after the given switch on the command line (e.g. "-locale FR"), or null.
