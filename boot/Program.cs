@@ -1,7 +1,7 @@
 // The start: plays the Unity player's part. Registers the scenes, loads the boot scene (build index 0), runs
 // frames and takes typed commands from standard input, one a line (README): an input command for a player,
-// "wait N", "show" (the scene, the selected widget and the texts), "quit". At the end of input it runs its
-// remaining frames and exits; it exits as well when the game quits (the title's Exit).
+// "wait N", "show" (the scene, the selected widget with a scrollbar's value, and the texts), "quit". At the end of
+// input it runs its remaining frames and exits; it exits as well when the game quits (the title's Exit).
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -52,7 +52,9 @@ public static class Program {
 
     static void Show() {
         GameObject selected = UnityEngine.EventSystems.EventSystem.current == null ? null : UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
-        Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]" + (selected == null ? "" : " selected: " + selected.name));
+        UnityEngine.UI.Scrollbar scrollbar = selected == null ? null : selected.GetComponent<UnityEngine.UI.Scrollbar>();
+        Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]" + (selected == null ? "" : " selected: " + selected.name)
+            + (scrollbar == null ? "" : " " + scrollbar.value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
         foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()) {
             if (text.enabled && !string.IsNullOrEmpty(text.text)) {
                 Console.WriteLine("  " + text.gameObject.name + ": " + text.text.Replace("\n", " | "));

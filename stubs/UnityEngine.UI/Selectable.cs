@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Selectable (headless): keeps `interactable` (also blocked by a CanvasGroup above it
-// that is not interactable), selects itself through the current EventSystem, and finds its neighbour in a
+// that is not interactable), selects itself through the current EventSystem, and on a move finds its neighbour in a
 // direction the way automatic navigation does: among the other active, interactable Selectables whose position
 // lies ahead, the one that scores best on distance ahead over squared distance.
 using UnityEngine.EventSystems;
@@ -30,6 +30,15 @@ namespace UnityEngine.UI {
         public virtual void Select() {
             if (EventSystem.current != null) {
                 EventSystem.current.SetSelectedGameObject(gameObject);
+            }
+        }
+
+        // A move event while selected (x, y: -1, 0 or 1): selects the neighbour that way, if any.
+        public virtual void OnMove(int x, int y) {
+            Selectable to = x > 0 ? FindSelectableOnRight() : x < 0 ? FindSelectableOnLeft()
+                : y > 0 ? FindSelectableOnUp() : FindSelectableOnDown();
+            if (to != null) {
+                to.Select();
             }
         }
 

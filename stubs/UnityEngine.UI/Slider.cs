@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI.Slider and Scrollbar (headless): keep their value, a Slider's clamped to its
-// min..max, a Scrollbar's to 0..1 and snapped to its number of steps when that is above 1.
+// min..max, a Scrollbar's to 0..1 and snapped to its number of steps when that is above 1; a move up or down
+// steps a Scrollbar's value.
 namespace UnityEngine.UI {
     public class Slider : Selectable {
         RectTransform m_FillRect;
@@ -34,6 +35,15 @@ namespace UnityEngine.UI {
         public int numberOfSteps {
             get { return m_NumberOfSteps; }
             set { m_NumberOfSteps = value; }
+        }
+
+        // Up and Down step the value (a vertical scrollbar, bottom to top, navigated automatically).
+        public override void OnMove(int x, int y) {
+            if (x == 0 && IsInteractable()) {
+                value += y * (m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f);
+            } else {
+                base.OnMove(x, y);
+            }
         }
     }
 }
