@@ -1,6 +1,6 @@
 // Stand-in for Rewired.Integration.UnityUI.RewiredStandaloneInputModule (headless): each frame, when the event
 // system sends navigation events, it reads every Rewired player (the System player too): a movement axis that
-// leaves zero moves the selection to the Selectable found that way, then the submit action submits the selected
+// leaves zero moves the selection to the active Selectable found that way, then the submit action submits the selected
 // object (a Button clicks, a Toggle flips) and the cancel action calls its ICancelHandlers.
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -30,7 +30,7 @@ namespace Rewired.Integration.UnityUI {
             if (from != null && (x != 0 || y != 0)) {
                 Selectable to = x > 0 ? from.FindSelectableOnRight() : x < 0 ? from.FindSelectableOnLeft()
                     : y > 0 ? from.FindSelectableOnUp() : from.FindSelectableOnDown();
-                if (to != null) {
+                if (to != null && to.isActiveAndEnabled) {
                     to.Select();
                 }
             }

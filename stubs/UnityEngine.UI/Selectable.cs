@@ -1,13 +1,16 @@
 // Stand-in for UnityEngine.UI.Selectable (headless): keeps `interactable` (also blocked by a CanvasGroup above it
 // that is not interactable), selects itself through the current EventSystem, and finds its neighbour in a
-// direction the way automatic navigation does: among the other active, interactable Selectables whose position
-// lies ahead, the one that scores best on distance ahead over squared distance.
+// direction as its navigation (set in scene and prefab data) says: automatic navigation, along both axes or only
+// one, takes among the other active, interactable Selectables whose position lies ahead the one that scores best
+// on distance ahead over squared distance; explicit navigation names the neighbour; none has no neighbour.
+using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour {
         bool m_Interactable = true;
+        Navigation m_Navigation = new Navigation { m_Mode = Navigation.Mode.Automatic };
 
         public bool interactable {
             get { return m_Interactable; }
@@ -34,22 +37,25 @@ namespace UnityEngine.UI {
         }
 
         public virtual Selectable FindSelectableOnUp() {
-            return FindSelectable(0, 1);
+            return m_Navigation.m_Mode == Navigation.Mode.Explicit ? m_Navigation.m_SelectOnUp : FindSelectable(0, 1);
         }
 
         public virtual Selectable FindSelectableOnDown() {
-            return FindSelectable(0, -1);
+            return m_Navigation.m_Mode == Navigation.Mode.Explicit ? m_Navigation.m_SelectOnDown : FindSelectable(0, -1);
         }
 
         public virtual Selectable FindSelectableOnLeft() {
-            return FindSelectable(-1, 0);
+            return m_Navigation.m_Mode == Navigation.Mode.Explicit ? m_Navigation.m_SelectOnLeft : FindSelectable(-1, 0);
         }
 
         public virtual Selectable FindSelectableOnRight() {
-            return FindSelectable(1, 0);
+            return m_Navigation.m_Mode == Navigation.Mode.Explicit ? m_Navigation.m_SelectOnRight : FindSelectable(1, 0);
         }
 
         Selectable FindSelectable(float dx, float dy) {
+            if ((m_Navigation.m_Mode & (dx != 0 ? Navigation.Mode.Horizontal : Navigation.Mode.Vertical)) == 0) {
+                return null;
+            }
             Vector3 from = transform.position;
             Selectable best = null;
             float bestScore = 0;
@@ -72,5 +78,18 @@ namespace UnityEngine.UI {
             }
             return best;
         }
+    }
+
+    // The inspector's navigation of a Selectable.
+    [Serializable]
+    struct Navigation {
+        [Flags]
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+        public Mode m_Mode;
+        public Selectable m_SelectOnUp;
+        public Selectable m_SelectOnDown;
+        public Selectable m_SelectOnLeft;
+        public Selectable m_SelectOnRight;
     }
 }
