@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// A settings row: label, value (text or on/off icon) and the arrows that change it.
+// A settings row: label, value (text or on/off icon) and the arrows that change it; Left/Right on the selected row
+// press its arrows.
 public class OptionItem : MonoBehaviour, ISelectHandler
 {
     public Text label;
@@ -62,6 +63,27 @@ public class OptionItem : MonoBehaviour, ISelectHandler
     {
         this.canDecrement = canDecrement;
         UpdateArrows();
+    }
+
+    void Update()
+    {
+        if (!editable || EventSystem.current.currentSelectedGameObject != gameObject) {
+            return;
+        }
+        if (ControllerManager.shared.IsHeldByAnyone("Left", true)) {
+            Press(leftArrow);
+        }
+        if (ControllerManager.shared.IsHeldByAnyone("Right", true)) {
+            Press(rightArrow);
+        }
+    }
+
+    void Press(Image arrow)
+    {
+        Button button = arrow.GetComponent<Button>();
+        if (button != null) {
+            button.onClick.Invoke();
+        }
     }
 
     public void OnSelect(BaseEventData eventData)
