@@ -26,10 +26,9 @@ public class NetMessenger : NetworkBehaviour {
 		}
 	}
 
-	void Start() {
-		if (NetManager.shared.IsServer()) {
-			RegisterServerHandlers();
-		}
+	public override void OnStartServer() {
+		base.OnStartServer();
+		RegisterServerHandlers();
 	}
 
 	public override void OnStartClient() {

@@ -1,6 +1,7 @@
 // Stand-in for UNet's NetworkIdentity and NetworkBehaviour (headless, host in one process): an object the server
 // spawns is server and client at once, and its NetworkBehaviours get OnStartServer then OnStartClient.
-// Objects that a registered scene builds are scene objects: NetworkServer.SpawnObjects spawns them.
+// Objects that a registered scene builds are scene objects: the scene loads them inactive, and
+// NetworkServer.SpawnObjects activates and spawns them.
 using System;
 using UnityEngine.StandIn;
 

@@ -61,13 +61,22 @@ namespace UnityEngine.Networking {
             return Spawn(obj, conn) != null;
         }
 
-        // Spawns the scene's network objects that are not spawned yet.
+        // Activates the scene's network objects that are not spawned yet (a scene is loaded with them inactive), then
+        // spawns them.
         public static bool SpawnObjects() {
             if (active) {
-                foreach (NetworkIdentity id in Object.FindObjectsOfType<NetworkIdentity>()) {
-                    if (id.sceneObject && !id.isServer) {
-                        Spawn(id.gameObject, null);
+                var waiting = new List<NetworkIdentity>();
+                foreach (GameObject go in Engine.objects.ToArray()) {
+                    NetworkIdentity id = go.GetComponent<NetworkIdentity>();
+                    if (id != null && id.sceneObject && !id.isServer) {
+                        waiting.Add(id);
                     }
+                }
+                foreach (NetworkIdentity id in waiting) {
+                    id.gameObject.SetActive(true);
+                }
+                foreach (NetworkIdentity id in waiting) {
+                    Spawn(id.gameObject, null);
                 }
             }
             return true;

@@ -283,6 +283,10 @@ namespace UnityEngine.StandIn {
             loadingScene = default(Scene);
             foreach (GameObject go in built) {
                 go.suspended = false;
+                // as UNet saves a scene's network objects: inactive until the server spawns them (NetworkServer.SpawnObjects)
+                if (go.GetComponent<Networking.NetworkIdentity>() != null) {
+                    go.SetActive(false);
+                }
             }
             foreach (GameObject go in built) {
                 go.RefreshActive();
