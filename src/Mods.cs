@@ -21,11 +21,11 @@ public struct Mods
 	public bool privateServer;
 	public bool challengeMode;
 
-	// the setup scenes start on the first planet and map (a challenge can't be played on a random one)
+	// the setup scenes start on the first mode, planet and map (a challenge can't be played on a random one)
 	public void Reset()
 	{
 		SetDefaults();
-		selectedGameMode = -1;
+		selectedGameMode = 0;
 		selectedPlanetIndex = 0;
 		selectedMapIndex = 0;
 		randomPlanet = false;
