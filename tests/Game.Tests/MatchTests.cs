@@ -57,11 +57,12 @@ public class MatchTests : World {
         UnityEngine.Random.InitState(2);
         Boot();
         Until(() => Scene == "TitleScene", 600);
-        // Versus; mode, planet and map as they are; 1 round to win; 1 bot; continue
+        // Versus; mode, planet and map as they are; Left/Right on the rows: 1 round to win, 1 bot; continue
         Type("wait 30", "1 Submit", "wait 60", "1 Submit", "wait 20", "1 Submit", "wait 20", "1 Submit", "wait 20",
-            "1 Left", "1 Submit", "wait 20", "1 Cancel", "wait 20", "1 Left", "1 Submit", "wait 20",
-            "1 Right", "1 Submit", "wait 20", "1 Submit");
+            "1 Left", "wait 5", "1 Left", "wait 5", "1 Submit", "wait 20", "1 Right", "wait 5", "1 Submit", "wait 20", "1 Submit");
         Until(() => Scene == "PlayerSetupScene", 120);
+        Assert.Equal(1, GameState.shared.mods.modifier);
+        Assert.Equal(1, GameState.shared.mods.numberOfBotsAllowed);
         Type("wait 30", "1 Submit", "wait 30", "1 Submit", "wait 30", "1 Start");
         Until(() => Scene == "MatchScene", 600);
         // Fire readies up, then skips each round's results as they are typed out
@@ -74,6 +75,8 @@ public class MatchTests : World {
         Type("wait 60", "1 Move Vertical -1", "wait 5", "1 Move Vertical -1", "wait 5", "1 Submit");
         Until(() => Scene == "AchievementsEarnedScene", 300);
         Until(() => Scene == "TitleScene", 900);
+        Type("wait 30", "1 Move Vertical -1", "wait 5");
+        Assert.Equal("Challenge", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
     }
 
     [Fact]

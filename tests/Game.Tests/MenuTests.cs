@@ -88,6 +88,25 @@ public class MenuTests : World {
     }
 
     [Fact]
+    public void LeavingTheLobbyWithAPlayerInIsConfirmedInADialogThatHoldsTheSelectionAndTheLobby() {
+        Open(0, "MatchSetupScene");
+        Type("1 Submit", "wait 20", "1 Submit", "wait 20", "1 Submit", "wait 20", "1 Submit", "wait 20", "1 Submit", "wait 20", "1 Submit");
+        RunUntil("PlayerSetupScene", 120);
+        Type("1 Submit", "wait 30", "key Escape", "wait 30", "1 Left", "wait 5", "1 Left", "wait 5", "1 Up", "wait 5");
+
+        Assert.Equal("OK", EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal("RANDOM", GameObject.Find("Selectors/Player 1/Title").GetComponent<Text>().text);
+        Type("1 Submit");
+        RunUntil("MatchSetupScene", 200);
+        for (int i = 0; i < 6; i++) {
+            Type("1 Cancel", "wait 20");
+        }
+        RunUntil("TitleScene", 200);
+        Type("1 Move Vertical -1", "wait 5");
+        Assert.Equal("Challenge", EventSystem.current.currentSelectedGameObject.name);
+    }
+
+    [Fact]
     public void AJoinCodeWithNoMatchBehindItIsAnsweredWithNoMatch() {
         Open(2, "JoinScene");
         Type("1 Submit", "wait 30");
