@@ -1,6 +1,6 @@
 // Stand-in for Rewired.Integration.UnityUI.RewiredStandaloneInputModule (headless): each frame, when the event
 // system sends navigation events, it reads every Rewired player (the System player too): a movement axis that
-// leaves zero sends a move to the selected Selectable (which selects the one found that way), repeated while held
+// leaves zero sends a move to the selected Selectable (which selects the active one found that way), repeated while held
 // after the repeat delay at the input actions per second, then the submit action submits the selected object (a
 // Button clicks, a Toggle flips) and the cancel action calls its ICancelHandlers.
 using System;
