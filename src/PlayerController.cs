@@ -134,7 +134,6 @@ public class PlayerController : NetworkBehaviour {
 		base.OnStartClient();
 
 		InitializeValues(playerIndex, spawnPosition);
-		Spawn(false);
 
 		EventManager.shared.TriggerEvent(Notifications.PlayerCreatedEvent, new Hashtable() {
 			{ "playerController", this },
@@ -142,14 +141,19 @@ public class PlayerController : NetworkBehaviour {
 		});
 	}
 
-	// (re)builds the avatar for the slot's player and character
+	// (re)builds the avatar for the slot's player and character: that slot's player, alive at newSpawnPosition
 	public void InitializeValues(PlayerIndex newPlayerIndex, Vector3 newSpawnPosition) {
+		SIGPlayer player = GameState.shared.PlayerForIndex(playerIndex);
+		if (player != null && player.playerController == this) {
+			player.playerController = null;
+		}
 		playerIndex = newPlayerIndex;
 		spawnPosition = nextSpawnPosition = newSpawnPosition;
 
-		SIGPlayer player = GameState.shared.PlayerForIndex(playerIndex);
+		player = GameState.shared.PlayerForIndex(playerIndex);
 		if (player != null) {
 			characterInfo = player.characterInfo;
+			player.playerController = this;
 		}
 
 		if (CommonSceneController.shared != null && CommonSceneController.shared.playersContainer != null) {
@@ -184,6 +188,7 @@ public class PlayerController : NetworkBehaviour {
 		if (playerIndicator != null) {
 			playerIndicator.SetOwner(this);
 		}
+		Spawn(false);
 	}
 
 	public void SetCharacter(CharacterInfo newCharacterInfo) {
