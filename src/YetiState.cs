@@ -1,6 +1,6 @@
 public enum YetiState
 {
-    none = -2,
+    none = -1,
     hiding = -1,
     entering = 0,
     idle = 1,

@@ -14,7 +14,7 @@ public class DataTests : World {
         Assert.Single(data.Characters(true), c => c.randomCharacter);
         Assert.Equal(8, data.Characters().Select(c => c.ability.GetType()).Distinct().Count());
         Assert.Equal(5, data.gameModes.Count(m => m.published));
-        Assert.Equal(2, data.allPlanets.Count);
+        Assert.Equal(3, data.allPlanets.Count);
         Assert.All(data.allMaps, map => Assert.True(Application.CanStreamedLevelBeLoaded(map.scene)));
     }
 
