@@ -9,17 +9,6 @@ using Xunit;
 // The heroes' abilities and respawns, in versus matches of two players at the keyboard started from match setup
 // on Ice Field (player 1 starts at (-4,-3) facing right, player 2 at (4,3); teleporters at (-4,0) and (4,0)).
 public class AbilityTests : World {
-    static PlayerController Player(int index) {
-        return GameState.shared.players[index].playerController;
-    }
-
-    static void Until(Func<bool> done, int frames = 1200) {
-        for (int i = 0; i < frames && !done(); i++) {
-            Engine.Step();
-        }
-        Assert.True(done());
-    }
-
     // Versus; the mode that many Rights along; 1 round to win; players 1 and 2 join, pick their heroes
     // (that many Rights from Random) and lock them; Start; both ready up.
     static void Play(int mode, int hero1, int hero2) {

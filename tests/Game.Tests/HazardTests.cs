@@ -6,13 +6,6 @@ using Xunit;
 
 // The hazards and creatures of the planets' maps, in a match started from match setup.
 public class HazardTests : World {
-    static void Until(Func<bool> done, int frames) {
-        for (int i = 0; i < frames && !done(); i++) {
-            Engine.Step();
-        }
-        Assert.True(done());
-    }
-
     [Fact]
     public void TheYetiOfTheYetiDenFreezesAHeroStandingInItsBreath() {
         UnityEngine.Random.InitState(1);

@@ -15,17 +15,6 @@ public class MatchTests : World {
 
     static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
-    static PlayerController Player(int index) {
-        return GameState.shared.players[index].playerController;
-    }
-
-    static void Until(Func<bool> done, int frames = 1200) {
-        for (int i = 0; i < frames && !done(); i++) {
-            Engine.Step();
-        }
-        Assert.True(done());
-    }
-
     // As the lobby leaves it: player 1 at the keyboard against bots on the first map; player 1 readies up.
     void Play(int mode, int bots, int modifier = 0, bool challenge = false) {
         UnityEngine.Random.InitState(1);

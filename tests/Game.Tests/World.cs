@@ -31,6 +31,18 @@ public abstract class World : IDisposable {
         }
     }
 
+    // Frames run until done holds, at most that many.
+    protected static void Until(Func<bool> done, int frames = 1200) {
+        for (int i = 0; i < frames && !done(); i++) {
+            Engine.Step();
+        }
+        Assert.True(done());
+    }
+
+    protected static PlayerController Player(int index) {
+        return GameState.shared.players[index].playerController;
+    }
+
     protected static string Texts() {
         return string.Join("\n", UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled).Select(t => t.text));
     }
