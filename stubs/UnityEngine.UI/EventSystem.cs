@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem and BaseInputModule (headless): the most recently enabled
 // EventSystem is `current`; it keeps the selected GameObject and, each Update, lets the enabled input module on
-// its GameObject process input (the module moves the selection and submits to the selected object). When the module
+// its GameObject process input (the module moves the selection and submits to the selected object). Select and
+// deselect events reach the enabled handlers of the objects. When the module
 // first runs with nothing selected, the inspector's first selected object is selected.
 using System;
 using System.Collections.Generic;
@@ -36,12 +37,16 @@ namespace UnityEngine.EventSystems {
             this.selected = selected;
             if (left != null) {
                 foreach (IDeselectHandler handler in left.GetComponents<IDeselectHandler>()) {
-                    handler.OnDeselect(new BaseEventData(this));
+                    if (((Behaviour)handler).isActiveAndEnabled) {
+                        handler.OnDeselect(new BaseEventData(this));
+                    }
                 }
             }
             if (selected != null) {
                 foreach (ISelectHandler handler in selected.GetComponents<ISelectHandler>()) {
-                    handler.OnSelect(new BaseEventData(this));
+                    if (((Behaviour)handler).isActiveAndEnabled) {
+                        handler.OnSelect(new BaseEventData(this));
+                    }
                 }
             }
         }
