@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 public static class Scenes {
     public const string BootScene = "Boot";
@@ -52,6 +53,11 @@ public static class Scenes {
             var blank = new GameObject(field.Name);
             blank.transform.SetParent(script.transform, false);
             field.SetValue(script, type == typeof(GameObject) ? blank : type == typeof(Transform) ? blank.transform : (object)blank.AddComponent(type));
+            // Not part of any screen: no move lands on it.
+            Selectable selectable = blank.GetComponent<Selectable>();
+            if (selectable != null) {
+                selectable.navigation = new Navigation { mode = Navigation.Mode.None };
+            }
         }
     }
 }

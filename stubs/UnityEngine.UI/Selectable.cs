@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.UI.Selectable (headless): keeps `interactable` (also blocked by a CanvasGroup above it
 // that is not interactable), selects itself through the current EventSystem, on a move selects the active neighbour it finds in a
 // direction as its navigation (set in scene and prefab data) says: automatic navigation, along both axes or only
-// one, takes among the other active, interactable Selectables whose position lies ahead the one that scores best
-// on distance ahead over squared distance; explicit navigation names the neighbour; none has no neighbour.
+// one, takes among the other active, interactable Selectables whose navigation is not none and whose position
+// lies ahead the one that scores best on distance ahead over squared distance; explicit navigation names the
+// neighbour; none has no neighbour.
 using System;
 using UnityEngine.EventSystems;
 
@@ -15,6 +16,11 @@ namespace UnityEngine.UI {
         public bool interactable {
             get { return m_Interactable; }
             set { m_Interactable = value; }
+        }
+
+        public Navigation navigation {
+            get { return m_Navigation; }
+            set { m_Navigation = value; }
         }
 
         public virtual bool IsInteractable() {
@@ -69,7 +75,7 @@ namespace UnityEngine.UI {
             Selectable best = null;
             float bestScore = 0;
             foreach (Selectable s in FindObjectsOfType<Selectable>()) {
-                if (s == this || !s.isActiveAndEnabled || !s.IsInteractable()) {
+                if (s == this || !s.isActiveAndEnabled || !s.IsInteractable() || s.m_Navigation.m_Mode == Navigation.Mode.None) {
                     continue;
                 }
                 Vector3 to = s.transform.position;
@@ -91,11 +97,15 @@ namespace UnityEngine.UI {
 
     // The inspector's navigation of a Selectable.
     [Serializable]
-    struct Navigation {
+    public struct Navigation {
         [Flags]
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode m_Mode;
+        public Mode mode {
+            get { return m_Mode; }
+            set { m_Mode = value; }
+        }
         public Selectable m_SelectOnUp;
         public Selectable m_SelectOnDown;
         public Selectable m_SelectOnLeft;

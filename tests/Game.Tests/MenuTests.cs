@@ -61,6 +61,18 @@ public class MenuTests : World {
         Assert.False(PreferencesManager.GetBool(PreferencesManager.fullscreen));
     }
 
+    // Left/Right on a row press its arrows and keep the selection; Up/Down go row to row, never to an arrow.
+    [Fact]
+    public void AnOptionRowsValueChangesWithLeftAndRightAndTheSelectionStays() {
+        Open(7, "OptionsScene");
+        Type("1 Submit", "wait 5", "1 Down", "wait 5", "1 Right", "wait 5", "1 Right", "wait 5", "1 Left", "wait 5");
+
+        Assert.Equal("Resolution", EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal("3x", GameObject.Find("Menu/Resolution/Resolution Value").GetComponent<Text>().text);
+        Type("1 Up", "wait 5");
+        Assert.Equal("Fullscreen", EventSystem.current.currentSelectedGameObject.name);
+    }
+
     [Fact]
     public void AKeyPressedForAnActionIsMappedAndSaved() {
         Open(7, "OptionsScene");
