@@ -91,6 +91,7 @@ public class MatchTests : World {
         Assert.Same(Player(1), Match.rules.Winner());
     }
 
+    // A pickup leaves play at once: a second hero on its tile gets nothing, and it is gone when its duration ends.
     [Fact]
     public void APowerupPickedUpIsCountedAndSpeedsThePlayerUntilItsNextLife() {
         Play(1, 1);
@@ -100,7 +101,11 @@ public class MatchTests : World {
         Engine.Run(2);
         Assert.Equal(2f, me.powerups.runVelocity);
         Assert.Equal(1, me.matchStats.matchPowerupsCollected);
-        Assert.True(powerup.activeInHierarchy);
+        Assert.Empty(DataManager.shared.ObjectsOfType<Powerup>());
+        Player(1).transform.position = powerup.transform.position;
+        Engine.Run(2);
+        Assert.Equal(1f, Player(1).powerups.runVelocity);
+        Until(() => powerup == null, 15 * 60 + 30);
 
         me.Hit(PlayerIndex.Player2, -Constants.PLAYER_HEALTH);
         Until(() => !me.mortality.dead, 300);
