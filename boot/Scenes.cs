@@ -53,10 +53,11 @@ public static class Scenes {
             var blank = new GameObject(field.Name);
             blank.transform.SetParent(script.transform, false);
             field.SetValue(script, type == typeof(GameObject) ? blank : type == typeof(Transform) ? blank.transform : (object)blank.AddComponent(type));
-            // Not part of any screen: no move lands on it.
+            // Not part of any screen: its serialized navigation left at None, no move lands on it.
             Selectable selectable = blank.GetComponent<Selectable>();
             if (selectable != null) {
-                selectable.navigation = new Navigation { mode = Navigation.Mode.None };
+                FieldInfo navigation = typeof(Selectable).GetField("m_Navigation", BindingFlags.Instance | BindingFlags.NonPublic);
+                navigation.SetValue(selectable, Activator.CreateInstance(navigation.FieldType));
             }
         }
     }

@@ -18,11 +18,6 @@ namespace UnityEngine.UI {
             set { m_Interactable = value; }
         }
 
-        public Navigation navigation {
-            get { return m_Navigation; }
-            set { m_Navigation = value; }
-        }
-
         public virtual bool IsInteractable() {
             if (!m_Interactable) {
                 return false;
@@ -97,15 +92,11 @@ namespace UnityEngine.UI {
 
     // The inspector's navigation of a Selectable.
     [Serializable]
-    public struct Navigation {
+    struct Navigation {
         [Flags]
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode m_Mode;
-        public Mode mode {
-            get { return m_Mode; }
-            set { m_Mode = value; }
-        }
         public Selectable m_SelectOnUp;
         public Selectable m_SelectOnDown;
         public Selectable m_SelectOnLeft;
