@@ -2,8 +2,6 @@
 // tweens and advances them on the engine's frames, after the scripts' Update, on scaled or unscaled time.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -26,15 +24,15 @@ namespace DG.Tweening {
         }
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) {
-            return Make(Owner(getter), getter, setter, endValue, duration, (a, b) => a + b, Lerp);
+            return Make(null, getter, setter, endValue, duration, (a, b) => a + b, Lerp);
         }
 
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) {
-            return Make(Owner(getter), getter, setter, endValue, duration, (a, b) => a + b, Lerp);
+            return Make(null, getter, setter, endValue, duration, (a, b) => a + b, Lerp);
         }
 
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) {
-            return Make(Owner(getter), getter, setter, endValue, duration, (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a), Lerp);
+            return Make(null, getter, setter, endValue, duration, (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a), Lerp);
         }
 
         public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) {
@@ -51,16 +49,6 @@ namespace DG.Tweening {
 
         static bool Matches(Tween t, object targetOrId) {
             return targetOrId != null && (ReferenceEquals(t.target, targetOrId) || (t.id != null && targetOrId.Equals(t.id)));
-        }
-
-        // The object a DOTween.To getter belongs to (the script whose fields it reads), used as the tween's target.
-        static object Owner(Delegate getter) {
-            object o = getter.Target;
-            if (o == null || !o.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) {
-                return o;
-            }
-            FieldInfo self = o.GetType().GetField("<>4__this", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return self == null ? null : self.GetValue(o);
         }
 
         internal static T Add<T>(T t, object target, float duration) where T : Tween {
