@@ -652,7 +652,7 @@ public class NetManager : PhotonNetworkManager {
             }
             yield return null;
         }
-		if (photonConfig.region == Regions.BEST) {
+		if (matchMakerReady && photonConfig.region == Regions.BEST) {
             DebugManager.LOG_NET("Choosing best region...");
             while (((LoadBalancingClient)matchMaker.client).CloudRegion == null) yield return null;
             DebugManager.LOG_NET("Best region: {0}", ((LoadBalancingClient)matchMaker.client).CloudRegion);
@@ -707,6 +707,10 @@ public class NetManager : PhotonNetworkManager {
     public void CreateMatch(Mods mods) {
         base.StopHost();
         ResetMatchMaker((bool matchMakerReady) => {
+            if (!matchMakerReady) {
+                OnMatchCreate(false, string.Empty, null);
+                return;
+            }
             matchInfo = null;
             GenerateJoinCode();
             string matchDescriptionString = PackedMatchName(mods);
@@ -718,7 +722,7 @@ public class NetManager : PhotonNetworkManager {
 
     UnityEngine.Networking.Match.MatchInfo matchMakerResponse;
     public override void OnMatchCreate(bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) {
-		DebugManager.LOG_NET(matchInfo.ToString());
+		DebugManager.LOG_NET("{0}", matchInfo);
         matchMakerResponse = matchInfo;
         Hashtable data = new Hashtable();
 		data.Add("matchInfo",matchInfo);
@@ -763,6 +767,10 @@ public class NetManager : PhotonNetworkManager {
                 return;
             }
             matchMaker.ListMatches(pageNumber, pageSize, matchNameFilter, filterOutPrivateMatches, eloScoreTarget, RequestDomain(), (bool listSuccess, string extendedInfo, List<MatchInfoSnapshot> responseMatches) => {
+                if (!listSuccess) {
+                    SetStatus(NetManagerStatus.Failed);
+                    return;
+                }
                 DebugManager.LOG_NET("Match Listing... success: {0}, count: {1}", listSuccess, responseMatches.Count);
                 matches = responseMatches;
                 SetStatus(NetManagerStatus.FetchedAll);

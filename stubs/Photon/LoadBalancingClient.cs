@@ -62,7 +62,7 @@ namespace ExitGames.Client.Photon.LoadBalancing {
             return true;
         }
 
-        internal void Disconnect() {
+        public void Disconnect() {
             State = ClientState.Disconnected;
             DisconnectedCause = DisconnectCause.DisconnectByClientLogic;
             live.Remove(this);

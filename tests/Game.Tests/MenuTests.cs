@@ -152,4 +152,25 @@ public class MenuTests : World {
         Assert.Equal(passes ? NetManagerStatus.Connected : NetManagerStatus.Disconnected, NetManager.shared.status);
         Assert.Equal(!passes, Texts().Contains("That match has no free slots."));
     }
+
+    // The matchmaker's Photon client drops before it connects (in the BEST region too, which then never finds one):
+    // creating a match reports its failure, and a listing ends Failed.
+    [Theory]
+    [InlineData("BEST")]
+    [InlineData("EU")]
+    public void AMatchMakerThatCannotConnectFailsTheMatchCreationAndTheListing(string region) {
+        Boot();
+        RunUntil("TitleScene");
+        PreferencesManager.SetString(PreferencesManager.netRegion, region);
+        bool failed = false;
+        EventManager.shared.StartListening(NetManager.shared, Notifications.NetMatchCreationFailedEvent, data => failed = true);
+        NetManager.shared.remoteSlots = 1;
+        NetManager.shared.CreateMatch(GameState.shared.mods);
+        NetManager.shared.matchMaker.client.Disconnect();
+        Until(() => failed, 60);
+
+        NetManager.shared.ListMatches();
+        NetManager.shared.matchMaker.client.Disconnect();
+        Until(() => NetManager.shared.status == NetManagerStatus.Failed, 60);
+    }
 }
