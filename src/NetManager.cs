@@ -472,7 +472,7 @@ public class NetManager : PhotonNetworkManager {
 
     public override void OnServerDisconnect(NetworkConnection networkConnection) {
         DebugManager.LOG_NET("Client disconnected: {0}", networkConnection);
-        EventManager.shared.TriggerEvent(Notifications.NetServerClientDisconnectedEvent, new Hashtable() { { "networkConnection", networkConnection },{ "connectionGUID", GUIDForConnection(networkConnection.connectionId) },{ "connectionID", networkConnection.connectionId } });
+        EventManager.shared.TriggerEvent(Notifications.NetServerClientDisconnectedEvent, new Hashtable() { { "networkConnection", networkConnection },{ "connectionGUID", networkConnection != null ? GUIDForConnection(networkConnection.connectionId) : string.Empty },{ "connectionID", networkConnection != null ? networkConnection.connectionId : -1 } });
         base.OnServerDisconnect(networkConnection);
     }
 

@@ -173,4 +173,19 @@ public class MenuTests : World {
         NetManager.shared.matchMaker.client.Disconnect();
         Until(() => NetManager.shared.status == NetManagerStatus.Failed, 60);
     }
+
+    // UNet logs a disconnect error without its connection; the lobby takes it as a disconnect and keeps its player.
+    [Fact]
+    public void ADisconnectErrorLoggedInTheLobbyIsTakenAsADisconnect() {
+        Open(0, "MatchSetupScene");
+        for (int i = 0; i < 6; i++) {
+            Type("1 Submit", "wait 20");
+        }
+        RunUntil("PlayerSetupScene", 120);
+        Type("1 Submit", "wait 20");
+
+        Debug.LogError("OnDisconnectError error: 6");
+        Engine.Run(10);
+        Assert.Single(GameState.shared.players);
+    }
 }
