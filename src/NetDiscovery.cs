@@ -86,6 +86,9 @@ public class NetDiscovery : NetworkDiscovery
 
       public void StopDiscovery()
     	{
+    		//a timed search's pending end is dropped with it
+    		CancelInvoke("DiscoveryFinished");
+
     		//Only need to call this once
     		if(running)
     		{

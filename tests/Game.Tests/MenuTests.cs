@@ -188,4 +188,23 @@ public class MenuTests : World {
         Engine.Run(10);
         Assert.Single(GameState.shared.players);
     }
+
+    // A LAN search restarted, or a broadcast started, before the last search's time is up runs on past that time.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ALANSearchOrBroadcastStartedBeforeTheLastSearchEndsRunsOn(bool host) {
+        Boot();
+        NetDiscovery discovery = NetManager.shared.discovery;
+        discovery.StartListening(3f);
+        Engine.Run(120);
+        if (host) {
+            discovery.StopDiscovery();
+            discovery.StartBroadcasting("jc=IH Public|gm=0|pi=0|mi=0|v=1");
+        } else {
+            discovery.StartListening(3f);
+        }
+        Engine.Run(120);
+        Assert.True(discovery.running);
+    }
 }
