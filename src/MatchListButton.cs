@@ -52,14 +52,14 @@ public class MatchListButton : MonoBehaviour
         this.nameLabel.text = resultNumber.ToString();
 
         // Check if we're dealing with a GameLobby.
-        if ( data [ "ipAddress" ] != null )
+        if ( data != null && data [ "ipAddress" ] != null )
         {
             this.StopAllCoroutines();
             this.StartCoroutine( CalculatePing( (string)data[ "ipAddress" ] ) );
         }
 
         // Check if facing a LAN lobby.
-        Dictionary<string, long> matchAttributes = new Dictionary<string, long>();
+        Dictionary<string, long> matchAttributes = matchInfoSnapshot != null && matchInfoSnapshot.matchAttributes != null ? matchInfoSnapshot.matchAttributes : new Dictionary<string, long>();
 
         if ( ( matchInfoSnapshot == null || matchInfoSnapshot.matchAttributes == null ) )
         {
