@@ -353,8 +353,8 @@ public class NetManager : PhotonNetworkManager {
     public void StartupHost(UnityEngine.Networking.Match.MatchInfo newMatchInfo) {
         DebugManager.LOG_NET("Starting host...");
         networkPort = directPort;
-        if (matchInfo!=null) {
-            StartHost(newMatchInfo);
+        if (newMatchInfo!=null) {
+            client = StartHost(newMatchInfo);
         } else {
             client = StartHost();
         }
