@@ -799,7 +799,7 @@ public class NetManager : PhotonNetworkManager {
         bool usingJoinCode = !string.IsNullOrEmpty(attemptedJoinCode);
         string matchNameFilter = usingJoinCode ? attemptedJoinCode : publicRoomName;
         if (selectedGameMode >= 0) {
-            matchNameFilter = "gm=" + selectedGameMode;
+            matchNameFilter += "|gm=" + selectedGameMode + "|";
         }
         int pageNumber = 0;
         int pageSize = usingJoinCode ? 1 : 10;
@@ -858,6 +858,7 @@ public class NetManager : PhotonNetworkManager {
 
     public void CancelJoinMatch() {
         SetStatus(NetManagerStatus.Canceled);
+        StopAllCoroutines();
         StopClient();
         StopMatchMaker();
     }

@@ -207,4 +207,31 @@ public class MenuTests : World {
         Engine.Run(120);
         Assert.True(discovery.running);
     }
+
+    // A join code search cancelled while the matchmaker gets ready stays cancelled when the next search starts.
+    [Fact]
+    public void AJoinCancelledWhileTheMatchMakerGetsReadyStaysCancelled() {
+        Boot();
+        RunUntil("TitleScene");
+        bool failed = false;
+        EventManager.shared.StartListening(NetManager.shared, Notifications.NetClientErrorEvent, data => failed = true);
+        NetManager.shared.JoinMatch("103123456");
+        Engine.Run(10);
+        NetManager.shared.CancelJoinMatch();
+        NetManager.shared.ListMatches();
+        Engine.Run(180);
+        Assert.False(failed);
+        Assert.Equal(NetManagerStatus.FetchedAll, NetManager.shared.status);
+    }
+
+    // A public join in a chosen mode finds no private match of that mode (another host's, in the matchmaker's list).
+    [Fact]
+    public void APublicJoinInAModeLeavesAPrivateMatchOfThatModeAlone() {
+        Boot();
+        RunUntil("TitleScene");
+        new GameObject("Other host").AddComponent<UnityEngine.Networking.Match.NetworkMatch>().CreateMatch("jc=103123456|gm=0|pi=0|mi=0|v=" + Version.Number(), 2, true, "", "", "", 0, Version.Number(), (s, e, info) => { });
+        NetManager.shared.JoinMatch(string.Empty, 0);
+        Engine.Run(180);
+        Assert.Equal(NetManagerStatus.NotFound, NetManager.shared.status);
+    }
 }
