@@ -131,7 +131,9 @@ public class AudioManager : MonoBehaviour {
             lastRandomIndexes[audioEvent.name] = newRandomIndex;
           }
         }
-        pickedClips.Add(audioEvent.audioClips[newRandomIndex]);
+        if (audioEvent.audioClips.Count > 0) {
+          pickedClips.Add(audioEvent.audioClips[newRandomIndex]);
+        }
         break;
 
       case AudioEvent.PlayMode.Simultaneous:
@@ -147,9 +149,9 @@ public class AudioManager : MonoBehaviour {
   public float LinearToDecibels(float linear) {
     if (Mathf.Approximately(linear, 0f))
       return -maxdB;
-    var y = (Mathf.Log (linear) * 20f) / -maxdB;
+    var y = (Mathf.Log10 (linear) * 20f) / -maxdB;
     var result = y * -maxdB;
-    return result;
+    return Mathf.Max(result, -maxdB);
   }
 
   public void SetVolume(float newValue) {

@@ -30,4 +30,16 @@ public class DataTests : World {
         Notice notice = Object.FindObjectOfType<Notice>();
         Assert.Contains("A message", notice.messageText.text);
     }
+
+    [Fact]
+    public void ARandomAudioEventMadeOnlyOfOtherEventsPlaysThem() {
+        Boot();
+        AudioEvent both = Object.Instantiate(Resources.Load<AudioEvent>("Audio Events/UI Select"));
+        both.audioClips.Clear();
+        both.audioEvents.Add(Resources.Load<AudioEvent>("Audio Events/UI Error"));
+
+        AudioManager.PlayNow(both);
+
+        Assert.NotNull(AudioManager.shared.transform.Find("UI Error"));
+    }
 }

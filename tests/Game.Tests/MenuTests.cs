@@ -152,4 +152,17 @@ public class MenuTests : World {
         Assert.Equal(passes ? NetManagerStatus.Connected : NetManagerStatus.Disconnected, NetManager.shared.status);
         Assert.Equal(!passes, Texts().Contains("That match has no free slots."));
     }
+
+    // Half volume is -6 dB; ten steps down from full leave a speck above zero, held at the mixer's -80 dB.
+    [Fact]
+    public void TheEffectsVolumeGoesToTheMixerInDecibels() {
+        Boot();
+        float volume = 1f;
+        for (int i = 0; i < 10; i++) {
+            volume -= 0.1f;
+        }
+
+        Assert.Equal(-6.02f, AudioManager.shared.LinearToDecibels(0.5f), 2);
+        Assert.Equal(-80f, AudioManager.shared.LinearToDecibels(volume));
+    }
 }
