@@ -41,8 +41,8 @@ public class BigMessage : MonoBehaviour {
 
     AudioManager.Play(appearAudio);
 
-    messageLabelL.transform.DOMove(messageLabel.transform.localPosition, animationTime * 2).SetRelative(false).SetEase(Ease.OutCubic);
-    messageLabelR.transform.DOMove(messageLabel.transform.localPosition, animationTime * 2).SetRelative(false).SetEase(Ease.OutCubic);
+    messageLabelL.transform.DOLocalMove(messageLabel.transform.localPosition, animationTime * 2).SetRelative(false).SetEase(Ease.OutCubic);
+    messageLabelR.transform.DOLocalMove(messageLabel.transform.localPosition, animationTime * 2).SetRelative(false).SetEase(Ease.OutCubic);
     transform.DOScale(1, animationTime).SetRelative(false).SetEase(Ease.InSine).OnComplete(() => {
       rumble.StartRumble();
     });

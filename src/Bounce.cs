@@ -20,6 +20,7 @@ public class Bounce : MonoBehaviour
     private GameObject shadowInstance;
     private SpriteRenderer shadowSprite;
     private float shadowYOffset;
+    private bool shadowFading;
     private Vector3 startPosition = Vector3.zero;
     private new Renderer renderer;
     private float gravity;
@@ -61,6 +62,7 @@ public class Bounce : MonoBehaviour
         StopAllCoroutines();
 
         lastYOffset = yOffset = 0;
+        bounceNumber = 0;
 
         if(resetWhenStopped)
         {
@@ -70,6 +72,7 @@ public class Bounce : MonoBehaviour
         if(shadowInstance != null)
         {
             DOTween.Kill(shadowSprite, false);
+            shadowFading = false;
             shadowInstance.SetActive(false);
             shadowInstance = null;
         }
@@ -117,8 +120,9 @@ public class Bounce : MonoBehaviour
     {
         if(!IsBouncing())
         {
-            if(shadowInstance != null && shadowFadesOut)
+            if(shadowInstance != null && shadowFadesOut && !shadowFading)
             {
+                shadowFading = true;
                 shadowSprite.color = shadowColor;
                 shadowSprite.DOColor(Color.clear, 1).SetRelative(false);
             }

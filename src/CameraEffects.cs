@@ -77,6 +77,7 @@ public class CameraEffects : MonoBehaviour {
 			}
 
 			newPosition											/= players.Count;
+			newPosition.z										= originalPosition.z;
 			originalPosition									= newPosition;
 
 			transform.position									= Vector3.Lerp(transform.position, newPosition, 0.1f);

@@ -106,7 +106,17 @@ public class ContinuousFX : MonoBehaviour
             float onAlpha                           = Random.Range(flickerOnRange.x, flickerOnRange.y);
             float offAlpha                          = Random.Range(flickerOffRange.x, flickerOffRange.y);
 
-            spriteRenderer.color                    = spriteRenderer.color.SetAlpha((Random.value < 0.5f) ? offAlpha : onAlpha);
+            float alpha                             = (Random.value < 0.5f) ? offAlpha : onAlpha;
+
+            if(spriteRenderer != null)
+            {
+                spriteRenderer.color                = spriteRenderer.color.SetAlpha(alpha);
+            }
+
+            if(image != null)
+            {
+                image.color                         = image.color.SetAlpha(alpha);
+            }
 
             yield return flickerRateWait;
         }

@@ -57,7 +57,7 @@ public class Flasher : MonoBehaviour
 	{
 		StopAllCoroutines();
 
-        if(spriteRenderer == null)
+        if(spriteRenderer == null || !materialsAssigned)
         {
             return;
         }
@@ -68,7 +68,7 @@ public class Flasher : MonoBehaviour
             {
                 case ReturnMaterial.SharedMaterial:
                 Tools.ReturnToMaterial(spriteRenderer, sharedMaterial);
-                    break;
+                    return;
                 case ReturnMaterial.StartingMaterial:
                     spriteRenderer.material = startingMaterial;
                     break;

@@ -97,7 +97,7 @@ public class Rumble : MonoBehaviour
     {
         if (!gameObject.activeSelf) return;
 
-        if (relative) originalPosition = transform.localPosition;
+        if (relative && !isRumbling) originalPosition = transform.localPosition;
 
         StopRumbling();
       

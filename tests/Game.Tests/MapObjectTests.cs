@@ -1,9 +1,11 @@
 using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
-// The map's objects and objectives at work in a match started from match setup.
+// The map's objects and objectives at work in a match started from match setup, and the effects they show.
 public class MapObjectTests : World {
     [Fact]
     public void SteppingOnJungleTemplesSwitchTogglesItsGatesAndSetsItsBlockMoving() {
@@ -23,5 +25,62 @@ public class MapObjectTests : World {
 
         Assert.Equal(new[] { true, false }, gates.Select(g => g.coll2D.enabled));
         Assert.True(block.transform.position.x > -3.5f);
+    }
+
+    [Fact]
+    public void ARelativeRumbleStartedAgainMidShakeSettlesWhereTheObjectRests() {
+        var block = new GameObject("Block");
+        block.transform.localPosition = new Vector3(-4f, -2f, 0f);
+        Rumble rumble = block.AddComponent<Rumble>();
+        rumble.relative = true;
+        Engine.Step();
+        rumble.StartRumble();
+        Engine.Run(3);
+        rumble.StartRumble();
+        Until(() => !rumble.isRumbling, 300);
+
+        Assert.Equal(new Vector3(-4f, -2f, 0f), block.transform.localPosition);
+    }
+
+    // A bounce ends with its shadow faded out; disabled mid-bounce and enabled again without a bounce, it stays put.
+    [Fact]
+    public void ABounceFadesItsShadowAndEndsWhenItsObjectIsDisabled() {
+        Boot();
+        var shadow = new GameObject("Shadow");
+        shadow.AddComponent<SpriteRenderer>();
+        shadow.SetActive(false);
+        var item = new GameObject("Item");
+        item.AddComponent<SpriteRenderer>();
+        Bounce bounce = item.AddComponent<Bounce>();
+        bounce.shadow = shadow;
+        bounce.shadowFadesOut = true;
+        bounce.bounceChance = 0f;
+
+        bounce.StartBouncing();
+        Until(() => bounce.IsBouncing(), 5);
+        Until(() => !bounce.IsBouncing(), 60);
+        Engine.Run(90);
+        Assert.Equal(0f, item.transform.GetChild(0).GetComponent<SpriteRenderer>().color.a);
+
+        bounce.StartBouncing();
+        Engine.Run(4);
+        float y = item.transform.localPosition.y;
+        item.SetActive(false);
+        Engine.Run(60);
+        item.SetActive(true);
+        Engine.Run(10);
+        Assert.False(bounce.IsBouncing());
+        Assert.Equal(y, item.transform.localPosition.y);
+    }
+
+    [Fact]
+    public void AFlickeringUIImageBlinks() {
+        var icon = new GameObject("Icon");
+        icon.SetActive(false);
+        Image image = icon.AddComponent<Image>();
+        icon.AddComponent<ContinuousFX>().flickers = true;
+        icon.SetActive(true);
+
+        Until(() => image.color.a == 0f, 60);
     }
 }

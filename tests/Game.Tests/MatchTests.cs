@@ -176,4 +176,45 @@ public class MatchTests : World {
         Assert.True(DataManager.shared.challengeData[key].isComplete);
         Assert.Equal(1, DataManager.shared.challengeData[key].attempts);
     }
+
+    // A screen-space canvas sits away from the world's origin; the side labels close in on the centre label.
+    [Fact]
+    public void ABigMessagesSideLabelsLandOnItsCentreLabel() {
+        Boot();
+        Canvas canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        canvas.transform.position = new Vector3(320f, 180f, 0f);
+        Transform message = UIManager.BigMessage("3", 1f, canvas).transform;
+        Engine.Run(30);
+
+        Assert.True(Vector3.Distance(message.Find("Message").localPosition, message.Find("Message L").localPosition) < 0.01f);
+        Assert.True(Vector3.Distance(message.Find("Message").localPosition, message.Find("Message R").localPosition) < 0.01f);
+    }
+
+    [Fact]
+    public void AFlashEndsOnTheSpritesSharedMaterial() {
+        SpriteRenderer sprite = new GameObject("Body").AddComponent<SpriteRenderer>();
+        Material shared = new Material();
+        sprite.sharedMaterial = shared;
+        Flasher flasher = sprite.gameObject.AddComponent<Flasher>();
+        sprite.gameObject.SetActive(false);
+        sprite.gameObject.SetActive(true);
+        Assert.Same(shared, sprite.sharedMaterial);
+
+        flasher.Flash(2);
+        Engine.Run(30);
+        Assert.Same(shared, sprite.sharedMaterial);
+        sprite.gameObject.SetActive(false);
+        Assert.Same(shared, sprite.sharedMaterial);
+    }
+
+    [Fact]
+    public void ACameraFollowingTwoPlayersKeepsItsDepth() {
+        Play(0, 1);
+        var camera = new GameObject("Camera");
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        camera.AddComponent<CameraEffects>().followsPlayers = true;
+        Engine.Run(60);
+
+        Assert.Equal(-10f, camera.transform.position.z, 3);
+    }
 }
