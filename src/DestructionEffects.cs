@@ -42,7 +42,7 @@ public class DestructionEffects : MonoBehaviour {
                 float randomX;
                 float randomY;
 
-                int spawnCount                      = UnityEngine.Random.Range(destructionEffect.minCount, destructionEffect.maxCount);
+                int spawnCount                      = UnityEngine.Random.Range(destructionEffect.minCount, destructionEffect.maxCount + 1);
 
                 if(spawnCount > 0)
                 {

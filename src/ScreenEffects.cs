@@ -59,6 +59,7 @@ public class ScreenEffects : MonoBehaviour
     }
 
     private float aberrationAmount;
+    private Coroutine brightnessCoroutine;
     
     [HideInInspector]
     private bool _quantized;
@@ -107,7 +108,8 @@ public class ScreenEffects : MonoBehaviour
     public void Hiccup(float time = 0.25f)
     {
         brightness = 3f;
-        StartCoroutine(MaterialToCoroutine("_Brightness", 1f, time));
+        if (brightnessCoroutine != null) StopCoroutine(brightnessCoroutine);
+        brightnessCoroutine = StartCoroutine(MaterialToCoroutine("_Brightness", 1f, time));
         SetAberrationAmount(0.05f);
     }
     
@@ -121,7 +123,8 @@ public class ScreenEffects : MonoBehaviour
     {
         aberrationAmount = amount;
 
-        StartCoroutine(AberrationCoroutine());
+        StopCoroutine("AberrationCoroutine");
+        StartCoroutine("AberrationCoroutine");
     }
 
 

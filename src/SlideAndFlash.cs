@@ -146,7 +146,7 @@ public class SlideAndFlash : MonoBehaviour
 		{
 			transform.DOLocalMove(endPosition, slideTime * speedMultiplier).SetEase(Ease.OutSine);
 			color = startColor;
-			DOTween.To(() => color, x => { color = x; }, endColor, slideTime * speedMultiplier);
+			DOTween.To(() => color, x => { color = x; }, endColor, slideTime * speedMultiplier).SetTarget(this);
 		}
 		
 		yield return slideTimeWait;
@@ -173,6 +173,7 @@ public class SlideAndFlash : MonoBehaviour
 	{
 		StopCoroutine(nameof(AnimateCoroutine));
 		DOTween.Kill(transform, false);
+		DOTween.Kill(this, false);
 
 		transform.localPosition = endPosition;
 		color = endColor;

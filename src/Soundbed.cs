@@ -20,9 +20,9 @@ public class Soundbed : MonoBehaviour
         maxVolume = (MatchSceneController.shared == null) ? maxVolume : maxVolume * (1.0f - PreferencesManager.GetFloat(PreferencesManager.musicVolume));
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
-        DOTween.Kill(audioSource.volume);
+        DOTween.Kill(this);
     }
 
     // Use this for initialization
@@ -30,13 +30,13 @@ public class Soundbed : MonoBehaviour
     {
         DOTween.To(() => {
             return audioSource.volume;
-        }, x => audioSource.volume = x, maxVolume, fadeTime);
+        }, x => audioSource.volume = x, maxVolume, fadeTime).SetTarget(this);
     }
 
     public void FadeOut(float fadeTime = 3.0f)
     {
         DOTween.To(() => {
             return audioSource.volume;
-        }, x => audioSource.volume = x, 0.0f, fadeTime);
+        }, x => audioSource.volume = x, 0.0f, fadeTime).SetTarget(this);
     }
 }

@@ -79,6 +79,7 @@ public class TimedLifeSpan : MonoBehaviour
         if(fadesOut)
         {
             DOTween.To(() => alpha, x => alpha = x, 0.0f, fadeTime)
+                   .SetTarget(this)
                    .SetDelay(waitTime)
                    .OnComplete(() =>
                    {
