@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
+using System.Linq;
 
 using DG;
 using DG.Tweening;
@@ -97,6 +98,7 @@ public class Wandering : NetworkBehaviour
 		var directions = new Vector3[] {Vector3.up, Vector3.right, Vector3.down, Vector3.left};
 		
 		var foundNewTarget = false;
+		if (directions.All(direction => Tools.CollidersAtPosition(startPosition + direction).Length > 0)) return startPosition;
 		while(!foundNewTarget)
 		{
 			startPosition = base.transform.position.Round() + directions[UnityEngine.Random.Range(0, directions.Length)];

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using QUAMEBEX;
+using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -27,5 +29,22 @@ public class HazardTests : World {
 
         Assert.True(hero.isStunned);
         Until(() => !hero.isStunned && UnityEngine.Object.FindObjectsOfType<FrozenPlayer>().Length == 0, 600);
+    }
+
+    // A wanderer that steps to a free neighbouring tile (not to the map's open locations), walled in on all four sides.
+    [Fact]
+    public void AWandererWalledInStaysPut() {
+        Boot();
+        NetManager.shared.ResetHost();
+        Engine.Run(5);
+        foreach (Vector3 side in new[] { Vector3.up, Vector3.right, Vector3.down, Vector3.left }) {
+            new GameObject("Wall") { transform = { position = side } }.AddComponent<BoxCollider2D>();
+        }
+        GameObject ember = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Hazards/Ember"));
+        ember.GetComponent<Wandering>().mapBased = false;
+        UnityEngine.Networking.NetworkServer.Spawn(ember);
+
+        Assert.True(Task.Run(() => Engine.Run(180)).Wait(20000));
+        Assert.Equal(Vector3.zero, ember.transform.position);
     }
 }
