@@ -145,6 +145,7 @@ public class Carrier : NetworkBehaviour
 		}
 	}
 
+	[ClientRpc]
 	void RpcLeapOff(PlayerIndex playerIndex)
 	{
 		if(!NetManager.shared.IsServer())

@@ -144,7 +144,7 @@ public class MapInformation : MonoBehaviour
     int dx = (int)direction.x;
     int dy = (int)direction.y;
     maxRange = maxRange < 0 ? Mathf.Max(mapInfo.width / 2, mapInfo.height / 2) : maxRange;
-    var count = 8 * maxRange;
+    var count = (2 * maxRange + 1) * (2 * maxRange + 1) - 1;
     int x = 1;
     int j = 0;
     for (int i = 0; i < count; i++)
@@ -158,7 +158,7 @@ public class MapInformation : MonoBehaviour
         int temp = dx;
         dx = -dy;
         dy = temp;
-        if (dy == 0)
+        if ((dy == 0) == (direction.y == 0))
           x++;
       }
 
@@ -294,7 +294,7 @@ public class MapInformation : MonoBehaviour
   public int OpenAreaSize(Vector3 location, int maxCount)
   {
     // guard
-    if (!navmapReady || !InsideMap(location))
+    if (!navmapReady || !WithinBounds((int)OffsetVector(location, true).x, (int)OffsetVector(location, true).y))
       return maxCount;
 
     // get to work
@@ -428,6 +428,9 @@ public class MapInformation : MonoBehaviour
         }
       }
     }
+
+    if (currentNode != endNode)
+      return path;
 
     while (currentNode != startNode)
     {

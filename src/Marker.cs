@@ -131,7 +131,7 @@ public class Marker : NetworkBehaviour
 
 	public void MarkerOwnedEvent (Hashtable data)
 	{
-		shaker.enabled = shakesWhenWinning && owner.score >= GameState.shared.HighestScore ();
+		shaker.enabled = shakesWhenWinning && owner != null && owner.score >= GameState.shared.HighestScore ();
 	}
 
 	public void PlayerRemovedEvent (Hashtable data)

@@ -67,7 +67,7 @@ public class Tile_SpawnPoint : Tile
 		{
 			for(int i=0; i<spawnPoints.Count; i++)
 			{
-				if(spawnPoints[i] == lowestX) { continue; }
+				if(sortedPoints.Contains(spawnPoints[i])) { continue; }
 
 				if(Vector3.Distance(spawnPoints[i].transform.position, sortedPoints.Last().transform.position) 
 				   >= Vector3.Distance(nextClosest.transform.position, sortedPoints.Last().transform.position))

@@ -16,6 +16,7 @@ public class Treasure : NetworkBehaviour
 	public int maxValue = 1;
 	public bool showsValue = true;
 
+	[SyncVar]
 	int scoreValue;
 	Text valueLabel;
 
@@ -27,6 +28,11 @@ public class Treasure : NetworkBehaviour
 		effectSpawner = GetComponent<EffectSpawner>();
 
 		scoreValue = UnityEngine.Random.Range(minValue, maxValue);
+	}
+
+	public override void OnStartClient()
+	{
+		base.OnStartClient();
 
 		if (showsValue && valueLabel != null)
 		{

@@ -48,8 +48,6 @@ public class TreasureChest : NetworkBehaviour
 		timeCollected += collecting ? Time.deltaTime : -Time.deltaTime;
 		timeCollected = Mathf.Clamp(timeCollected, 0.0f, timeToOpen);
 
-		collecting = false;
-
 		progressSprites.percentage = CollectionProgress();
 
 		if (NetManager.shared.IsServer() && CollectionProgress() >= 1.0f)
@@ -59,8 +57,13 @@ public class TreasureChest : NetworkBehaviour
 			GameObject treasure = Instantiate(treasureObject, transform.position, Quaternion.identity) as GameObject;
 			NetworkServer.Spawn(treasure);
 			
-			Destroy(gameObject);
+			NetManager.shared.DestroyGameObject(gameObject);
 		}
+	}
+
+	void FixedUpdate()
+	{
+		collecting = false;
 	}
 
 	void OnTriggerStay2D(Collider2D other)

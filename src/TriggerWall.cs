@@ -83,6 +83,7 @@ public class TriggerWall : MonoBehaviour {
 					animator.SetTrigger("Down");
 				}
 
+				StopCoroutine("ToggleColliderCoroutine");
 				coll2D.enabled = false;
 
 				spriteRenderer.sortingLayerName = downSortingLayerName;

@@ -1,4 +1,8 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using QUAMEBEX;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
@@ -23,5 +27,106 @@ public class MapObjectTests : World {
 
         Assert.Equal(new[] { true, false }, gates.Select(g => g.coll2D.enabled));
         Assert.True(block.transform.position.x > -3.5f);
+    }
+
+    // As the lobby leaves it: player 1 at the keyboard against a bot on that planet's map; player 1 readies up.
+    void Play(int mode, int planet, int map) {
+        UnityEngine.Random.InitState(1);
+        Boot();
+        GameState state = GameState.shared;
+        state.mods.Reset();
+        state.mods.selectedGameMode = mode;
+        state.mods.ResetGameModeSpecifics(DataManager.shared.CurrentGameMode);
+        state.mods.selectedPlanetIndex = planet;
+        state.mods.selectedMapIndex = map;
+        state.mods.numberOfBotsAllowed = 1;
+        state.UpdateMapInfo();
+        NetManager.shared.ResetHost();
+        Engine.Run(5);
+        state.ResetPlayers();
+        state.AddPlayer(PlayerIndex.Player1, SIGPlayerType.Local, NetManager.shared.GUIDForLocalConnection());
+        state.AddPlayer(PlayerIndex.Player2, SIGPlayerType.Bot, NetManager.shared.GUIDForLocalConnection());
+        StartMatch();
+    }
+
+    static void StartMatch() {
+        SceneManager.LoadScene("MatchScene");
+        Until(() => MatchSceneController.shared != null && MatchSceneController.shared.matchState == MatchState.ReadyingUp);
+        Type("1 Fire");
+        Until(() => MatchSceneController.shared.matchState == MatchState.RoundActive);
+    }
+
+    [Fact]
+    public void MarkersLeftInThePoolByTheLastMatchTakeTheNextMatchsClaims() {
+        var errors = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += log;
+        try {
+            Play(4, 0, 0);
+            Type("1 Move Vertical 1 18", "wait 40");
+            // played again: the markers go back to the pool, and the next match's first claim reuses one of them
+            NetManager.shared.UnreadyAllClients();
+            StartMatch();
+            Type("1 Move Vertical 1 18", "wait 40");
+
+            Assert.Empty(errors);
+            Assert.Contains(DataManager.shared.ObjectsOfType<Marker>(), m => m.owner == Player(0));
+        } finally {
+            Application.logMessageReceived -= log;
+        }
+    }
+
+    [Fact]
+    public void GatesToggledTwiceWithinTheirColliderDelayEndAsTheyBegan() {
+        Play(0, 1, 1);
+        TriggerWall[] gates = UnityEngine.Object.FindObjectsOfType<TriggerWall>().OrderBy(g => g.name).ToArray();
+        // two switches of the gates' trigger pressed at once
+        for (int i = 0; i < 2; i++) {
+            EventManager.shared.TriggerEvent(Notifications.TriggerEvent, new Hashtable { { "trigger", gates[0].trigger } });
+        }
+        Engine.Run(20);
+
+        Assert.Equal(new[] { false, true }, gates.Select(g => g.coll2D.enabled));
+    }
+
+    // Unity steps physics 50 times a second by default, so some 60 Hz frames have no physics step.
+    [Fact]
+    public void AHeroStandingOnAChestOpensItInItsTimeToOpen() {
+        Play(3, 0, 1);
+        Time.fixedDeltaTime = 0.02f;
+        TreasureChest chest = UnityEngine.Object.FindObjectsOfType<TreasureChest>().OrderBy(c => c.name).First();
+        // from (-5,-3) three tiles right and one up onto the chest at (-2,-2)
+        Type("1 Move Horizontal 1 30", "wait 46", "1 Move Vertical 1 6", "wait 22");
+
+        Until(() => chest == null, (int)(chest.timeToOpen * 60) + 10);
+    }
+
+    [Fact]
+    public void FourSpawnPointsGetFourPlayers() {
+        Boot();
+        // two in the corners and two beside the centre
+        var points = new[] { new Vector3(-4, -3), new Vector3(4, 3), new Vector3(-1, 0), new Vector3(1, 0) }.Select(p => {
+            var point = new GameObject("Spawn Point");
+            point.transform.position = p;
+            point.AddComponent<SpriteRenderer>();
+            return point.AddComponent<Tile_SpawnPoint>();
+        }).ToArray();
+
+        Assert.Equal(new[] { PlayerIndex.Player1, PlayerIndex.Player2, PlayerIndex.Player3, PlayerIndex.Player4 }, points.Select(p => p.playerIndex).OrderBy(i => i));
+        Engine.Step(); // their Start empties the list they share
+    }
+
+    [Fact]
+    public void TheOpenAreaIsAskedOfTheEdgeOfAnEvenSizedMap() {
+        Boot();
+        var container = new GameObject("Map Container");
+        container.SetActive(false);
+        var map = container.AddComponent<MapInformation>();
+        map.mapInfo.width = 12;
+        map.mapInfo.height = 8;
+        container.SetActive(true);
+        Engine.Run(200);
+
+        Assert.Equal(5, map.OpenAreaSize(new Vector3(5.6f, 3.6f), 5));
     }
 }
