@@ -65,7 +65,8 @@ public class Bird : MonoBehaviour
     {
         flyingTweenSequence = DOTween.Sequence();
 
-        Vector3 breakoutWaypoint = new Vector3(transform.localPosition.x + Mathf.Cos(Random.Range(0f, 2f * Mathf.PI)) * 5f, transform.localPosition.y + Mathf.Sin(Random.Range(0f, 2f * Mathf.PI)) * 5f, flock.flockWaypoint.z);
+        float breakoutAngle = Random.Range(0f, 2f * Mathf.PI);
+        Vector3 breakoutWaypoint = new Vector3(transform.localPosition.x + Mathf.Cos(breakoutAngle) * 5f, transform.localPosition.y + Mathf.Sin(breakoutAngle) * 5f, flock.flockWaypoint.z);
 
         flyingTweenSequence.AppendInterval(Random.value * 0.1f);
         flyingTweenSequence.Append(transform.DOLocalMove(breakoutWaypoint, Random.value * 1f + 1f).SetEase(Ease.OutSine));

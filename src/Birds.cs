@@ -36,7 +36,7 @@ public class Birds : NetworkBehaviour
 
         flockLastWaypointTime = Time.time;
         flockWaypoint = transform.position;
-        for (int i = 1; i < birdsInFlock; i++)
+        for (int i = 0; i < birdsInFlock; i++)
         {
             Bird bird = Instantiate(birdPrefab).GetComponent<Bird>();
             float scaleFactor = (0.75f + Random.value * 0.25f);
@@ -76,10 +76,10 @@ public class Birds : NetworkBehaviour
             }
 
             flockLastWaypointTime = Time.time;
-            flockWaypoint = newWaypoint.Round();
+            newWaypoint = newWaypoint.Round();
 
-            RpcSetNewFlockWaypoint(flockWaypoint);
-            DoSetNewFlockWaypoint(flockWaypoint);
+            RpcSetNewFlockWaypoint(newWaypoint);
+            DoSetNewFlockWaypoint(newWaypoint);
         }
     }
 

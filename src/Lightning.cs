@@ -45,7 +45,9 @@ public class Lightning : NetworkBehaviour
 
 	void LateUpdate ()
 	{
-		ScreenEffects.shared.temperature = Mathf.Sin (Time.time * tempSpeed) * lowTemp;
+		if (!ScreenEffects.shared.quantized) {
+			ScreenEffects.shared.temperature = Mathf.Sin (Time.time * tempSpeed) * lowTemp;
+		}
 	}
 
 	IEnumerator PeriodicLightningCoroutine ()
@@ -110,7 +112,7 @@ public class Lightning : NetworkBehaviour
 		ScreenEffects.shared.quantized = false;
 
 		ScreenEffects.shared.brightness = 10.0f;
-		DOTween.To (() => ScreenEffects.shared.brightness, x => ScreenEffects.shared.brightness = x, 1.0f, 0.75f).SetEase (Ease.InSine);
+		DOTween.To (() => ScreenEffects.shared.brightness, x => ScreenEffects.shared.brightness = x, 1.0f, 0.75f).SetEase (Ease.InSine).SetTarget (this);
 		replayOverlaySprite.color = Color.white;
 		replayOverlaySprite.DOFade (0.0f, 0.75f).SetEase (Ease.InSine);
 		yield return new WaitForSeconds (0.75f);

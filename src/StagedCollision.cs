@@ -13,7 +13,7 @@ public class StagedCollision : MonoBehaviour
 
     void FixedUpdate()
     {
-        blocked = true;
+        blocked = blockedBy.Length > 0;
         
         for(int i=0; i<blockedBy.Length; i++)
         {

@@ -38,7 +38,7 @@ public class Yeti : Tile {
 		yetiVisible = false;
 		direction = Quaternion.Euler(transform.eulerAngles) * Vector3.down;
 		breathWait = new WaitForSeconds(breathTime);
-		offscreen = GetComponentInChildren<Renderer>().isVisible;
+		offscreen = !GetComponentInChildren<Renderer>().isVisible;
 		animator = GetComponent<Animator>();
 		boxCollider2D = GetComponent<BoxCollider2D>();
 	}
