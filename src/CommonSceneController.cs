@@ -46,7 +46,7 @@ public class CommonSceneController : MonoBehaviour {
     for (int i = 0; i < GameState.shared.players.Count; i++) {
       SIGPlayer player = GameState.shared.players[i];
       Rewired.Player rewiredPlayer = ControllerManager.shared.PlayerForIndex(player.playerIndex);
-      rewiredPlayer.controllers.excludeFromControllerAutoAssignment = !localOnly || player.type == QUAMEBEX.SIGPlayerType.Local;
+      rewiredPlayer.controllers.excludeFromControllerAutoAssignment = !localOnly || player.type != QUAMEBEX.SIGPlayerType.Local;
     }
   }
 
@@ -102,7 +102,7 @@ public class CommonSceneController : MonoBehaviour {
 
     EventManager.shared.TriggerEvent(Notifications.MapLoadedEvent, new Hashtable() {
       { "mapContainer", mapContainer },
-      { "mapInfo", mapInformation.mapInfo },
+      { "mapInfo", mapInformation != null ? mapInformation.mapInfo : null },
       { "mapInformation", mapInformation }
     });
   }
@@ -123,6 +123,7 @@ public class CommonSceneController : MonoBehaviour {
 
     // This will not exist on all scenes in all cases
     mapContainer = GameObject.Find("Map Container");
+    mapInformation = null;
     if (mapContainer != null) {
       mapInformation = mapContainer.GetComponent<MapInformation>();
     }

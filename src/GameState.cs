@@ -73,7 +73,7 @@ public class GameState : MonoBehaviour {
 	}
 
 	void MapLoadedEvent(Hashtable data) {
-		lastMapInfo = (MapInfo)data["mapInfo"];
+		lastMapInfo = (MapInfo)data["mapInfo"] ?? lastMapInfo;
 	}
 
 	public void UpdateMapInfo(bool generateNewRandom = false) {
@@ -90,7 +90,7 @@ public class GameState : MonoBehaviour {
 			if (mods.randomMap) {
 				do {
 					mods.selectedMapIndex = UnityEngine.Random.Range(0, maps.Count);
-				} while (lastMapInfo.title == maps[mods.selectedMapIndex].title);
+				} while (maps.Count > 1 && lastMapInfo.title == maps[mods.selectedMapIndex].title);
 			}
 		}
 		
@@ -355,7 +355,7 @@ public class GameState : MonoBehaviour {
 
 		List<CharacterInfo> uniqueCharacters = new List<CharacterInfo>();
 
-		for (int i = 1; i < players.Count; i++) {
+		for (int i = 0; i < players.Count; i++) {
 			uniqueCharacters.Add(players[i].characterInfo);
 		}
 

@@ -490,7 +490,7 @@ public class MatchSceneController : MonoBehaviour {
 
 	public void PlayerReadyEvent(Hashtable data) {
 		int playersReady = readyIndicators.Where(ri => ri.ready).Count();
-		if (playersReady >= GameState.shared.players.Count) {
+		if (playersReady >= GameState.shared.players.Count && !IsInvoking("AllPlayersReady")) {
 			currentCountDown = roundCountdown;
 			Invoke("AllPlayersReady", 1f);
 		}
@@ -735,7 +735,7 @@ public class MatchSceneController : MonoBehaviour {
 
 		string message = LocaleManager.Value("ui", "matchOver").ToUpper();
 		if (GameState.shared.mods.challengeMode) {
-			message = LocaleManager.Value("ui", rules.Winner().IsBot() ? "challengeFailure" : "challengeSuccess").ToUpper();
+			message = LocaleManager.Value("ui", WinnerIsBotOrNull() ? "challengeFailure" : "challengeSuccess").ToUpper();
 		}
 
 		StartCoroutine(LastMomentCoroutine(message));
@@ -770,8 +770,8 @@ public class MatchSceneController : MonoBehaviour {
 		});
 
 		if (GameState.shared.mods.challengeMode) {
-			newChallengeData.isComplete = !rules.Winner().IsBot();
-			newChallengeData.allKills = rules.Winner().matchStats.matchKills == 3 * GameState.shared.mods.modifier;
+			newChallengeData.isComplete = !WinnerIsBotOrNull();
+			newChallengeData.allKills = rules.Winner() != null && rules.Winner().matchStats.matchKills == 3 * GameState.shared.mods.modifier;
 			newChallengeData.timeTaken = newChallengeData.isComplete ? rules.liveMatchTime : -1f;
 			newChallengeData.shotsFired = newChallengeData.isComplete ? rules.Winner().matchStats.matchShotsFired : -1;
 
@@ -811,7 +811,7 @@ public class MatchSceneController : MonoBehaviour {
 
 		if (NetManager.shared.IsOnline()) {
 			AchievementsManager.shared.IncrementStat(AchievementConditionType.OnlineMatchesPlayed, 1);
-			AchievementsManager.shared.IncrementStat(AchievementConditionType.OnlineWins, rules.Winner().IsLocal() ? 1 : 0);
+			AchievementsManager.shared.IncrementStat(AchievementConditionType.OnlineWins, rules.Winner() != null && rules.Winner().IsLocal() ? 1 : 0);
 
 			int onlineMatchesPlayed = AchievementsManager.shared.stats[AchievementConditionType.OnlineMatchesPlayed].Value();
 			int onlineWins = AchievementsManager.shared.stats[AchievementConditionType.OnlineWins].Value();

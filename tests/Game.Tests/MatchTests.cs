@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using QUAMEBEX;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -175,5 +177,74 @@ public class MatchTests : World {
 
         Assert.True(DataManager.shared.challengeData[key].isComplete);
         Assert.Equal(1, DataManager.shared.challengeData[key].attempts);
+    }
+
+    // The rules end the match with no winner (a draw): the challenge is failed, its attempt saved.
+    [Fact]
+    public void AChallengeEndingInADrawIsShownFailedAndItsAttemptSaved() {
+        Play(0, 3, 1, true);
+        string key = GameState.shared.mapInfo.GUID + "-botSkill-1";
+
+        typeof(GameModeRules).GetMethod("EndRound", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Match.rules, new object[] { true });
+
+        Until(() => Texts().Contains("CHALLENGE FAILED"), 300);
+        Until(() => File.Exists(Path.Combine(dataDir, DataManager.challengeFile)), 300);
+        Assert.False(DataManager.shared.challengeData[key].isComplete);
+        Assert.Equal(1, DataManager.shared.challengeData[key].attempts);
+    }
+
+    // In a match, joysticks go by themselves to the local players only.
+    [Fact]
+    public void InAMatchTheLocalPlayerTakesJoysticksAndTheBotNone() {
+        Play(0, 1);
+
+        Assert.False(ControllerManager.shared.PlayerForIndex(PlayerIndex.Player1).controllers.excludeFromControllerAutoAssignment);
+        Assert.True(ControllerManager.shared.PlayerForIndex(PlayerIndex.Player2).controllers.excludeFromControllerAutoAssignment);
+    }
+
+    [Fact]
+    public async Task ARandomMapOnAPlanetWithOneMapJustPlayedIsThatMap() {
+        Boot();
+        GameState state = GameState.shared;
+        state.mods.randomPlanet = false;
+        state.mods.selectedPlanetIndex = DataManager.shared.allPlanets.FindIndex(p => p.GUID == "planet-lava");
+        state.mods.selectedMapIndex = -1;
+        state.lastMapInfo = Tools.GetMapsForPlanet(DataManager.shared.allPlanets[state.mods.selectedPlanetIndex])[0];
+
+        Task choosing = Task.Run(() => state.UpdateMapInfo(true));
+        Assert.Same(choosing, await Task.WhenAny(choosing, Task.Delay(5000)));
+        Assert.Equal(state.lastMapInfo.GUID, state.mapInfo.GUID);
+    }
+
+    [Fact]
+    public void APlayerJoiningIsNotGivenTheHeroThatTheFirstPlayerHolds() {
+        Boot();
+        GameState state = GameState.shared;
+        NetManager.shared.ResetHost();
+        Engine.Run(5);
+        state.ResetPlayers();
+        state.AddPlayer(PlayerIndex.Player1, SIGPlayerType.Local, NetManager.shared.GUIDForLocalConnection());
+        state.SetNextCharacterForPlayerIndex(PlayerIndex.Player1);
+        state.SetNextCharacterForPlayerIndex(PlayerIndex.Player1);
+
+        state.AddPlayer(PlayerIndex.Player2, SIGPlayerType.Remote, "remote");
+
+        Assert.NotSame(state.players[0].characterInfo, state.players[1].characterInfo);
+    }
+
+    // A scene with no map container still tells the game its map loaded.
+    [Fact]
+    public void LoadingNoMapWhereThereIsNoMapContainerStillSaysTheMapLoaded() {
+        Boot();
+        MapInfo last = GameState.shared.lastMapInfo;
+        bool loaded = false;
+        EventManager.shared.StartListening(new GameObject("Listener").transform, Notifications.MapLoadedEvent, data => loaded = true);
+
+        CommonSceneController common = new GameObject("Common").AddComponent<CommonSceneController>();
+        common.postMapLoadedObjects = new GameObject[0];
+        common.LoadMap();
+
+        Until(() => loaded, 10);
+        Assert.Same(last, GameState.shared.lastMapInfo);
     }
 }

@@ -125,5 +125,9 @@ namespace UnityEngine {
         public void CancelInvoke(string methodName) {
             Engine.invokes.RemoveAll(c => c.owner == (object)this && c.method == methodName);
         }
+
+        public bool IsInvoking(string methodName) {
+            return Engine.invokes.Exists(c => c.owner == (object)this && c.method == methodName);
+        }
     }
 }
