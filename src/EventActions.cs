@@ -18,6 +18,11 @@ public class EventActions : MonoBehaviour
         SceneManager.sceneLoaded += SceneLoaded;
     }
 
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= SceneLoaded;
+    }
+
     void SceneLoaded(Scene scene, LoadSceneMode mode)
     {
         PerformAction(onLevelLoad);

@@ -42,7 +42,7 @@ public class EventManager : MonoBehaviour {
             eventDictionary.Add (eventType, new List<EventManagerAction> ());
         }
 
-        if (eventDictionary[eventType].Where (e => e.target == target && e.action.ToString () == listener.ToString ()).Count () == 0) {
+        if (eventDictionary[eventType].Where (e => e.target == target && e.action == listener).Count () == 0) {
             // Add listener
             eventDictionary[eventType].Insert (lastListener ? 0 : eventDictionary[eventType].Count, new EventManagerAction (target, listener));
         }

@@ -21,6 +21,11 @@ public class Persistence : MonoBehaviour
 		DontDestroyOnLoad (transform.gameObject);
 	}
 
+	private void OnDestroy()
+	{
+		SceneManager.sceneLoaded -= SceneLoaded;
+	}
+
 	private void SceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		if (destroyIdenticals) 

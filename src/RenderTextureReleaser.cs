@@ -20,6 +20,12 @@ public class RenderTextureReleaser : MonoBehaviour
     }
 
 
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= SceneLoaded;
+    }
+
+
     private void SceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (mode == LoadSceneMode.Additive) return;

@@ -1,5 +1,7 @@
 using System.Collections;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -14,6 +16,35 @@ public class EventTests : World {
         EventManager.shared.TriggerEvent(Notifications.GamePausedEvent, new Hashtable { { "player", 2 } });
 
         Assert.Equal(2, heard["player"]);
+    }
+
+    [Fact]
+    public void TwoHandlersOfOneListenerForOneNotificationBothHearIt() {
+        Boot();
+        var listener = new GameObject("Listener").transform;
+        int heard = 0;
+        EventManager.shared.StartListening(listener, Notifications.GamePausedEvent, data => heard += 1);
+        EventManager.shared.StartListening(listener, Notifications.GamePausedEvent, data => heard += 10);
+
+        EventManager.shared.TriggerEvent(Notifications.GamePausedEvent);
+
+        Assert.Equal(11, heard);
+    }
+
+    // An object that destroys itself on a scene load is let go: no later load calls it.
+    [Fact]
+    public void AnObjectDestroyedByItsSceneLoadActionHearsNoLaterLoad() {
+        Boot();
+        var actions = new GameObject("Gone");
+        UnityEngine.Object.DontDestroyOnLoad(actions);
+        EventActions gone = actions.AddComponent<EventActions>();
+        gone.onLevelLoad = EventActions.EventAction.Destroy;
+
+        Load("TitleScene");
+
+        var loaded = (System.Delegate)typeof(SceneManager).GetField("sceneLoaded", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.False(actions);
+        Assert.DoesNotContain(loaded.GetInvocationList(), handler => handler.Target == (object)gone);
     }
 
     [Fact]
