@@ -36,8 +36,12 @@ public static class Program {
         case "quit":
             return false;
         case "wait":
-            Engine.Run(words.Length > 1 ? int.Parse(words[1]) : 1);
-            return true;
+            int frames = 1;
+            if (words.Length == 1 || int.TryParse(words[1], out frames)) {
+                Engine.Run(frames);
+                return true;
+            }
+            break;
         case "show":
             Show();
             return true;
