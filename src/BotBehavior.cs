@@ -132,6 +132,7 @@ public class BotBehavior : MonoBehaviour {
 		EventManager.shared.StartListening(this, Notifications.CarrierDroppedEvent, CarrierDroppedEvent);
 		EventManager.shared.StartListening(this, Notifications.MarkerOwnedEvent, MarkerOwnedEvent);
 		EventManager.shared.StartListening(this, Notifications.ProjectileOwnerChangedEvent, ProjectileOwnerChangedEvent);
+		StartUpdateTick();
 	}
 
 	void StartUpdateTick() {
@@ -270,11 +271,11 @@ public class BotBehavior : MonoBehaviour {
 
 	public void Bumped(GameObject other) {
 		if (other.gameObject.CompareTag(Constants.Tag_Player) && randomChanceValue < _fireWhenBumpedChance) {
-			target = other.transform.position - playerController.transform.position;
+			target = other.transform.position;
 			SetState(BotState.Seeking);
 		} else {
 			SetState(BotState.Idle);
-			SetState(BotState.RunningAway);
+			SetState(BotState.RunningAway, true);
 		}
 	}
 

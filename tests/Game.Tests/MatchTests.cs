@@ -15,8 +15,8 @@ public class MatchTests : World {
 
     static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
-    // As the lobby leaves it: player 1 at the keyboard against bots on the first map; player 1 readies up.
-    void Play(int mode, int bots, int modifier = 0, bool challenge = false) {
+    // As the lobby leaves it: player 1 at the keyboard against bots on the planet's first map; player 1 readies up.
+    void Play(int mode, int bots, int modifier = 0, bool challenge = false, int planet = 0) {
         UnityEngine.Random.InitState(1);
         Boot();
         GameState state = GameState.shared;
@@ -28,6 +28,7 @@ public class MatchTests : World {
         }
         state.mods.challengeMode = challenge;
         state.mods.numberOfBotsAllowed = bots;
+        state.mods.selectedPlanetIndex = planet;
         state.UpdateMapInfo();
         NetManager.shared.ResetHost();
         Engine.Run(5);
@@ -119,6 +120,131 @@ public class MatchTests : World {
         PlayerController bot = Player(1);
 
         Until(() => bot.matchStats.matchSteps > 0 && bot.matchStats.matchShotsFired > 0);
+    }
+
+    // the bot's (player 2's) private field, set first when a value is given
+    static object BotField(string name, object value = null) {
+        var field = typeof(BotBehavior).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        if (value != null) {
+            field.SetValue(Player(1).GetComponent<BotBehavior>(), value);
+        }
+        return field.GetValue(Player(1).GetComponent<BotBehavior>());
+    }
+
+    // Bumped, a bot seeks the hero where it stands when its roll says fire back, else runs away; disabled and enabled, it thinks again.
+    [Fact]
+    public void ABumpedBotSeeksTheHeroOrRunsAwayAndAReenabledBotThinksAgain() {
+        Play(0, 1);
+        BotBehavior bot = Player(1).GetComponent<BotBehavior>();
+        BotField("randomChanceValue", 0f);
+        bot.Bumped(Player(0).gameObject);
+        Assert.Equal(Player(0).transform.position, BotField("target"));
+        Engine.Step();
+        BotField("randomChanceValue", 1f);
+        bot.Bumped(Player(0).gameObject);
+        Assert.Equal(BotState.RunningAway, BotField("state"));
+
+        bot.enabled = false;
+        Engine.Step();
+        bot.enabled = true;
+        BotField("randomChanceValue", -1f);
+        Until(() => (float)BotField("randomChanceValue") >= 0f, 120);
+    }
+
+    // A hero killed while stunned stays on the dead layer; a ShotVelocity pickup as the script has it speeds shots.
+    [Fact]
+    public void AHeroKilledWhileStunnedStaysDeadAndAShotVelocityPickupSpeedsShots() {
+        Play(0, 2);
+        Player(1).Hit(PlayerIndex.Player1);
+        Engine.Run(10);
+        Player(1).Hit(PlayerIndex.Player1, -Constants.PLAYER_HEALTH);
+        Engine.Run(90);
+        Assert.Equal(LayerMask.NameToLayer("Dead"), Player(1).bodyCollider.gameObject.layer);
+
+        GameObject powerup = new GameObject("ShotVelocity");
+        powerup.AddComponent<CircleCollider2D>().isTrigger = true;
+        new GameObject("Particles").AddComponent<ParticleSystem>().transform.SetParent(powerup.transform);
+        powerup.AddComponent<Powerup_ShotVelocity>();
+        powerup.transform.position = Player(0).transform.position;
+        Engine.Run(2);
+        Assert.Equal(2f, Player(0).powerups.shotVelocity);
+    }
+
+    // A reflector that has no health of its own turns a shot back without an error.
+    [Fact]
+    public void AReflectorWithoutHealthTurnsAShotBack() {
+        Play(0, 1);
+        GameObject reflector = new GameObject("Reflector");
+        reflector.layer = LayerMask.NameToLayer("Props");
+        reflector.AddComponent<BoxCollider2D>();
+        reflector.AddComponent<ShotReflection>();
+        reflector.transform.position = Player(0).transform.position + new Vector3(2, 0, 0);
+        int errors = 0;
+        Application.LogCallback count = (condition, trace, type) => errors += type == LogType.Error ? 1 : 0;
+        Application.logMessageReceived += count;
+        Type("1 Fire", "wait 1");
+        Projectile shot = DataManager.shared.ObjectsOfType<Projectile>().Single();
+        Until(() => shot.wasReflected, 30);
+        Type("wait 2");
+        Application.logMessageReceived -= count;
+
+        Assert.Equal(0, errors);
+    }
+
+    // A fading shot killed before its fade starts is shot again from the pool unfaded.
+    [Fact]
+    public void AFadingShotKilledEarlyIsShotAgainUnfaded() {
+        Play(0, 2);
+        Type("1 Fire", "wait 1");
+        Projectile shot = DataManager.shared.ObjectsOfType<Projectile>().Single();
+        shot.GetComponent<Mortality>().Kill();
+        shot.fadesOut = true;
+        shot.fadeOutDelayRange = new Vector2(1.5f, 1.5f);
+        shot.fadeOutTime = 0.5f;
+        Type("wait 60", "1 Fire", "wait 1");
+        Assert.True(shot.isActiveAndEnabled);
+        shot.GetComponent<Mortality>().Kill();
+        shot.fadesOut = false;
+        Type("wait 60", "1 Fire", "wait 50");
+
+        Assert.Equal(1f, shot.sprite.GetComponent<SpriteRenderer>().color.a);
+    }
+
+    // Pots give one of each powerup a round, also when a pot is enabled again after one gave its powerup.
+    [Fact]
+    public void PotsGiveOneOfEachPowerupARound() {
+        Play(0, 1, planet: 1);
+        DataManager.shared.powerups.RemoveRange(1, DataManager.shared.powerups.Count - 1);
+        // a seed whose first roll falls within a pot's 5% chance
+        int seed = Enumerable.Range(0, 1000).First(s => { UnityEngine.Random.InitState(s); return UnityEngine.Random.value <= 0.05f; });
+        Mortality[] pots = UnityEngine.Object.FindObjectsOfType<SpawnsPowerups>().Select(p => p.GetComponent<Mortality>()).ToArray();
+        UnityEngine.Random.InitState(seed);
+        pots[0].Kill();
+        Engine.Run(2);
+        Assert.Single(DataManager.shared.ObjectsOfType<Powerup>());
+        pots[1].gameObject.SetActive(false);
+        pots[1].gameObject.SetActive(true);
+        UnityEngine.Random.InitState(seed);
+        pots[1].Kill();
+        Engine.Run(2);
+
+        Assert.Single(DataManager.shared.ObjectsOfType<Powerup>());
+    }
+
+    // An always-on hidden indicator is dimmed under cover and bright again out of it.
+    [Fact]
+    public void AnAlwaysOnHiddenIndicatorIsBrightAgainOutOfCover() {
+        Play(0, 1, planet: 1);
+        PlayerController me = Player(0);
+        me.hiddenIndicator.alwaysOn = true;
+        Vector3 start = me.transform.position;
+        me.SetPosition(UnityEngine.Object.FindObjectsOfType<Cover>().First().transform.position);
+        Engine.Run(10);
+        Assert.Equal(0.5f, me.hiddenIndicator.spriteRenderer.color.a);
+        me.SetPosition(start);
+        Engine.Run(2);
+
+        Assert.Equal(1f, me.hiddenIndicator.spriteRenderer.color.a);
     }
 
     [Fact]
