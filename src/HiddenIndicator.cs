@@ -18,6 +18,8 @@ public class HiddenIndicator : MonoBehaviour {
 	void UpdateColor() {
 		if(!alwaysOn) {
 			spriteRenderer.color = spriteRenderer.color.SetAlpha(owner.isGhost ? Mathf.Clamp(owner.invisibilityPercentage, 0, 0.5f) : owner.invisibilityPercentage);
+		} else {
+			spriteRenderer.color = spriteRenderer.color.SetAlpha(1f);
 		}
 		if(CommonSceneController.shared != null && CommonSceneController.shared.mapInformation.IsUnderCover(owner.transform.position, 0.5f)) {
 			spriteRenderer.color = spriteRenderer.color.SetAlpha(spriteRenderer.color.a * 0.5f);

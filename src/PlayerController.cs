@@ -716,6 +716,7 @@ public class PlayerController : NetworkBehaviour {
 			ability.Deactivate();
 		}
 		isStunned = isSoftStunned = teleporting = invincible = false;
+		StopCoroutine("StunCoroutine");
 
 		EventManager.shared.TriggerEvent(Notifications.PlayerKilledEvent, new Hashtable() {
 			{ "playerIndex", playerIndex },
