@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class Powerup_ShotVelocity : Powerup
 {
-    public float velocityMultiplier = 0.5f;
-    public float maxVelocityMultiplier = 0.25f;
+    public float velocityMultiplier = 2f;
+    public float maxVelocityMultiplier = 4f;
 
     protected override void OnActivate(PlayerController activator)
     {

@@ -20,7 +20,6 @@ public class SpawnsPowerups : MonoBehaviour
     {
         mortality.OnDeath += OnDeath;
         EventManager.shared.StartListening(this, Notifications.MapResetEvent, MapResetEvent);
-        spawnedObjects.Clear();
     }
 
     private void OnDisable()
