@@ -150,6 +150,7 @@ public class Projectile : NetworkBehaviour
 		mortality.OnDeath -= OnDeath;
         mortality.OnHealthDown -= OnHealthDown;
 
+		DOTween.Kill(this);
 		MoveParticlesOut();
 		Tools.DisabledEvent(this);
 	}
@@ -285,6 +286,7 @@ public class Projectile : NetworkBehaviour
 			var spriteRenderer = sprite.GetComponent<SpriteRenderer>();
 			spriteRenderer
 				.DOFade(0f, fadeOutTime)
+				.SetTarget(this)
 				.SetDelay(fadeOutDelay)
 				.OnUpdate(() =>
 				{
@@ -297,12 +299,14 @@ public class Projectile : NetworkBehaviour
 			{
 				lightRenderer
 					.DOFade(0f, fadeOutTime)
+					.SetTarget(this)
 					.SetDelay(fadeOutDelay);
 			}
 			if (powerSprite != null)
 			{
 				powerSprite.GetComponent<SpriteRenderer>()
 					.DOFade(0f, fadeOutTime)
+					.SetTarget(this)
 					.SetDelay(fadeOutDelay);
 			}
 			if (particles != null)
@@ -311,6 +315,7 @@ public class Projectile : NetworkBehaviour
 
 				Color fadeColor = owner == null ? Color.white.SetAlpha(0f) : DataManager.ColorForPlayerIndex(owner.playerIndex).SetAlpha(0f);
 				DOTween.To(() => psMain.startColor.color, x => psMain.startColor = x, fadeColor, fadeOutTime)
+					.SetTarget(this)
 					.SetRelative(false)
 					.SetDelay(fadeOutDelay);
 			}

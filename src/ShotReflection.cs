@@ -140,7 +140,7 @@ public class ShotReflection : MonoBehaviour
 
             projectile.Reflect(velocityMultiplier, reflectionTime, singleCollision ? null : gameObject, owner != null ? owner.playerIndex : PlayerIndex.None);
 
-            if(projectile.damage > 0)
+            if(projectile.damage > 0 && mortality != null)
             {
                 mortality.DecrementHealth(-projectile.damage, projectile.OwnerPlayerIndex());
             }

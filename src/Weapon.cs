@@ -53,7 +53,7 @@ public class Weapon : MonoBehaviour {
       float ySpread = (uniformSpread ? 1 : Random.value) * spread - spread / 2;
 
       if (uniformSpread) {
-        xSpread = ySpread = spread / (projectileCount - 1) * i - spread / 2;
+        xSpread = ySpread = projectileCount > 1 ? spread / (projectileCount - 1) * i - spread / 2 : 0;
       }
 
       Vector2 newDirection = new Vector2(direction.x + xSpread, direction.y + ySpread);
