@@ -111,8 +111,10 @@ public class GroundPoundAbility : BaseAbility
 
     void FinishWindup()
     {
-        focusParticles.Stop();
-        glowRenderer.enabled = false;
+        if (focusParticles != null)
+            focusParticles.Stop();
+        if (glowRenderer != null)
+            glowRenderer.enabled = false;
     }
 
 

@@ -181,11 +181,12 @@ public class JumpAbility : BaseAbility
             shadowInstance.transform.DOMove(jumpEnd, airTime).SetRelative(false).SetEase(Ease.Linear);
         }
 
-        DOTween.To(() => yOffset, x => yOffset = x, jumpHeight, airTime / 2).SetEase(Ease.OutSine);
+        DOTween.Kill(this, false);
+        DOTween.To(() => yOffset, x => yOffset = x, jumpHeight, airTime / 2).SetTarget(this).SetEase(Ease.OutSine);
 
         yield return airTimeWaitHalf;
 
-        DOTween.To(() => yOffset, x => yOffset = x, 0f, airTime / 2).SetRelative(false).SetEase(Ease.InSine);
+        DOTween.To(() => yOffset, x => yOffset = x, 0f, airTime / 2).SetTarget(this).SetRelative(false).SetEase(Ease.InSine);
 
         yield return airTimeWaitHalf;
         yield return landingTimeWait;

@@ -37,7 +37,7 @@ public class AbilityTests : World {
         Type(player + " Move " + axis + " " + direction + " " + (12 * tiles - 6), "wait " + (12 * tiles + 10));
     }
 
-    const int Elimination = 0, Carrier = 2, Ninja = 1, Knight = 2, Wizard = 3, Ghost = 8;
+    const int Elimination = 0, Carrier = 2, Ninja = 1, Knight = 2, Wizard = 3, Alien = 6, Ghost = 8;
 
     [Fact]
     public void TheWizardTeleportsBackToItsTarget() {
@@ -77,6 +77,16 @@ public class AbilityTests : World {
         Type("1 Ability", "wait 10");
 
         Assert.True(Player(1).mortality.dead);
+    }
+
+    [Fact]
+    public void AnAlienKilledInTheAirIsDownOnTheGround() {
+        Play(Elimination, Alien, Ninja);
+        Type("1 Ability", "wait 5");
+        Player(0).Hit(PlayerIndex.Player2, -Constants.PLAYER_HEALTH);
+        Type("wait 30");
+
+        Assert.Equal(0f, Player(0).spriteOffset.y);
     }
 
     [Fact]
