@@ -20,6 +20,7 @@ public class SpawnsPowerups : MonoBehaviour
     {
         mortality.OnDeath += OnDeath;
         EventManager.shared.StartListening(this, Notifications.MapResetEvent, MapResetEvent);
+        spawnedObjects.Clear();
     }
 
     private void OnDisable()

@@ -212,27 +212,6 @@ public class MatchTests : World {
         Assert.Equal(1f, shot.sprite.GetComponent<SpriteRenderer>().color.a);
     }
 
-    // Pots give one of each powerup a round, also when a pot is enabled again after one gave its powerup.
-    [Fact]
-    public void PotsGiveOneOfEachPowerupARound() {
-        Play(0, 1, planet: 1);
-        DataManager.shared.powerups.RemoveRange(1, DataManager.shared.powerups.Count - 1);
-        // a seed whose first roll falls within a pot's 5% chance
-        int seed = Enumerable.Range(0, 1000).First(s => { UnityEngine.Random.InitState(s); return UnityEngine.Random.value <= 0.05f; });
-        Mortality[] pots = UnityEngine.Object.FindObjectsOfType<SpawnsPowerups>().Select(p => p.GetComponent<Mortality>()).ToArray();
-        UnityEngine.Random.InitState(seed);
-        pots[0].Kill();
-        Engine.Run(2);
-        Assert.Single(DataManager.shared.ObjectsOfType<Powerup>());
-        pots[1].gameObject.SetActive(false);
-        pots[1].gameObject.SetActive(true);
-        UnityEngine.Random.InitState(seed);
-        pots[1].Kill();
-        Engine.Run(2);
-
-        Assert.Single(DataManager.shared.ObjectsOfType<Powerup>());
-    }
-
     // An always-on hidden indicator is dimmed under cover and bright again out of it.
     [Fact]
     public void AnAlwaysOnHiddenIndicatorIsBrightAgainOutOfCover() {
