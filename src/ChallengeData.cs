@@ -21,8 +21,8 @@ public class ChallengeData
 		perfect = false;
 	}
 
-	[OnDeserialized()]
-	void OnDeserialized(StreamingContext context)
+	[OnDeserializing()]
+	void OnDeserializing(StreamingContext context)
 	{
 		perfect = false;
 	}

@@ -78,6 +78,8 @@ public class ControllerInputLabel : UnityEngine.MonoBehaviour {
         }
         if (visibility == ControllerLabelVisibilityOptions.Never || (visibility == ControllerLabelVisibilityOptions.Keyboard && !isKeyboard || visibility == ControllerLabelVisibilityOptions.Device && isKeyboard)) {
             canvasGroup.alpha = 0f;
+        } else if (canvasGroup.alpha == 0f) {
+            canvasGroup.alpha = 1f;
         }
     }
     private string Label() {

@@ -733,7 +733,7 @@ public class ControllerManager : MonoBehaviour
     }
     else
     {
-      SaveAllKeyboardLayouts();
+      SaveKeyboardLayout((PlayerIndex)rewiredPlayer.id);
     }
   }
 }

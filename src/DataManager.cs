@@ -242,8 +242,13 @@ public class DataManager : MonoBehaviour {
             BinaryFormatter bf = new BinaryFormatter ();
             bf.Binder = new ChallengeDataBinder ();
             FileStream file = File.Open (Tools.PersistentDataPath () + Path.DirectorySeparatorChar + challengeFile, FileMode.Open);
-            challengeData = (Dictionary<string, ChallengeData>) bf.Deserialize (file);
-            file.Close ();
+            try {
+                challengeData = (Dictionary<string, ChallengeData>) bf.Deserialize (file);
+            } catch (SerializationException) {
+                // Unreadable data: the challenges start again from none done
+            } finally {
+                file.Close ();
+            }
         }
 
         InitializeChallengeData ();
@@ -253,8 +258,11 @@ public class DataManager : MonoBehaviour {
         // Serialize
         BinaryFormatter bf = new BinaryFormatter ();
         FileStream file = File.Create (Tools.PersistentDataPath () + Path.DirectorySeparatorChar + challengeFile);
-        bf.Serialize (file, challengeData);
-        file.Close ();
+        try {
+            bf.Serialize (file, challengeData);
+        } finally {
+            file.Close ();
+        }
     }
 
     void InitializeChallengeData () {

@@ -39,9 +39,9 @@ public class LocaleManager : MonoBehaviour {
 	}
 	
 	public void Initialize() {
-		SetLocale("EN", false, true);
-		
 		customPhrasesPath = Tools.GamePath() + Path.DirectorySeparatorChar + customPhrasesPath;
+		
+		SetLocale("EN", false, true);
 		
 		string commandLineLocale = Tools.GetCommandLineArgument("-locale");
 		string savedLocale = PreferencesManager.GetString(PreferencesManager.locale);

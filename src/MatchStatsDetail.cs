@@ -41,6 +41,8 @@ public class MatchStatsDetail : MonoBehaviour
 		if (GameState.shared.PlayerForIndex(playerIndex) == null)
 		{
 			Destroy(gameObject);
+			enabled = false;
+			return;
 		}
 
 		// Listen for the player removed event so we can destroy ourselves if that happens

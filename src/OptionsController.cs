@@ -169,7 +169,7 @@ public class OptionsController : MenuController {
 		musicVolumeOption.SetCanIncrement(musicVolume < 1.0f);
 
 		tooltipLabel.text = string.Empty;
-		Tooltip tooltip = EventSystem.current.currentSelectedGameObject.GetComponent<Tooltip>();
+		Tooltip tooltip = EventSystem.current.currentSelectedGameObject != null ? EventSystem.current.currentSelectedGameObject.GetComponent<Tooltip>() : null;
 		if (tooltip != null) {
 			tooltipLabel.text = LocaleManager.Value("tooltips", tooltip.localeID);
 		}

@@ -29,6 +29,8 @@ public class PostRoundInfoDetail : MonoBehaviour {
     void Awake() {
         if(GameState.shared.PlayerForIndex(playerIndex) == null) {
             Destroy(gameObject);
+            enabled = false;
+            return;
         }
 
         EventManager.shared.StartListening(this, Notifications.PlayerRemovedEvent, new System.Action<Hashtable>(PlayerRemovedEvent));

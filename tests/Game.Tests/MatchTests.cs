@@ -176,4 +176,42 @@ public class MatchTests : World {
         Assert.True(DataManager.shared.challengeData[key].isComplete);
         Assert.Equal(1, DataManager.shared.challengeData[key].attempts);
     }
+
+    // A file that can't be read leaves the challenges as none done; a perfect run saved is read back as perfect.
+    [Fact]
+    public void SavedChallengeDataIsReadBackWithItsPerfectRunsAndAnUnreadableFileStartsAfresh() {
+        Directory.CreateDirectory(dataDir);
+        File.WriteAllText(Path.Combine(dataDir, DataManager.challengeFile), "not challenge data");
+        Boot();
+        string key = DataManager.shared.allMaps[0].GUID + "-botSkill-1";
+        Assert.False(DataManager.shared.challengeData[key].isComplete);
+
+        DataManager.shared.challengeData[key].perfect = true;
+        DataManager.shared.SaveChallengeData();
+        Engine.Reset();
+        Scenes.Register();
+        Boot();
+
+        Assert.True(DataManager.shared.challengeData[key].perfect);
+    }
+
+    // The results show only the players in the match: the panels of the empty places go without an error.
+    [Fact]
+    public void TheResultsOfAMatchAreShownWithoutAnErrorFromThePanelsOfEmptyPlaces() {
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += log;
+        try {
+            Play(0, 1, 1);
+            Player(1).Hit(PlayerIndex.Player1, -Constants.PLAYER_HEALTH);
+            for (int i = 0; i < 20 && !Texts().Contains("WINS!"); i++) {
+                Type("1 Fire", "wait 120");
+            }
+        } finally {
+            Application.logMessageReceived -= log;
+        }
+
+        Assert.Contains("WINS!", Texts());
+        Assert.DoesNotContain(errors, e => e.Contains("InfoDetail") || e.Contains("StatsDetail"));
+    }
 }

@@ -152,4 +152,28 @@ public class MenuTests : World {
         Assert.Equal(passes ? NetManagerStatus.Connected : NetManagerStatus.Disconnected, NetManager.shared.status);
         Assert.Equal(!passes, Texts().Contains("That match has no free slots."));
     }
+
+    // As after a mouse click on empty space: nothing is selected, and the screen still answers Cancel.
+    [Fact]
+    public void WithNothingSelectedTheOptionsStillGoBackOnCancel() {
+        Open(7, "OptionsScene");
+        EventSystem.current.SetSelectedGameObject(null);
+        Type("1 Cancel", "wait 5");
+        RunUntil("TitleScene", 200);
+    }
+
+    // Player 1's layout file lost: it is written again alone, and player 2's saved keys stay.
+    [Fact]
+    public void AMissingLayoutFileIsWrittenAgainAndTheOtherPlayersSavedKeysStay() {
+        Boot();
+        string first = Path.Combine(dataDir, "keyboardLayout_9002_0.xml"), second = Path.Combine(dataDir, "keyboardLayout_9002_1.xml");
+        File.WriteAllText(second, File.ReadAllText(second).Replace("key=\"I\"", "key=\"Alpha1\""));
+        File.Delete(first);
+        Engine.Reset();
+        Scenes.Register();
+        Boot();
+
+        Assert.True(File.Exists(first));
+        Assert.Contains("Alpha1", File.ReadAllText(second));
+    }
 }
