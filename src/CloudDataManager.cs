@@ -72,7 +72,7 @@ public class CloudDataManager : MonoBehaviour {
         yield break;
       }
 
-      string message = messageWWW.text.Replace("ti\\n", "\n");
+      string message = messageWWW.text.Replace("\\n", "\n");
       data[cloudDataType] = message;
       fetched[cloudDataType] = true;
     }

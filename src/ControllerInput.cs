@@ -99,7 +99,7 @@ public class ControllerInput : MonoBehaviour {
 
 	private void DoSetDefaultJoystickMappingType()
 	{
-		if(rewiredPlayer.controllers.joystickCount > 0)
+		if(rewiredPlayer != null && rewiredPlayer.controllers.joystickCount > 0)
 		{
 			foreach(Joystick controller in rewiredPlayer.controllers.Joysticks)
 			{

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using QUAMEBEX;
+using System.Globalization;
 
 public class HeroProfilesController : MenuController {
 
@@ -339,14 +340,14 @@ public class HeroProfilesController : MenuController {
 			switch(command[0]) {
 				case "stop":
 				case "wait":
-					float stopTime = (command.Length == 1 ? 0 : float.Parse(command[1]));
+					float stopTime = (command.Length == 1 ? 0 : float.Parse(command[1], CultureInfo.InvariantCulture));
 					yield return StartCoroutine(PlayerStop(stopTime));
 					break;
 				case "externalShot":
-					yield return StartCoroutine(ExternalShot(float.Parse(command[1]), float.Parse(command[2]), float.Parse(command[3]), float.Parse(command[4]), (PlayerIndex)int.Parse(command[5])));
+					yield return StartCoroutine(ExternalShot(float.Parse(command[1], CultureInfo.InvariantCulture), float.Parse(command[2], CultureInfo.InvariantCulture), float.Parse(command[3], CultureInfo.InvariantCulture), float.Parse(command[4], CultureInfo.InvariantCulture), (PlayerIndex)int.Parse(command[5])));
 					break;
 				case "step":
-					yield return StartCoroutine(PlayerStep(float.Parse(command[1]), float.Parse(command[2]), int.Parse(command[3])));
+					yield return StartCoroutine(PlayerStep(float.Parse(command[1], CultureInfo.InvariantCulture), float.Parse(command[2], CultureInfo.InvariantCulture), int.Parse(command[3])));
 					break;
 				case "stepUp":
 					yield return StartCoroutine(PlayerStep(0, 1, int.Parse(command[1])));
@@ -361,10 +362,10 @@ public class HeroProfilesController : MenuController {
 					yield return StartCoroutine(PlayerStep(-1, 0, int.Parse(command[1])));
 					break;
 				case "stepTimed":
-					yield return StartCoroutine(PlayerStepTimed(float.Parse(command[1]), float.Parse(command[2]), float.Parse(command[3])));
+					yield return StartCoroutine(PlayerStepTimed(float.Parse(command[1], CultureInfo.InvariantCulture), float.Parse(command[2], CultureInfo.InvariantCulture), float.Parse(command[3], CultureInfo.InvariantCulture)));
 					break;
 				case "fire":
-					yield return StartCoroutine(PlayerFire(float.Parse(command[1]), float.Parse(command[2])));
+					yield return StartCoroutine(PlayerFire(float.Parse(command[1], CultureInfo.InvariantCulture), float.Parse(command[2], CultureInfo.InvariantCulture)));
 					break;
 				case "fireUp":
 					yield return StartCoroutine(PlayerFire(0, 1));
@@ -379,7 +380,7 @@ public class HeroProfilesController : MenuController {
 					yield return StartCoroutine(PlayerFire(-1, 0));
 					break;
 				case "ability":
-					yield return StartCoroutine(PlayerAbility(float.Parse(command[1]), float.Parse(command[2])));
+					yield return StartCoroutine(PlayerAbility(float.Parse(command[1], CultureInfo.InvariantCulture), float.Parse(command[2], CultureInfo.InvariantCulture)));
 					break;
 				case "abilityUp":
 					yield return StartCoroutine(PlayerAbility(0, 1));

@@ -36,6 +36,7 @@ public class SplashScreenController : MonoBehaviour {
 		if (skippable && inputEnabled) {
 			if (ControllerManager.shared.WasPressedByAnyone(Options.Input.Start) || ControllerManager.shared.WasPressedByAnyone(Options.Input.Submit) || ControllerManager.shared.WasPressedByAnyone(Options.Input.Cancel) || ControllerManager.shared.WasPressedByAnyone(Options.Input.Escape)) {
 				inputEnabled = false;
+				CancelInvoke("Exit");
 				UIManager.ScreenFadeOut(NextScene);
 			}
 		}
