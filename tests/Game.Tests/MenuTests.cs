@@ -247,4 +247,28 @@ public class MenuTests : World {
         Assert.Equal(-6.02f, AudioManager.shared.LinearToDecibels(0.5f), 2);
         Assert.Equal(-80f, AudioManager.shared.LinearToDecibels(volume));
     }
+
+    // As after a mouse click on empty space: nothing is selected, and the screen still answers Cancel.
+    [Fact]
+    public void WithNothingSelectedTheOptionsStillGoBackOnCancel() {
+        Open(7, "OptionsScene");
+        EventSystem.current.SetSelectedGameObject(null);
+        Type("1 Cancel", "wait 5");
+        RunUntil("TitleScene", 200);
+    }
+
+    // Player 1's layout file lost: it is written again alone, and player 2's saved keys stay.
+    [Fact]
+    public void AMissingLayoutFileIsWrittenAgainAndTheOtherPlayersSavedKeysStay() {
+        Boot();
+        string first = Path.Combine(dataDir, "keyboardLayout_9002_0.xml"), second = Path.Combine(dataDir, "keyboardLayout_9002_1.xml");
+        File.WriteAllText(second, File.ReadAllText(second).Replace("key=\"I\"", "key=\"Alpha1\""));
+        File.Delete(first);
+        Engine.Reset();
+        Scenes.Register();
+        Boot();
+
+        Assert.True(File.Exists(first));
+        Assert.Contains("Alpha1", File.ReadAllText(second));
+    }
 }
