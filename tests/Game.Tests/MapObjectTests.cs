@@ -87,40 +87,13 @@ public class MapObjectTests : World {
         Until(() => image.color.a == 0f, 60);
     }
 
-    // As the lobby leaves it: player 1 at the keyboard against a bot on that planet's map; player 1 readies up.
-    void Play(int mode, int planet, int map) {
-        UnityEngine.Random.InitState(1);
-        Boot();
-        GameState state = GameState.shared;
-        state.mods.Reset();
-        state.mods.selectedGameMode = mode;
-        state.mods.ResetGameModeSpecifics(DataManager.shared.CurrentGameMode);
-        state.mods.selectedPlanetIndex = planet;
-        state.mods.selectedMapIndex = map;
-        state.mods.numberOfBotsAllowed = 1;
-        state.UpdateMapInfo();
-        NetManager.shared.ResetHost();
-        Engine.Run(5);
-        state.ResetPlayers();
-        state.AddPlayer(PlayerIndex.Player1, SIGPlayerType.Local, NetManager.shared.GUIDForLocalConnection());
-        state.AddPlayer(PlayerIndex.Player2, SIGPlayerType.Bot, NetManager.shared.GUIDForLocalConnection());
-        StartMatch();
-    }
-
-    static void StartMatch() {
-        SceneManager.LoadScene("MatchScene");
-        Until(() => MatchSceneController.shared != null && MatchSceneController.shared.matchState == MatchState.ReadyingUp);
-        Type("1 Fire");
-        Until(() => MatchSceneController.shared.matchState == MatchState.RoundActive);
-    }
-
     [Fact]
     public void MarkersLeftInThePoolByTheLastMatchTakeTheNextMatchsClaims() {
         var errors = new List<string>();
         Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
         Application.logMessageReceived += log;
         try {
-            Play(4, 0, 0);
+            Play(4, 1);
             Type("1 Move Vertical 1 18", "wait 40");
             // played again: the markers go back to the pool, and the next match's first claim reuses one of them
             NetManager.shared.UnreadyAllClients();
@@ -136,7 +109,7 @@ public class MapObjectTests : World {
 
     [Fact]
     public void GatesToggledTwiceWithinTheirColliderDelayEndAsTheyBegan() {
-        Play(0, 1, 1);
+        Play(0, 1, planet: 1, map: 1);
         TriggerWall[] gates = UnityEngine.Object.FindObjectsOfType<TriggerWall>().OrderBy(g => g.name).ToArray();
         // two switches of the gates' trigger pressed at once
         for (int i = 0; i < 2; i++) {
@@ -150,7 +123,7 @@ public class MapObjectTests : World {
     // Unity steps physics 50 times a second by default, so some 60 Hz frames have no physics step.
     [Fact]
     public void AHeroStandingOnAChestOpensItInItsTimeToOpen() {
-        Play(3, 0, 1);
+        Play(3, 1, map: 1);
         Time.fixedDeltaTime = 0.02f;
         TreasureChest chest = UnityEngine.Object.FindObjectsOfType<TreasureChest>().OrderBy(c => c.name).First();
         // from (-5,-3) three tiles right and one up onto the chest at (-2,-2)

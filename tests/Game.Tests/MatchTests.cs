@@ -17,33 +17,6 @@ public class MatchTests : World {
 
     static string Scene { get { return SceneManager.GetActiveScene().name; } }
 
-    // As the lobby leaves it: player 1 at the keyboard against bots on the planet's first map; player 1 readies up.
-    void Play(int mode, int bots, int modifier = 0, bool challenge = false, int planet = 0) {
-        UnityEngine.Random.InitState(1);
-        Boot();
-        GameState state = GameState.shared;
-        state.mods.Reset();
-        state.mods.selectedGameMode = mode;
-        state.mods.ResetGameModeSpecifics(DataManager.shared.CurrentGameMode);
-        if (modifier > 0) {
-            state.mods.modifier = modifier;
-        }
-        state.mods.challengeMode = challenge;
-        state.mods.numberOfBotsAllowed = bots;
-        state.mods.selectedPlanetIndex = planet;
-        state.UpdateMapInfo();
-        NetManager.shared.ResetHost();
-        Engine.Run(5);
-        state.ResetPlayers();
-        for (int i = 0; i <= bots; i++) {
-            state.AddPlayer((PlayerIndex)i, i == 0 ? SIGPlayerType.Local : SIGPlayerType.Bot, NetManager.shared.GUIDForLocalConnection());
-        }
-        SceneManager.LoadScene("MatchScene");
-        Until(() => Match != null && Match.matchState == MatchState.ReadyingUp);
-        Type("1 Fire");
-        Until(() => Match.matchState == MatchState.RoundActive);
-    }
-
     [Fact]
     public void AVersusMatchAgainstABotIsPlayedThroughTheMenusToItsWinnerAndBackToTheTitle() {
         UnityEngine.Random.InitState(2);

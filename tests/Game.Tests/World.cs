@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using QUAMEBEX;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -37,6 +38,38 @@ public abstract class World : IDisposable {
             Engine.Step();
         }
         Assert.True(done());
+    }
+
+    // As the lobby leaves it: player 1 at the keyboard against bots on the planet's map; player 1 readies up.
+    protected void Play(int mode, int bots, int modifier = 0, bool challenge = false, int planet = 0, int map = 0) {
+        UnityEngine.Random.InitState(1);
+        Boot();
+        GameState state = GameState.shared;
+        state.mods.Reset();
+        state.mods.selectedGameMode = mode;
+        state.mods.ResetGameModeSpecifics(DataManager.shared.CurrentGameMode);
+        if (modifier > 0) {
+            state.mods.modifier = modifier;
+        }
+        state.mods.challengeMode = challenge;
+        state.mods.numberOfBotsAllowed = bots;
+        state.mods.selectedPlanetIndex = planet;
+        state.mods.selectedMapIndex = map;
+        state.UpdateMapInfo();
+        NetManager.shared.ResetHost();
+        Engine.Run(5);
+        state.ResetPlayers();
+        for (int i = 0; i <= bots; i++) {
+            state.AddPlayer((PlayerIndex)i, i == 0 ? SIGPlayerType.Local : SIGPlayerType.Bot, NetManager.shared.GUIDForLocalConnection());
+        }
+        StartMatch();
+    }
+
+    protected static void StartMatch() {
+        SceneManager.LoadScene("MatchScene");
+        Until(() => MatchSceneController.shared != null && MatchSceneController.shared.matchState == MatchState.ReadyingUp);
+        Type("1 Fire");
+        Until(() => MatchSceneController.shared.matchState == MatchState.RoundActive);
     }
 
     protected static PlayerController Player(int index) {
