@@ -122,7 +122,7 @@ public class PlayerScore : MonoBehaviour
 			rttMessage.intValue = player.rtt;
 			rttMessage.stringValue = player.connectionGUID;
 			
-			NetManager.shared.client.Send(5011, rttMessage);
+			NetManager.shared.client.Send((short)NetMessages.rtt, rttMessage);
 		} 
 	}
 	
