@@ -393,7 +393,7 @@ public class PlayerScore : MonoBehaviour
 			var pColor = DataManager.ColorForPlayerIndex(this.playerIndex);
 			
 			scoreLabel.color = pColor;
-			scoreLabel.GetComponent<Shadow>().effectColor = pColor.SetAlpha(0.5f);
+			scoreLabel.GetComponent<Shadow>().effectColor = pColor.SetAlpha(Constants.TEXT_SHADOW_ALPHA);
 			flasher.color = pColor.SetAlpha(0.5f);
 			
 			mug.sprite = owner.characterInfo.poseImages[(int)this.playerIndex];
