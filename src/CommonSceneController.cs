@@ -42,11 +42,11 @@ public class CommonSceneController : MonoBehaviour {
     EnableJoystickAutoAssignment(false);
   }
 
-  private void EnableJoystickAutoAssignment(bool localOnly) {
+  private void EnableJoystickAutoAssignment(bool enable) {
     for (int i = 0; i < GameState.shared.players.Count; i++) {
       SIGPlayer player = GameState.shared.players[i];
       Rewired.Player rewiredPlayer = ControllerManager.shared.PlayerForIndex(player.playerIndex);
-      rewiredPlayer.controllers.excludeFromControllerAutoAssignment = !localOnly || player.type != QUAMEBEX.SIGPlayerType.Local;
+      rewiredPlayer.controllers.excludeFromControllerAutoAssignment = !enable || player.type != QUAMEBEX.SIGPlayerType.Local;
     }
   }
 
