@@ -83,7 +83,7 @@ public class CommonSceneController : MonoBehaviour {
 
     // Instantiate all your post map loaded objects
     for (int i = 0; i < postMapLoadedObjects.Length; i += 1) {
-      GameObject postMapLoadedObject = Instantiate(postMapLoadedObjects[i]) as GameObject;
+      GameObject postMapLoadedObject = Instantiate(postMapLoadedObjects[i]);
       if (mapContainer != null) {
         postMapLoadedObject.transform.parent = mapContainer.transform;
       }
