@@ -527,11 +527,11 @@ public class GameState : MonoBehaviour {
 	}
 
 	public float HighestScore() {
-		var hp = HighestScoringPlayer();
-		if (hp == null) {
+		var highestScoringPlayer = HighestScoringPlayer();
+		if (highestScoringPlayer == null) {
 			return 0f;
 		}
-		return hp.score;
+		return highestScoringPlayer.score;
 	}
 
 	public void KillLosers() {
