@@ -514,12 +514,12 @@ public class GameState : MonoBehaviour {
 		}
 
 		var highestScoringPlayer = players[0].playerController;
-		var maxScore = (players[0].playerController.score).FloorInt();;
+		var maxScore = players[0].playerController.score.FloorInt();
 
 		for (int i = 1; i < players.Count; i++) {
-			if ((players[i].playerController.score).FloorInt() >= maxScore) {
+			if (players[i].playerController.score.FloorInt() >= maxScore) {
 				highestScoringPlayer = players[i].playerController;
-				maxScore = (players[i].playerController.score).FloorInt();
+				maxScore = players[i].playerController.score.FloorInt();
 			}
 		}
 		
