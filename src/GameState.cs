@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
 using System.Collections;
 using System;
 using System.Collections.Generic;
@@ -54,7 +55,7 @@ public class GameState : MonoBehaviour {
 	    	shared = this;
 	    	Application.targetFrameRate = Constants.FRAME_RATE;
 			QualitySettings.vSyncCount = 1;
-			global::UnityEngine.SceneManagement.SceneManager.sceneLoaded += SceneLoaded;
+			SceneManager.sceneLoaded += SceneLoaded;
 			EventManager.shared.StartListening(this, Notifications.MapLoadedEvent, MapLoadedEvent);
 			players = new List<SIGPlayer>();
 			paused = false;
@@ -120,7 +121,7 @@ public class GameState : MonoBehaviour {
 	}
 
 	// Called when the level was loaded. Delegate.
-	void SceneLoaded(global::UnityEngine.SceneManagement.Scene scene, global::UnityEngine.SceneManagement.LoadSceneMode mode) {
+	void SceneLoaded(Scene scene, LoadSceneMode mode) {
 		EventManager.shared.StartListening(this, Notifications.PlayerCreatedEvent, PlayerCreatedEvent);
 	}
 
