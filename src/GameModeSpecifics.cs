@@ -15,8 +15,8 @@ public class GameModeSpecifics : MonoBehaviour
         bool shouldEnable = limitedToGameModes.Length == 0;
         for (int i = 0; i < limitedToGameModes.Length; i++)
         {
-            var gMode = limitedToGameModes[i];
-            if (GameState.shared.mods.selectedGameMode >= 0 && DataManager.shared.CurrentGameMode.Title(false) == gMode.Title(false))
+            var gameMode = limitedToGameModes[i];
+            if (GameState.shared.mods.selectedGameMode >= 0 && DataManager.shared.CurrentGameMode.Title(false) == gameMode.Title(false))
             {
                 shouldEnable = true;
             }
