@@ -29,7 +29,7 @@ public class PostMatchInfo : MonoBehaviour {
     void Awake() {
     	rectTransform = GetComponent<RectTransform>();
     	canvasGroup = GetComponent<CanvasGroup>();
-    	EventManager.shared.StartListening(this, Notifications.MapSelectedEvent, new System.Action<Hashtable>(MapSelectedEvent));
+    	EventManager.shared.StartListening(this, Notifications.MapSelectedEvent, MapSelectedEvent);
 
     	showPosition = rectTransform.position;
         hidePosition = showPosition;

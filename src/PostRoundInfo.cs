@@ -30,9 +30,9 @@ public class PostRoundInfo : MonoBehaviour {
         finishWait = new WaitForSeconds(1f);
         transitionTimeWait = new WaitForSeconds(transitionTime+.5f);
 
-        EventManager.shared.StartListening(this, Notifications.PostRoundInfoDetailCreatedEvent, new System.Action<Hashtable>(PostRoundInfoDetailCreatedEvent));
-        EventManager.shared.StartListening(this, Notifications.PostRoundInfoDetailCompleteEvent, new System.Action<Hashtable>(PostRoundInfoDetailCompleteEvent));
-        EventManager.shared.StartListening(this, Notifications.CharacterDialogCompleteEvent, new System.Action<Hashtable>(CharacterDialogCompleteEvent));
+        EventManager.shared.StartListening(this, Notifications.PostRoundInfoDetailCreatedEvent, PostRoundInfoDetailCreatedEvent);
+        EventManager.shared.StartListening(this, Notifications.PostRoundInfoDetailCompleteEvent, PostRoundInfoDetailCompleteEvent);
+        EventManager.shared.StartListening(this, Notifications.CharacterDialogCompleteEvent, CharacterDialogCompleteEvent);
     }
 
     public void Show() {
