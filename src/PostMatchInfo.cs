@@ -37,15 +37,15 @@ public class PostMatchInfo : MonoBehaviour {
         hidePosition.y = transitionDistance.y;
         transitionTimeWait = new WaitForSeconds(transitionTime);
 
-        planetSelector.allowRandom = !(GameState.shared.mods.challengeMode == true);
-        mapSelector.allowRandom = !(GameState.shared.mods.challengeMode == true);
+        planetSelector.allowRandom = !GameState.shared.mods.challengeMode;
+        mapSelector.allowRandom = !GameState.shared.mods.challengeMode;
     }
 
     void UpdateUI() {
     	if(winner != null) {
     		Color color = DataManager.ColorForPlayerIndex(winner.playerIndex);
     		winnerBGImage.color = color;
-    		winnerImage.sprite = winner.characterInfo.poseImages[((int)winner.playerIndex)];
+    		winnerImage.sprite = winner.characterInfo.poseImages[(int)winner.playerIndex];
     		winnerText.text = string.Format(LocaleManager.Value("ui", "winner"), winner.characterInfo.Title()).ToUpper();
     		winnerText.color = color;
     		winnerText.GetComponent<Shadow>().effectColor = new Color(color.r, color.g, color.b, Constants.TEXT_SHADOW_ALPHA);
@@ -54,7 +54,7 @@ public class PostMatchInfo : MonoBehaviour {
 
     void MapSelectedEvent(Hashtable data) {
     	MapInfo mapFile = (MapInfo)data["mapInfo"];
-    	if(GameState.shared.mods.challengeMode == true) {
+    	if(GameState.shared.mods.challengeMode) {
     		playButton.interactable = !DataManager.shared.ChallengeLockedForMap(GameState.shared.mods.botSkill, GameState.shared.mapInfo);
     	}
     }
