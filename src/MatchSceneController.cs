@@ -319,7 +319,6 @@ public class MatchSceneController : MonoBehaviour {
 			return;
 		}
 
-		int numPlayers = GameState.shared.players.Count;
 		int index = 0;
 
 		PlayerController playerController;
