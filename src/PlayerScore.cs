@@ -274,9 +274,9 @@ public class PlayerScore : MonoBehaviour
 		
 		if (DataManager.shared.CurrentGameMode.showMatchKills)
 		{
-			var mkills = MatchSceneController.shared.matchState == MatchState.RoundActive ? owner.matchStats.matchKills+owner.matchStats.roundKills : owner.matchStats.matchKills;
+			var matchKills = MatchSceneController.shared.matchState == MatchState.RoundActive ? owner.matchStats.matchKills+owner.matchStats.roundKills : owner.matchStats.matchKills;
 			
-			newDetailText += string.Format(LocaleManager.Value("ui", "matchKills"), mkills);
+			newDetailText += string.Format(LocaleManager.Value("ui", "matchKills"), matchKills);
 		}
 		
 		detailLabel.text = newDetailText;
