@@ -63,7 +63,7 @@ public class Tile_Zone : Tile {
   #region Methods
 
   void ClearPlayersInZoneGroups () {
-    for (PlayerIndex i = PlayerIndex.Player1; (int)i < 4; i++) {
+    for (PlayerIndex i = PlayerIndex.Player1; i < PlayerIndex.Count; i++) {
       playersInZoneGroups[zoneGroup][(int)i] = false;
     }
   }
@@ -111,7 +111,7 @@ public class Tile_Zone : Tile {
   void UpdateControllingPlayer () {
     // Look for players
     controllingPlayer = null;
-    for (PlayerIndex i = PlayerIndex.Player1; (int)i < 4; i++) {
+    for (PlayerIndex i = PlayerIndex.Player1; i < PlayerIndex.Count; i++) {
       if (playersInZoneGroups[zoneGroup][(int)i] == true) {
         if (controllingPlayer == null) {
           controllingPlayer = GameState.shared.PlayerControllerForIndex(i);
