@@ -101,7 +101,7 @@ public class PitBeast : NetworkBehaviour
         // spawn new transmogrifier
         if (NetManager.shared.IsServer() && progress >= 1)
         {
-            GameObject transmogrifier = (GameObject)Instantiate(rewardObject, transform.position, Quaternion.identity);
+            GameObject transmogrifier = Instantiate(rewardObject, transform.position, Quaternion.identity);
             NetworkServer.Spawn(transmogrifier);
             Destroy(gameObject);
         }

@@ -81,7 +81,7 @@ public class PrefabSpawner : MonoBehaviour
 		GameObject prefabObject = null;
 		if (networkSpawned) 
 		{
-			prefabObject = GameObject.Instantiate (prefab, worldPoint, Quaternion.identity) as GameObject;
+			prefabObject = GameObject.Instantiate (prefab, worldPoint, Quaternion.identity);
 			NetworkServer.Spawn (prefabObject);
 		}
 		else

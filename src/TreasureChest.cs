@@ -54,7 +54,7 @@ public class TreasureChest : NetworkBehaviour
 		{
 			effectSpawner.Spawn("open");
 
-			GameObject treasure = Instantiate(treasureObject, transform.position, Quaternion.identity) as GameObject;
+			GameObject treasure = Instantiate(treasureObject, transform.position, Quaternion.identity);
 			NetworkServer.Spawn(treasure);
 			
 			NetManager.shared.DestroyGameObject(gameObject);
