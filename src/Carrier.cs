@@ -26,8 +26,8 @@ public class Carrier : NetworkBehaviour
 
 	private Vector3 startPosition = Vector3.zero;
 
-	private int enabledLayerMask;
-	private int disabledLayerMask;
+	private int enabledLayer;
+	private int disabledLayer;
 
 	public PlayerController owner { get; private set; }
 
@@ -61,8 +61,8 @@ public class Carrier : NetworkBehaviour
 
 		startPosition = transform.position;
 
-		enabledLayerMask = LayerMask.NameToLayer("Enemies");
-		disabledLayerMask = LayerMask.NameToLayer("Dead");
+		enabledLayer = LayerMask.NameToLayer("Enemies");
+		disabledLayer = LayerMask.NameToLayer("Dead");
 
 		EventManager.shared.StartListening(this, Notifications.PlayerHitEvent, PlayerHitEvent);
 		EventManager.shared.StartListening(this, Notifications.PlayerKilledEvent, PlayerHitEvent);
@@ -196,7 +196,7 @@ public class Carrier : NetworkBehaviour
 
 	void TogglePickup(bool isEnabled)
 	{
-		_collider.gameObject.layer = isEnabled ? enabledLayerMask : disabledLayerMask;
+		_collider.gameObject.layer = isEnabled ? enabledLayer : disabledLayer;
 	}
 
 	void Pickup(PlayerIndex playerIndex)
