@@ -15,7 +15,7 @@ public class YSorting : MonoBehaviour
 	public bool offsetLocked;
 
 	private Renderer spriteRenderer;
-	private int originalSortingOder;
+	private int originalSortingOrder;
 
 	private float initialOffset;
 
@@ -36,7 +36,7 @@ public class YSorting : MonoBehaviour
 		if (spriteRenderer == null) spriteRenderer = gameObject.GetComponent<Renderer>();
 		
 		// Setup
-		originalSortingOder = spriteRenderer.sortingOrder;
+		originalSortingOrder = spriteRenderer.sortingOrder;
 		YSort();
 		SetContinuous(continuous);
 	}
@@ -72,7 +72,7 @@ public class YSorting : MonoBehaviour
 	{
 		if (spriteRenderer == null || sortingTransform == null) return;
 	
-		spriteRenderer.sortingOrder = (int)((-sortingTransform.position.y + offset) * 100) + originalSortingOder;
+		spriteRenderer.sortingOrder = (int)((-sortingTransform.position.y + offset) * 100) + originalSortingOrder;
 	}
 
     #endregion
