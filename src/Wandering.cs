@@ -80,7 +80,7 @@ public class Wandering : NetworkBehaviour
 	{
 		if (mapBased)
 		{
-			target = CommonSceneController.shared.mapInformation.ClosestOpenLocation(base.transform.position.Round());
+			target = CommonSceneController.shared.mapInformation.ClosestOpenLocation(transform.position.Round());
 		}
 		else
 		{
@@ -94,14 +94,14 @@ public class Wandering : NetworkBehaviour
 	
 	private Vector3 RandomTarget()
 	{
-		var startPosition = base.transform.position.Round();
+		var startPosition = transform.position.Round();
 		var directions = new Vector3[] {Vector3.up, Vector3.right, Vector3.down, Vector3.left};
 		
 		var foundNewTarget = false;
 		if (directions.All(direction => Tools.CollidersAtPosition(startPosition + direction).Length > 0)) return startPosition;
 		while(!foundNewTarget)
 		{
-			startPosition = base.transform.position.Round() + directions[UnityEngine.Random.Range(0, directions.Length)];
+			startPosition = transform.position.Round() + directions[UnityEngine.Random.Range(0, directions.Length)];
 			if (Tools.CollidersAtPosition(startPosition).Length == 0)
 			{
 				foundNewTarget = true;
