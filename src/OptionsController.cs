@@ -352,8 +352,8 @@ public class OptionsController : MenuController {
 
     void PopulateNetworkPort()
     {
-        int randomSeed = PreferencesManager.GetInt(PreferencesManager.netPort);
-        char[] digits = randomSeed.ToString("D5").ToCharArray();
+        int port = PreferencesManager.GetInt(PreferencesManager.netPort);
+        char[] digits = port.ToString("D5").ToCharArray();
         portLabel10000.text = digits[0].ToString();
         portLabel1000.text = digits[1].ToString();
         portLabel100.text = digits[2].ToString();
@@ -363,8 +363,8 @@ public class OptionsController : MenuController {
 
     public void UpdatePortNumber(string portInfo)
     {
-        int randomSeed = PreferencesManager.GetInt(PreferencesManager.netPort);
-        char[] digits = randomSeed.ToString("D5").ToCharArray();
+        int port = PreferencesManager.GetInt(PreferencesManager.netPort);
+        char[] digits = port.ToString("D5").ToCharArray();
 
         int toUpdate = int.Parse(portInfo.Split(':')[0]);
         int newNum = int.Parse(digits[toUpdate].ToString());
@@ -380,14 +380,14 @@ public class OptionsController : MenuController {
 
         digits[toUpdate] = char.Parse(newNum.ToString());
 
-        randomSeed = int.Parse(new string(digits));
+        port = int.Parse(new string(digits));
 
-        if (randomSeed < Constants.MIN_PORT || randomSeed > Constants.MAX_PORT)
+        if (port < Constants.MIN_PORT || port > Constants.MAX_PORT)
         {
             return;
         }
 
-        PreferencesManager.SetInt(PreferencesManager.netPort, randomSeed, false);
+        PreferencesManager.SetInt(PreferencesManager.netPort, port, false);
         PopulateNetworkPort();
     }
 
