@@ -86,7 +86,7 @@ public class KeyboardLayout : MonoBehaviour
     public void UpdateUI()
     {
         this.playerLabel.color = DataManager.ColorForPlayerIndex( this.playerIndex);
-        this.playerLabel.GetComponent<Shadow>().effectColor = DataManager.ColorForPlayerIndex( this.playerIndex ).SetAlpha( 0.5f );
+        this.playerLabel.GetComponent<Shadow>().effectColor = DataManager.ColorForPlayerIndex( this.playerIndex ).SetAlpha( Constants.TEXT_SHADOW_ALPHA );
         this.playerLabel.text = string.Format( "{0} {1}", LocaleManager.Value("ui", "player").ToUpper(), (int)playerIndex + 1 );
 
         // Refresh all the prompts.
