@@ -48,8 +48,8 @@ public class ControllerManager : MonoBehaviour
 			Reset();
 			RegisterConnectionEvents();
       lastControllers = new Dictionary<int, Controller>();
-      for (PlayerIndex value = PlayerIndex.Player1; (int)value < 4; value++) {
-        lastControllers[(int)value] = ReInput.controllers.Keyboard;
+      for (PlayerIndex playerIndex = PlayerIndex.Player1; playerIndex < PlayerIndex.Count; playerIndex++) {
+        lastControllers[(int)playerIndex] = ReInput.controllers.Keyboard;
       }
       lastActiveController = previousLastActiveController = ReInput.controllers.Keyboard;
       SceneManager.sceneLoaded += SceneLoaded;
@@ -291,7 +291,7 @@ public class ControllerManager : MonoBehaviour
 
     assignerPlayer.isPlaying = true;
 
-    for (PlayerIndex playerIndex = PlayerIndex.Player1; (int)playerIndex < 4; playerIndex++) {
+    for (PlayerIndex playerIndex = PlayerIndex.Player1; playerIndex < PlayerIndex.Count; playerIndex++) {
       FreeUpPlayer(playerIndex);
     }
 
@@ -686,9 +686,9 @@ public class ControllerManager : MonoBehaviour
 
 	public static void SaveAllKeyboardLayouts ()
 	{
-		for (PlayerIndex value = PlayerIndex.Player1; (int)value < 4; value++)
+		for (PlayerIndex playerIndex = PlayerIndex.Player1; playerIndex < PlayerIndex.Count; playerIndex++)
 		{
-			SaveKeyboardLayout (value);
+			SaveKeyboardLayout (playerIndex);
 		}
 	}
 
@@ -706,9 +706,9 @@ public class ControllerManager : MonoBehaviour
 
 	public static void LoadAllKeyboardLayouts ()
 	{
-		for (PlayerIndex value = PlayerIndex.Player1; (int)value < 4; value++)
+		for (PlayerIndex playerIndex = PlayerIndex.Player1; playerIndex < PlayerIndex.Count; playerIndex++)
 		{
-			LoadKeyboardLayout (value);
+			LoadKeyboardLayout (playerIndex);
 		}
 	}
 
