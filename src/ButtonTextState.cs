@@ -6,9 +6,9 @@ public class ButtonTextState : UnityEngine.MonoBehaviour {
     public ButtonTextState() {
     }
     private void Update() {
-        if ((UnityEngine.Object)buttonTarget == (UnityEngine.Object)null || (UnityEngine.Object)textTarget == (UnityEngine.Object)null) {
+        if (buttonTarget == null || textTarget == null) {
             return;
         }
-        ((UnityEngine.UI.Graphic)textTarget).color = ((UnityEngine.UI.Selectable)buttonTarget).interactable ? enabledColor : disabledColor;
+        textTarget.color = buttonTarget.interactable ? enabledColor : disabledColor;
     }
 }
