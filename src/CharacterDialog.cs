@@ -27,8 +27,8 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
     }
     private void Awake() {
         rectTransform = base.GetComponent<UnityEngine.RectTransform>();
-        typedText = ((UnityEngine.Component)text).GetComponent<TypedText>();
-        showPosition = ((UnityEngine.Transform)rectTransform).position;
+        typedText = text.GetComponent<TypedText>();
+        showPosition = rectTransform.position;
         hidePosition = showPosition;
         hidePosition.x = transitionDistance.x;
         hidePosition.y = transitionDistance.y;
@@ -42,7 +42,7 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
         skipLabelContainer.gameObject.SetActive(isSkippable);
     }
     public void Show(PlayerController playerController) {
-        if ((UnityEngine.Object)playerController == (UnityEngine.Object)null) {
+        if (playerController == null) {
             CharacterInfo noCharacter = null;
             Show(noCharacter);
         } else {
@@ -58,20 +58,20 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
         this.characterInfo = characterInfo;
         isOnscreen = false;
         base.gameObject.SetActive(true);
-        ((UnityEngine.Transform)rectTransform).position = hidePosition;
+        rectTransform.position = hidePosition;
         finishedIndicator.SetActive(false);
         skipLabel.SetPlayerIndex(player.type != QUAMEBEX.SIGPlayerType.Local ? GameState.shared.FirstLocalHumanPlayerIndex() : playerIndex, false);
-        if ((UnityEngine.Object)characterInfo != (UnityEngine.Object)null) {
+        if (characterInfo != null) {
             title.text = characterInfo.Title().ToUpper();
-            ((UnityEngine.UI.Graphic)title).color = characterColor;
-            ((UnityEngine.Component)title).GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(characterColor.r, characterColor.g, characterColor.b, Constants.TEXT_SHADOW_ALPHA);
+            title.color = characterColor;
+            title.GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(characterColor.r, characterColor.g, characterColor.b, Constants.TEXT_SHADOW_ALPHA);
             mug.sprite = characterInfo.mugImages[(int)playerIndex];
             typedText.blipSound = characterInfo.voiceSound;
         }
         base.StartCoroutine(ShowCoroutine());
     }
     public bool IsComplete() {
-        if ((UnityEngine.Object)typedText == (UnityEngine.Object)null) {
+        if (typedText == null) {
             return false;
         }
         return typedText.done;
@@ -86,7 +86,7 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
         base.StartCoroutine(HideCoroutine());
     }
     public bool IsHiding() {
-        return (object)hidingTween != null && DG.Tweening.TweenExtensions.IsActive(hidingTween);
+        return hidingTween != null && DG.Tweening.TweenExtensions.IsActive(hidingTween);
     }
     public void Finish(bool indicate = false) {
         typedText.Finish();
@@ -102,11 +102,11 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
     private System.Collections.IEnumerator ShowCoroutine() {
         text.text = string.Empty;
         AudioManager.Play(appearAudio, default(System.Nullable<UnityEngine.Vector3>), 1f);
-        DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetRelative<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOMove((UnityEngine.Transform)rectTransform, showPosition, transitionTime, false), false), DG.Tweening.Ease.OutCubic);
+        DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetRelative<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOMove(rectTransform, showPosition, transitionTime, false), false), DG.Tweening.Ease.OutCubic);
         yield return transitionTimeWait;
         isOnscreen = true;
-        TypedText typedText = ((UnityEngine.Component)text).GetComponent<TypedText>();
-        typedText.Type(LocaleManager.GetInsult(), (UnityEngine.Object)characterInfo == (UnityEngine.Object)null ? defaultTypeAudio : characterInfo.voiceSound);
+        TypedText typedText = text.GetComponent<TypedText>();
+        typedText.Type(LocaleManager.GetInsult(), characterInfo == null ? defaultTypeAudio : characterInfo.voiceSound);
         while (!typedText.done) {
             yield return null;
         }
@@ -117,9 +117,9 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
         }
     }
     private System.Collections.IEnumerator HideCoroutine() {
-        hidingTween = DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetRelative<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOMove((UnityEngine.Transform)rectTransform, hidePosition, transitionTime, false), false), DG.Tweening.Ease.InCubic);
+        hidingTween = DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetRelative<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOMove(rectTransform, hidePosition, transitionTime, false), false), DG.Tweening.Ease.InCubic);
         yield return transitionTimeWait;
         isOnscreen = false;
-        ((UnityEngine.Component)this).gameObject.SetActive(false);
+        base.gameObject.SetActive(false);
     }
 }
