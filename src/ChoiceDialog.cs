@@ -24,22 +24,22 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
     public void Initialize(string newTitle = "", string newMessage = "", string okText = "OK", System.Action okAction = null, string cancelText = "Cancel", System.Action cancelAction = null, UIIconType newType = UIIconType.None, UnityEngine.GameObject selectedOnDismissal = null, string newID = "") {
         dialogID = newID;
         SetType(newType);
-        selectedNext = (UnityEngine.Object)selectedOnDismissal == (UnityEngine.Object)null ? UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject : selectedOnDismissal;
+        selectedNext = selectedOnDismissal == null ? UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject : selectedOnDismissal;
         titleText.text = newTitle.ToUpper();
         messageText.text = newMessage;
-        ((UnityEngine.Component)okButton).GetComponentInChildren<UnityEngine.UI.Text>().text = okText;
-        ((UnityEngine.Component)okButton).gameObject.SetActive(!((object)okAction == null));
-        if ((object)okAction != null) {
-            ((UnityEngine.Events.UnityEvent)okButton.onClick).AddListener(new UnityEngine.Events.UnityAction(() => {
+        okButton.GetComponentInChildren<UnityEngine.UI.Text>().text = okText;
+        okButton.gameObject.SetActive(okAction != null);
+        if (okAction != null) {
+            okButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => {
                 PerformAction(okAction);
                 return;
             } ));
         }
-        if ((object)cancelAction == null) {
+        if (cancelAction == null) {
             cancelAction = new System.Action(Dismiss);
         }
-        ((UnityEngine.Component)cancelButton).GetComponentInChildren<UnityEngine.UI.Text>().text = cancelText;
-        ((UnityEngine.Events.UnityEvent)cancelButton.onClick).AddListener(new UnityEngine.Events.UnityAction(() => {
+        cancelButton.GetComponentInChildren<UnityEngine.UI.Text>().text = cancelText;
+        cancelButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => {
             PerformAction(cancelAction);
             return;
         } ));
@@ -55,14 +55,14 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
             int i = dialogs.Length - 1;
             for (; i >= 0; i--) {
                 dialog = dialogs[i];
-                if ((UnityEngine.Object)dialog != (UnityEngine.Object)this) {
+                if (dialog != this) {
                     selectedNext = dialog.selectedNext;
                     dialog.Dismiss();
                 }
             }
         }
         base.gameObject.SetActive(true);
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(((UnityEngine.Component)cancelButton).gameObject);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(cancelButton.gameObject);
         transitioner.Transition(true);
     }
     public void Dismiss() {
@@ -71,22 +71,22 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
     private void Dismiss(bool updateSelection) {
         EventManager eventManager = EventManager.shared;
         System.Collections.Hashtable data = new System.Collections.Hashtable();
-        data.Add((object)"dialog", (object)this);
+        data.Add("dialog", this);
         eventManager.TriggerEvent(Notifications.ChoiceDialogDismissedEvent, data);
         if (updateSelection) {
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(selectedNext);
             selectedNext = null;
         }
-        UnityEngine.Object.Destroy((UnityEngine.Object)base.gameObject);
+        UnityEngine.Object.Destroy(base.gameObject);
     }
     private void PerformAction(System.Action action = null) {
-        if ((object)action == null) {
+        if (action == null) {
             return;
         }
         container.interactable = false;
         UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(selectedNext);
         action.Invoke();
-        if ((System.Delegate)action != (System.Delegate)new System.Action(Dismiss)) {
+        if (action != new System.Action(Dismiss)) {
             Dismiss(false);
         }
     }
