@@ -44,9 +44,9 @@ public class ControllerInputLabel : UnityEngine.MonoBehaviour {
     }
     private void UpdateUI() {
         rewiredPlayer = playerIndex == QUAMEBEX.PlayerIndex.None ? ControllerManager.shared.LastActivePlayer() : ControllerManager.shared.PlayerForIndex(playerIndex);
-        ((UnityEngine.Component)inputLabel).gameObject.SetActive(!((object)rewiredPlayer == null));
-        ((UnityEngine.Component)inputIcon).gameObject.SetActive(!((object)rewiredPlayer == null));
-        if ((object)rewiredPlayer == null) {
+        inputLabel.gameObject.SetActive(rewiredPlayer != null);
+        inputIcon.gameObject.SetActive(rewiredPlayer != null);
+        if (rewiredPlayer == null) {
             return;
         }
         isKeyboard = ControllerManager.shared.IsKeyboard(rewiredPlayer) || forceKeyboard;
@@ -56,7 +56,7 @@ public class ControllerInputLabel : UnityEngine.MonoBehaviour {
             }
         }
         if (isKeyboard && hideIconIfKeyboard) {
-            ((UnityEngine.Component)inputIcon).gameObject.SetActive(false);
+            inputIcon.gameObject.SetActive(false);
         }
         string prefix = string.Empty;
         if (!hidePrefix) {
@@ -72,9 +72,9 @@ public class ControllerInputLabel : UnityEngine.MonoBehaviour {
         inputLabel.text = prefix + Label() + suffix;
         string inputName = ControllerManager.shared.InputNameForAction(inputActionType.ToString(), rewiredPlayer);
         inputIcon.sprite = !string.IsNullOrEmpty(customType) ? ControllerManager.shared.SpriteForStringType(customType) : ControllerManager.shared.SpriteForStringType(inputName);
-        ((UnityEngine.UI.Graphic)inputIcon).SetNativeSize();
+        inputIcon.SetNativeSize();
         if (!ignoreLabelLayout) {
-            ((UnityEngine.UI.Graphic)inputLabel).rectTransform.anchoredPosition = new UnityEngine.Vector2(((UnityEngine.UI.Graphic)inputIcon).rectTransform.rect.width - 2f, 0f);
+            inputLabel.rectTransform.anchoredPosition = new UnityEngine.Vector2(inputIcon.rectTransform.rect.width - 2f, 0f);
         }
         if (visibility == ControllerLabelVisibilityOptions.Never || (visibility == ControllerLabelVisibilityOptions.Keyboard && !isKeyboard || visibility == ControllerLabelVisibilityOptions.Device && isKeyboard)) {
             canvasGroup.alpha = 0f;
