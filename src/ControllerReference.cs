@@ -6,7 +6,7 @@ public class ControllerReference : UnityEngine.MonoBehaviour {
     public ControllerReference() {
     }
     private void Awake() {
-        inputLabels = System.Linq.Enumerable.ToList<ControllerInputLabel>((System.Collections.Generic.IEnumerable<ControllerInputLabel>)base.GetComponentsInChildren<ControllerInputLabel>(true));
+        inputLabels = System.Linq.Enumerable.ToList<ControllerInputLabel>(base.GetComponentsInChildren<ControllerInputLabel>(true));
         for (int i = 0; i < inputLabels.Count; i++) {
             inputLabels[i].SetPlayerIndex(playerIndex, false);
         }
@@ -17,9 +17,9 @@ public class ControllerReference : UnityEngine.MonoBehaviour {
     }
     public void UpdateUI() {
         canvasGroup.alpha = GameState.shared.PlayerForIndex(playerIndex) == null ? 0.25f : 1f;
-        ((UnityEngine.UI.Graphic)playerLabel).color = DataManager.ColorForPlayerIndex(playerIndex);
-        ((UnityEngine.Component)playerLabel).GetComponent<UnityEngine.UI.Shadow>().effectColor = ExtensionMethods.SetAlpha(DataManager.ColorForPlayerIndex(playerIndex), Constants.TEXT_SHADOW_ALPHA);
-        playerLabel.text = string.Format("{0} {1}", (object)LocaleManager.Value("ui", "player", false).ToUpper(), (object)((int)playerIndex + 1));
+        playerLabel.color = DataManager.ColorForPlayerIndex(playerIndex);
+        playerLabel.GetComponent<UnityEngine.UI.Shadow>().effectColor = ExtensionMethods.SetAlpha(DataManager.ColorForPlayerIndex(playerIndex), Constants.TEXT_SHADOW_ALPHA);
+        playerLabel.text = string.Format("{0} {1}", LocaleManager.Value("ui", "player", false).ToUpper(), (int)playerIndex + 1);
         for (int i = 0; i < inputLabels.Count; i++) {
             inputLabels[i].RefreshDisplay(null);
         }
