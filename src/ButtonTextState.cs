@@ -3,8 +3,6 @@ public class ButtonTextState : UnityEngine.MonoBehaviour {
     public UnityEngine.UI.Text textTarget;
     public UnityEngine.Color enabledColor = UnityEngine.Color.white;
     public UnityEngine.Color disabledColor = ExtensionMethods.SetAlpha(UnityEngine.Color.white, 0.25f);
-    public ButtonTextState() {
-    }
     private void Update() {
         if (buttonTarget == null || textTarget == null) {
             return;

@@ -19,8 +19,6 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
     public float transitionTime = 0.5f;
     public float timeOnScreen = 2f;
     public UnityEngine.Vector2 transitionDistance = UnityEngine.Vector2.zero;
-    public CharacterDialog() {
-    }
     public bool isOnscreen {
         get;
         private set;

@@ -7,8 +7,6 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
     public UnityEngine.UI.Button cancelButton;
     public Transitioner transitioner;
     private UIIconType type;
-    public ChoiceDialog() {
-    }
     public string dialogID {
         get;
         private set;

@@ -20,8 +20,6 @@ public class ControllerInputLabel : UnityEngine.MonoBehaviour {
     public string suffix = string.Empty;
     public string prefixSeparator = ":";
     public string customCalloutColor = string.Empty;
-    public ControllerInputLabel() {
-    }
     private void Awake() {
         SetAvailable(true);
         EventManager.shared.StartListening(this, Notifications.LocaleChangedEvent, new System.Action<System.Collections.Hashtable>(RefreshDisplay), false);

@@ -3,8 +3,6 @@ public class ControllerReference : UnityEngine.MonoBehaviour {
     public QUAMEBEX.PlayerIndex playerIndex;
     private System.Collections.Generic.List<ControllerInputLabel> inputLabels;
     private UnityEngine.CanvasGroup canvasGroup;
-    public ControllerReference() {
-    }
     private void Awake() {
         inputLabels = System.Linq.Enumerable.ToList<ControllerInputLabel>(base.GetComponentsInChildren<ControllerInputLabel>(true));
         for (int i = 0; i < inputLabels.Count; i++) {
