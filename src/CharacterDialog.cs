@@ -99,7 +99,7 @@ public class CharacterDialog : UnityEngine.MonoBehaviour {
     }
     private System.Collections.IEnumerator ShowCoroutine() {
         text.text = string.Empty;
-        AudioManager.Play(appearAudio, default(System.Nullable<UnityEngine.Vector3>), 1f);
+        AudioManager.Play(appearAudio, null, 1f);
         DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetRelative<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOMove(rectTransform, showPosition, transitionTime, false), false), DG.Tweening.Ease.OutCubic);
         yield return transitionTimeWait;
         isOnscreen = true;
