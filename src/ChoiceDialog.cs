@@ -30,7 +30,6 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
         if (okAction != null) {
             okButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => {
                 PerformAction(okAction);
-                return;
             } ));
         }
         if (cancelAction == null) {
@@ -39,7 +38,6 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
         cancelButton.GetComponentInChildren<UnityEngine.UI.Text>().text = cancelText;
         cancelButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => {
             PerformAction(cancelAction);
-            return;
         } ));
     }
     private void SetType(UIIconType newType) {
