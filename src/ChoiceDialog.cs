@@ -65,10 +65,9 @@ public class ChoiceDialog : UnityEngine.MonoBehaviour {
         Dismiss(true);
     }
     private void Dismiss(bool updateSelection) {
-        EventManager eventManager = EventManager.shared;
         System.Collections.Hashtable data = new System.Collections.Hashtable();
         data.Add("dialog", this);
-        eventManager.TriggerEvent(Notifications.ChoiceDialogDismissedEvent, data);
+        EventManager.shared.TriggerEvent(Notifications.ChoiceDialogDismissedEvent, data);
         if (updateSelection) {
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(selectedNext);
             selectedNext = null;
