@@ -171,8 +171,7 @@ public class DataManager : MonoBehaviour {
     }
 
     public static string SelectedPlanetName (string titleIfRandom = "") {
-        string planetTitle = GameState.shared.mods.randomPlanet ? titleIfRandom : DataManager.shared.allPlanets[GameState.shared.mods.selectedPlanetIndex].Title ();
-        return planetTitle;
+        return GameState.shared.mods.randomPlanet ? titleIfRandom : DataManager.shared.allPlanets[GameState.shared.mods.selectedPlanetIndex].Title ();
     }
 
     public static string SelectedMapName (bool showRandomMap = false) {
@@ -198,8 +197,7 @@ public class DataManager : MonoBehaviour {
         GUID += "_t";
 
         Texture2D texture = Resources.Load<Texture2D> ("Map Images/" + GUID);
-        Sprite sprite = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), Vector2.zero);
-        return sprite;
+        return Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), Vector2.zero);
     }
 
     public static Sprite SpriteForCurrentMap (bool showRandomMap = false) {
