@@ -27,7 +27,7 @@ public class ChallengeData
 		perfect = false;
 	}
 	
-	// Calculates a display string from a time coming in from the ChallengeLevelController
+	// Calculates a display string from a time coming in from the MatchSceneController
 	public string TimeTaken()
 	{
 		if (timeTaken < 0) return "--:--:--";
