@@ -24,16 +24,16 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
     public ChallengeProgress() {
     }
     private void Awake() {
-        if ((UnityEngine.Object)background != (UnityEngine.Object)null) {
-            backgroundColor = ((UnityEngine.UI.Graphic)background).color;
+        if (background != null) {
+            backgroundColor = background.color;
         }
         if (GameState.shared.useLastMatchSettings) {
             {
                 AudioPlayer audioPlayer;
                 int i = 0;
                 for (; i < difficultyButtons.Length; i++) {
-                    audioPlayer = ((UnityEngine.Component)difficultyButtons[i]).gameObject.GetComponent<AudioPlayer>();
-                    if ((UnityEngine.Object)audioPlayer != (UnityEngine.Object)null && GameState.shared.mods.botSkill == i + 1) {
+                    audioPlayer = difficultyButtons[i].gameObject.GetComponent<AudioPlayer>();
+                    if (audioPlayer != null && GameState.shared.mods.botSkill == i + 1) {
                         audioPlayer.skipFirstPlay = true;
                     }
                 }
@@ -41,10 +41,10 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
         }
     }
     public void SetMap(MapInfo mapInfo) {
-        if ((UnityEngine.Object)mapNameLabel != (UnityEngine.Object)null) {
+        if (mapNameLabel != null) {
             mapNameLabel.text = mapInfo.title;
         }
-        if ((UnityEngine.Object)mapImage != (UnityEngine.Object)null) {
+        if (mapImage != null) {
             mapImage.sprite = DataManager.SpriteForMap(mapInfo, true);
         }
         ChallengeData challengeData;
@@ -54,20 +54,20 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
         for (int i = 0; i < Constants.MAX_BOT_SKILL; i++) {
             isLocked = DataManager.shared.ChallengeLockedForMap(i + 1, mapInfo);
             if (lockedIndicators.Length > i) {
-                ((UnityEngine.Component)lockedIndicators[i]).gameObject.SetActive(isLocked);
+                lockedIndicators[i].gameObject.SetActive(isLocked);
             }
             if (difficultyButtons.Length > i) {
-                ((UnityEngine.UI.Selectable)difficultyButtons[i]).interactable = !isLocked;
-                if ((UnityEngine.Object)difficultyContainer != (UnityEngine.Object)null && !isLocked && !hasFirstSelected) {
-                    difficultyContainer.firstSelected = ((UnityEngine.Component)difficultyButtons[i]).gameObject;
+                difficultyButtons[i].interactable = !isLocked;
+                if (difficultyContainer != null && !isLocked && !hasFirstSelected) {
+                    difficultyContainer.firstSelected = difficultyButtons[i].gameObject;
                     hasFirstSelected = true;
                 }
             }
             challengeData = DataManager.shared.ChallengeDataForMap(mapInfo, i + 1);
-            ((UnityEngine.Component)completedIndicators[i]).gameObject.SetActive(!isLocked && challengeData.isComplete && (!hideCompleteIfPerfect || !challengeData.perfect));
-            ((UnityEngine.Component)perfectIndicators[i]).gameObject.SetActive(!isLocked && challengeData.perfect);
-            DG.Tweening.DOTween.Kill((object)completedIndicators[i], false);
-            ((UnityEngine.UI.Graphic)completedIndicators[i]).color = UnityEngine.Color.clear;
+            completedIndicators[i].gameObject.SetActive(!isLocked && challengeData.isComplete && (!hideCompleteIfPerfect || !challengeData.perfect));
+            perfectIndicators[i].gameObject.SetActive(!isLocked && challengeData.perfect);
+            DG.Tweening.DOTween.Kill(completedIndicators[i], false);
+            completedIndicators[i].color = UnityEngine.Color.clear;
             DG.Tweening.ShortcutExtensions46.DOColor(completedIndicators[i], UnityEngine.Color.white, animationTime);
             timeTaken = challengeData.TimeTaken();
             if (times.Length > i) {
@@ -96,8 +96,8 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
         }
     }
     public void SetRowIndex(int rowIndex) {
-        ((UnityEngine.UI.Graphic)background).color = rowIndex % 2 == 0 ? backgroundColor : UnityEngine.Color.Lerp(backgroundColor, UnityEngine.Color.black, 0.2f);
-        DG.Tweening.DOTween.Kill((object)canvasGroup, false);
+        background.color = rowIndex % 2 == 0 ? backgroundColor : UnityEngine.Color.Lerp(backgroundColor, UnityEngine.Color.black, 0.2f);
+        DG.Tweening.DOTween.Kill(canvasGroup, false);
         base.StopAllCoroutines();
         base.StartCoroutine(Animate(rowIndex));
     }
@@ -105,7 +105,7 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
         canvasGroup.alpha = 0f;
         yield return new UnityEngine.WaitForSeconds(rowIndex * (revealSpeed / 2f));
         if (rowIndex <= revealAudioRowLimit) {
-            AudioManager.Play(revealAudio, (System.Nullable<UnityEngine.Vector3>)UnityEngine.Vector3.zero, 1f - (float)rowIndex / (float)revealAudioRowLimit);
+            AudioManager.Play(revealAudio, UnityEngine.Vector3.zero, 1f - rowIndex / (float)revealAudioRowLimit);
         }
         DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions46.DOFade(canvasGroup, 1f, revealSpeed), DG.Tweening.Ease.OutCubic);
     }

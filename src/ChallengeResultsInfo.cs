@@ -17,30 +17,30 @@ public class ChallengeResultsInfo : UnityEngine.MonoBehaviour {
     public void UpdateUI(ChallengeData oldChallengeData, ChallengeData newChallengeData) {
         difficultyLabel.text = string.Empty;
         resultLabel.text = string.Empty;
-        ((UnityEngine.Component)completedIndicator_current).gameObject.SetActive(false);
-        ((UnityEngine.Component)perfectIndicator_current).gameObject.SetActive(false);
-        ((UnityEngine.Component)perfectLabel_current).gameObject.SetActive(false);
+        completedIndicator_current.gameObject.SetActive(false);
+        perfectIndicator_current.gameObject.SetActive(false);
+        perfectLabel_current.gameObject.SetActive(false);
         timeLabel_current.SetNameValue(LocaleManager.Value("ui", "currentTime", false), string.Empty, false);
         shotsLabel_current.SetNameValue(LocaleManager.Value("ui", "currentShots", false), string.Empty, false);
-        ((UnityEngine.Component)completedIndicator_best).gameObject.SetActive(oldChallengeData.isComplete);
-        ((UnityEngine.Component)perfectIndicator_best).gameObject.SetActive(oldChallengeData.perfect);
+        completedIndicator_best.gameObject.SetActive(oldChallengeData.isComplete);
+        perfectIndicator_best.gameObject.SetActive(oldChallengeData.perfect);
         timeLabel_best.SetNameValue(LocaleManager.Value("ui", "fastestTime", false), string.Empty, false);
         shotsLabel_best.SetNameValue(LocaleManager.Value("ui", "fewestShots", false), string.Empty, false);
         base.StartCoroutine(AnimateCoroutine(oldChallengeData, newChallengeData));
     }
     private System.Collections.IEnumerator AnimateCoroutine(ChallengeData oldChallengeData, ChallengeData newChallengeData) {
         yield return new UnityEngine.WaitForSeconds(animationDelay);
-        string difficultyString = string.Format(LocaleManager.Value("ui", "challengeDifficulty", false), (object)DataManager.shared.TitleForBotSkill(GameState.shared.mods.botSkill)).ToUpper();
-        ((UnityEngine.Component)difficultyLabel).GetComponent<TypedText>().Type(difficultyString, null);
+        string difficultyString = string.Format(LocaleManager.Value("ui", "challengeDifficulty", false), DataManager.shared.TitleForBotSkill(GameState.shared.mods.botSkill)).ToUpper();
+        difficultyLabel.GetComponent<TypedText>().Type(difficultyString, null);
         string resultString = newChallengeData.isComplete ? LocaleManager.Value("ui", "challengeSuccess", false).ToUpper() : LocaleManager.Value("ui", "challengeFailure", false).ToUpper();
-        ((UnityEngine.Component)resultLabel).GetComponent<TypedText>().Type(resultString, null);
-        ((UnityEngine.Component)completedIndicator_current).gameObject.SetActive(newChallengeData.isComplete);
+        resultLabel.GetComponent<TypedText>().Type(resultString, null);
+        completedIndicator_current.gameObject.SetActive(newChallengeData.isComplete);
         if (newChallengeData.isComplete) {
-            ((UnityEngine.Component)this).GetComponent<AchievementProgress>().StartCoroutine("JustEarnedAnimation");
+            this.GetComponent<AchievementProgress>().StartCoroutine("JustEarnedAnimation");
         }
         if (newChallengeData.perfect) {
-            ((UnityEngine.Component)perfectIndicator_current).gameObject.SetActive(true);
-            ((UnityEngine.Component)perfectLabel_current).gameObject.SetActive(true);
+            perfectIndicator_current.gameObject.SetActive(true);
+            perfectLabel_current.gameObject.SetActive(true);
             AnimatePerfectIndicator();
         }
         timeLabel_current.SetNameValue(LocaleManager.Value("ui", "currentTime", false), newChallengeData.TimeTaken(), true);
@@ -53,8 +53,8 @@ public class ChallengeResultsInfo : UnityEngine.MonoBehaviour {
         float delay = 2f;
         perfectIndicator_current_canvasGroup.alpha = 0f;
         DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions46.DOFade(perfectIndicator_current_canvasGroup, 1f, duration), delay);
-        ((UnityEngine.Component)perfectIndicator_current).transform.localScale = UnityEngine.Vector3.one * 3f;
-        DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOScale(((UnityEngine.Component)perfectIndicator_current).transform, UnityEngine.Vector3.one, duration), delay);
-        DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOShakePosition(((UnityEngine.Component)perfectIndicator_current).transform, 1f, 1f, 10, 90f, false, true), delay + duration);
+        perfectIndicator_current.transform.localScale = UnityEngine.Vector3.one * 3f;
+        DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOScale(perfectIndicator_current.transform, UnityEngine.Vector3.one, duration), delay);
+        DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.ShortcutExtensions.DOShakePosition(perfectIndicator_current.transform, 1f, 1f, 10, 90f, false, true), delay + duration);
     }
 }

@@ -19,18 +19,18 @@ public class ContainerPanel : UnityEngine.MonoBehaviour {
         title.text = newTitle;
     }
     public void SetTitleColor(UnityEngine.Color newColor) {
-        ((UnityEngine.UI.Graphic)title).color = newColor;
-        ((UnityEngine.Component)title).GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, 0.5f);
+        title.color = newColor;
+        title.GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, 0.5f);
     }
     public void SetCanDecrement(bool canDecrement) {
-        ((UnityEngine.UI.Graphic)leftArrow).color = ExtensionMethods.SetAlpha(((UnityEngine.UI.Graphic)leftArrow).color, canDecrement ? 1f : disabledAlpha);
+        leftArrow.color = ExtensionMethods.SetAlpha(leftArrow.color, canDecrement ? 1f : disabledAlpha);
     }
     public void SetCanIncrement(bool canIncrement) {
-        ((UnityEngine.UI.Graphic)rightArrow).color = ExtensionMethods.SetAlpha(((UnityEngine.UI.Graphic)rightArrow).color, canIncrement ? 1f : disabledAlpha);
+        rightArrow.color = ExtensionMethods.SetAlpha(rightArrow.color, canIncrement ? 1f : disabledAlpha);
     }
     public void SetArrowsOn(bool arrowsOn) {
-        ((UnityEngine.Component)leftArrow).gameObject.SetActive(arrowsOn);
-        ((UnityEngine.Component)rightArrow).gameObject.SetActive(arrowsOn);
+        leftArrow.gameObject.SetActive(arrowsOn);
+        rightArrow.gameObject.SetActive(arrowsOn);
     }
     public void SetFocused(bool focused) {
         isFocused = focused;
