@@ -187,7 +187,7 @@ public class PlayerSelector : NetworkBehaviour
 				playerIndexMessage.playerIndex = (int)playerIndex;
 				playerIndexMessage.intValue = NetManager.shared.client.connection.connectionId;
 				playerIndexMessage.stringValue = NetManager.shared.GUID();
-				NetManager.shared.client.Send(5000, playerIndexMessage);
+				NetManager.shared.client.Send((short)NetMessages.addPlayerForConnection, playerIndexMessage);
 
 				skipNextInput = true;
 			}
