@@ -56,7 +56,7 @@ public class ChangelogController : MenuController
 			{
 				entry += "-";
 			}
-			entry = "<color=#1bcdb4>" + entry + "</color>";
+			entry = Constants.CALLOUT_BEGIN + entry + Constants.CALLOUT_END;
 			
 			return entry;
 		}, RegexOptions.Multiline);
