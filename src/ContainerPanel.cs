@@ -20,7 +20,7 @@ public class ContainerPanel : UnityEngine.MonoBehaviour {
     }
     public void SetTitleColor(UnityEngine.Color newColor) {
         title.color = newColor;
-        title.GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, 0.5f);
+        title.GetComponent<UnityEngine.UI.Shadow>().effectColor = new UnityEngine.Color(newColor.r, newColor.g, newColor.b, Constants.TEXT_SHADOW_ALPHA);
     }
     public void SetCanDecrement(bool canDecrement) {
         leftArrow.color = ExtensionMethods.SetAlpha(leftArrow.color, canDecrement ? 1f : disabledAlpha);
