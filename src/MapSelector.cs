@@ -62,15 +62,12 @@ public class MapSelector : ContainerPanel
         // Check if we want to start at index 0.
         bool resetMapIndex = data == null ? false : (bool)data["resetMapIndex"];
 
-        List<MapInfo> allMaps = DataManager.shared.allMaps;
-
-        maps = allMaps;
+        maps = DataManager.shared.allMaps;
 
         // Get the selected planet.
         if ( !GameState.shared.mods.randomPlanet )
         {
-            List<MapInfo> mapsForPlanet = Tools.GetMapsForPlanet( DataManager.shared.allPlanets[GameState.shared.mods.selectedPlanetIndex] ).ToList();
-            maps = mapsForPlanet;
+            maps = Tools.GetMapsForPlanet( DataManager.shared.allPlanets[GameState.shared.mods.selectedPlanetIndex] ).ToList();
         }
 
         // Set the map type.
