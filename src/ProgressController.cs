@@ -53,7 +53,7 @@ public class ProgressController : MenuController {
 		loadingAchievements = true;
 		List<Achievement> achievements = AchievementsManager.shared.achievements.OrderByDescending(a => AchievementsManager.shared.PercentComplete(a)).ToList();
 		for (int i=0; i < achievements.Count; i++) {
-			GameObject achievementProgressInstance = (GameObject) Instantiate(achievementProgressPrefab);
+			GameObject achievementProgressInstance = Instantiate(achievementProgressPrefab);
 			achievementProgressInstance.transform.SetParent(maskContainer.transform, false);
 			AchievementProgress achievementProgress = achievementProgressInstance.GetComponent<AchievementProgress>();
 			achievementProgress.SetAchievement(achievements[i]);
@@ -76,7 +76,7 @@ public class ProgressController : MenuController {
 		loadingChallengeData = true;
 		MapInfo[] allMaps = Tools.GetMaps(true);
 		for (int i=0; i < allMaps.Length; i++) {
-			GameObject challengeProgressInstance = (GameObject) Instantiate(challengeProgressPrefab);
+			GameObject challengeProgressInstance = Instantiate(challengeProgressPrefab);
 			challengeProgressInstance.transform.SetParent(maskContainer.transform, false);
 			ChallengeProgress challengeProgress = challengeProgressInstance.GetComponent<ChallengeProgress>();
 			challengeProgress.SetMap(allMaps[i]);
@@ -93,7 +93,7 @@ public class ProgressController : MenuController {
 		foreach (AchievementStat stat in AchievementsManager.shared.stats.Values) {
 			if (stat.type == AchievementConditionType.Special) continue;
 			
-			GameObject statContainer = (GameObject) Instantiate(nameValuePrefab);
+			GameObject statContainer = Instantiate(nameValuePrefab);
 			statContainer.transform.SetParent(statsContainer.transform, false);
 			
 			string title = LocaleManager.Value("achievements", "stat-" + stat.type.GetMeta().Title);
