@@ -21,8 +21,6 @@ public class ChallengeProgress : UnityEngine.MonoBehaviour {
     public float animationTime = 0.25f;
     public float revealSpeed = 0.5f;
     public int revealAudioRowLimit = 5;
-    public ChallengeProgress() {
-    }
     private void Awake() {
         if (background != null) {
             backgroundColor = background.color;

@@ -12,8 +12,6 @@ public class ChallengeResultsInfo : UnityEngine.MonoBehaviour {
     public NameValueLabel timeLabel_best;
     public NameValueLabel shotsLabel_best;
     public float animationDelay = 1.5f;
-    public ChallengeResultsInfo() {
-    }
     public void UpdateUI(ChallengeData oldChallengeData, ChallengeData newChallengeData) {
         difficultyLabel.text = string.Empty;
         resultLabel.text = string.Empty;

@@ -8,8 +8,6 @@ public class ContainerPanel : UnityEngine.MonoBehaviour {
     private float disabledAlpha;
     protected bool isFocused;
     protected UnityEngine.CanvasGroup canvasGroup;
-    public ContainerPanel() {
-    }
     public virtual void Awake() {
         canvasGroup = base.GetComponent<UnityEngine.CanvasGroup>();
         SetArrowsOn(false);
