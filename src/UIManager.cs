@@ -143,9 +143,9 @@ public class UIManager : MonoBehaviour {
   }
 
   public static void DismissAllNotices() {
-    var choiceNotices = FindObjectsOfType<Notice>();
-    for (int i = choiceNotices.Length - 1; i >= 0; i--) {
-      choiceNotices[i].Dismiss();
+    var notices = FindObjectsOfType<Notice>();
+    for (int i = notices.Length - 1; i >= 0; i--) {
+      notices[i].Dismiss();
     }
   }
 
