@@ -166,7 +166,7 @@ public class Projectile : NetworkBehaviour
 
 	public PlayerIndex OwnerPlayerIndex()
 	{
-		return owner == null ? (PlayerIndex)(-1) : owner.playerIndex;
+		return owner == null ? PlayerIndex.None : owner.playerIndex;
 	}
 
 	public void SetColor(Color newColor)
