@@ -260,7 +260,7 @@ public class Projectile : NetworkBehaviour
 
 	public void InitializeValues(PlayerIndex playerIndex, float directionX, float directionY, float velocity, int healthBoost = 0)
 	{
-		(mainCollider as Collider2D).enabled = NetManager.shared.IsServer() && !noCollision;
+		mainCollider.enabled = NetManager.shared.IsServer() && !noCollision;
 		SetOwner(playerIndex);
 		if (mortality != null)
 		{
@@ -515,7 +515,7 @@ public class Projectile : NetworkBehaviour
 
 	void IgnoreCollision(GameObject ignoreTarget, bool shouldIgnore)
 	{
-		if (ignoreTarget != null && ignoreTarget.activeSelf && (mainCollider as Collider2D).enabled)
+		if (ignoreTarget != null && ignoreTarget.activeSelf && mainCollider.enabled)
 		{
 			Tools.IgnoreColliderWithColliders(mainCollider, ignoreTarget.GetComponentsInChildren<BoxCollider2D>(), shouldIgnore);
 			Tools.IgnoreColliderWithColliders(mainCollider, ignoreTarget.GetComponentsInChildren<CircleCollider2D>(), shouldIgnore);
