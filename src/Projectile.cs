@@ -272,7 +272,6 @@ public class Projectile : NetworkBehaviour
 		audioPlayer.Play(healthBoost > 0 ? "powerShot" : "shot");
 		if (particles != null && owner != null)
 		{
-			ParticleSystem.MainModule psMain = particles.main;
 			particles.transform.eulerAngles = new Vector3(Mathf.Abs(lastVelocity.x) > Mathf.Abs(lastVelocity.y) ? 0 : 90, 90, 0);
 		}
 		if (fadesOut)
