@@ -293,7 +293,7 @@ public class BaseAbility : MonoBehaviour {
 
 	protected virtual void DropErrorMarker (Vector3 location, Color color) {
 		if (NetManager.shared.IsServer()) {
-			GameObject errorGO = (GameObject)Instantiate(errorPrefab, location, Quaternion.identity);
+			GameObject errorGO = Instantiate(errorPrefab, location, Quaternion.identity);
 			errorGO.GetComponent<ErrorMarker>().Networkcolor = color;
 
 			NetworkServer.Spawn(errorGO.gameObject);

@@ -719,7 +719,7 @@ public class BotBehavior : MonoBehaviour {
 		if (!isDebugging) { return; }
 
 		for (int i = 0; i < path.Count; i++) {
-			GameObject pMarker = Instantiate(pathMarker, path[i], Quaternion.identity) as GameObject;
+			GameObject pMarker = Instantiate(pathMarker, path[i], Quaternion.identity);
 			pMarker.GetComponent<ErrorMarker>().Networkcolor = DataManager.ColorForPlayerIndex(playerController.playerIndex);
 		}
 	}

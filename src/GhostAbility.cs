@@ -100,7 +100,7 @@ public class GhostAbility : BaseAbility
         {
             GameObject ghost = Instantiate(ghostPlayerPrefab,
                                            abilityLocation.Round(),
-                                           Quaternion.identity) as GameObject;
+                                           Quaternion.identity);
 
             ghost.GetComponent<GhostPlayer>().NetInit(owner.playerIndex, abilityDirection);
             NetworkServer.Spawn(ghost);

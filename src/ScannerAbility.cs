@@ -83,7 +83,7 @@ public class ScannerAbility : BaseAbility
 
     void DeployScanner(Vector3 scannerLocation)
     {
-        GameObject s = Instantiate(scanner, scannerLocation, Quaternion.identity) as GameObject;
+        GameObject s = Instantiate(scanner, scannerLocation, Quaternion.identity);
         ScannerDrone drone = s.GetComponent<ScannerDrone>();
         drone.NetworkplayerIndex = owner.playerIndex;
         drone.NetworkpatrolDirection = abilityDirection;
