@@ -83,12 +83,12 @@ public class ScannerAbility : BaseAbility
 
     void DeployScanner(Vector3 scannerLocation)
     {
-        GameObject s = Instantiate(scanner, scannerLocation, Quaternion.identity);
-        ScannerDrone drone = s.GetComponent<ScannerDrone>();
+        GameObject scannerObject = Instantiate(scanner, scannerLocation, Quaternion.identity);
+        ScannerDrone drone = scannerObject.GetComponent<ScannerDrone>();
         drone.NetworkplayerIndex = owner.playerIndex;
         drone.NetworkpatrolDirection = abilityDirection;
 
-        NetworkServer.Spawn(s);
+        NetworkServer.Spawn(scannerObject);
     }
 
     void ScannerSpottedPlayerEvent(System.Collections.Hashtable data)
