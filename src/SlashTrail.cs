@@ -119,10 +119,10 @@ public class SlashTrail : NetworkBehaviour
 
 		if (other.gameObject.CompareTag(Constants.Tag_Player) && other.GetComponentInParent<PlayerController>() != owner && trailPostImpactEffect != null)
 		{
-			GameObject newPrepostImpactFX = ObjectPool.shared.GetPooledObject(trailPostImpactEffect);
-			newPrepostImpactFX.GetComponent<PositionFollower>().parent = other.gameObject;
-			newPrepostImpactFX.GetComponent<ParticleSystem>().Play();
-			newPrepostImpactFX.SetActive(true);
+			GameObject newPostImpactFX = ObjectPool.shared.GetPooledObject(trailPostImpactEffect);
+			newPostImpactFX.GetComponent<PositionFollower>().parent = other.gameObject;
+			newPostImpactFX.GetComponent<ParticleSystem>().Play();
+			newPostImpactFX.SetActive(true);
 		}
 
 		Die();
