@@ -66,8 +66,8 @@ public class DashAbility : BaseAbility {
 
 
 	protected override void OnUpdate () {
-		var pingpongPercent = 1f - percentDone.Remap(0f, 1f, 0f, 0.75f);
-		velocityMultiplier = originalVelocityMultiplier * pingpongPercent;
+		var speedPercent = 1f - percentDone.Remap(0f, 1f, 0f, 0.75f);
+		velocityMultiplier = originalVelocityMultiplier * speedPercent;
 	}
 
 
