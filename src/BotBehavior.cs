@@ -515,8 +515,8 @@ public class BotBehavior : MonoBehaviour {
 
 	void SometimesFire() {
 		if (randomChanceValue < _fireChance) {
-            Vector3 randomDirection = directions.OrderByDescending(d => CommonSceneController.shared.mapInformation.ClearPathLength(playerController.transform.position, d)).FirstOrDefault();
-			target = playerController.transform.position + randomDirection.normalized;
+            Vector3 clearestDirection = directions.OrderByDescending(d => CommonSceneController.shared.mapInformation.ClearPathLength(playerController.transform.position, d)).FirstOrDefault();
+			target = playerController.transform.position + clearestDirection.normalized;
 			SetState(BotState.FiringAtTarget);
 		}  else if (IsEnclosed()) {
 			target.x = playerController.transform.position.x + (playerController.transform.position.x > 0 ? -1 : 1);
