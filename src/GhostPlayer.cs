@@ -185,10 +185,10 @@ public class GhostPlayer : NetworkBehaviour {
 		}
 	}
 
-	void OnModifyHealth(int modification, PlayerIndex playerIndex) {
+	void OnModifyHealth(int modification, PlayerIndex attacker) {
 		if(modification < 0 || (modification == 0 && dieOnBump)) {
 			Die(true);
-			owner.Hit(playerIndex, modification, 1);
+			owner.Hit(attacker, modification, 1);
 		}
 	}
 
