@@ -28,9 +28,9 @@ public class Powerup : NetworkBehaviour
 
         bool powerupsOn = GameState.shared.mods.powerupsOn;
         long powerupsTimer = GameState.shared.mods.powerupsTimer;
-        bool wayTooLate = powerupsTimer >= Constants.MAX_POWERUPS_TIMER;
+        bool powerupsTimerOff = powerupsTimer >= Constants.MAX_POWERUPS_TIMER;
 
-        if (!powerupsOn || wayTooLate) {
+        if (!powerupsOn || powerupsTimerOff) {
             NetManager.shared.DestroyGameObject(gameObject);
         }
     }
