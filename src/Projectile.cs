@@ -578,8 +578,8 @@ public class Projectile : NetworkBehaviour
 				float halfMax = 0.5f;
 				float rateOfChange = curveX < halfMax ? curveX / halfMax : (1f - curveX) / halfMax;
 				rateOfChange = rateOfChange * (2 - rateOfChange); // Ease out
-				float moveX = (rateOfChange * maxHeight) / 2;
-				sprite.transform.localScale = new Vector3(startScale.x + moveX, startScale.y + moveX, startScale.z);
+				float scaleGrowth = (rateOfChange * maxHeight) / 2;
+				sprite.transform.localScale = new Vector3(startScale.x + scaleGrowth, startScale.y + scaleGrowth, startScale.z);
 				sprite.transform.localPosition = new Vector3(0f, rateOfChange * maxHeight, 0f);
 				if (distanceMoved >= maxRange)
 				{
