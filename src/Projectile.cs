@@ -621,7 +621,7 @@ public class Projectile : NetworkBehaviour
 		{
 			return;
 		}
-		MultiplyVelocity(acceleration * 60f * Time.fixedDeltaTime);
+		MultiplyVelocity(acceleration * Constants.FRAME_RATE * Time.fixedDeltaTime);
 	}
 
 	void AddCollision(GameObject collisionObject)
