@@ -166,7 +166,7 @@ public class Projectile : NetworkBehaviour
 
 	public PlayerIndex OwnerPlayerIndex()
 	{
-		return owner == null ? (PlayerIndex)(-1) : owner.playerIndex;
+		return owner == null ? PlayerIndex.None : owner.playerIndex;
 	}
 
 	public void SetColor(Color newColor)
@@ -260,7 +260,7 @@ public class Projectile : NetworkBehaviour
 
 	public void InitializeValues(PlayerIndex playerIndex, float directionX, float directionY, float velocity, int healthBoost = 0)
 	{
-		(mainCollider as Collider2D).enabled = NetManager.shared.IsServer() && !noCollision;
+		mainCollider.enabled = NetManager.shared.IsServer() && !noCollision;
 		SetOwner(playerIndex);
 		if (mortality != null)
 		{
@@ -272,7 +272,6 @@ public class Projectile : NetworkBehaviour
 		audioPlayer.Play(healthBoost > 0 ? "powerShot" : "shot");
 		if (particles != null && owner != null)
 		{
-			ParticleSystem.MainModule psMain = particles.main;
 			particles.transform.eulerAngles = new Vector3(Mathf.Abs(lastVelocity.x) > Mathf.Abs(lastVelocity.y) ? 0 : 90, 90, 0);
 		}
 		if (fadesOut)
@@ -515,7 +514,7 @@ public class Projectile : NetworkBehaviour
 
 	void IgnoreCollision(GameObject ignoreTarget, bool shouldIgnore)
 	{
-		if (ignoreTarget != null && ignoreTarget.activeSelf && (mainCollider as Collider2D).enabled)
+		if (ignoreTarget != null && ignoreTarget.activeSelf && mainCollider.enabled)
 		{
 			Tools.IgnoreColliderWithColliders(mainCollider, ignoreTarget.GetComponentsInChildren<BoxCollider2D>(), shouldIgnore);
 			Tools.IgnoreColliderWithColliders(mainCollider, ignoreTarget.GetComponentsInChildren<CircleCollider2D>(), shouldIgnore);
@@ -579,8 +578,8 @@ public class Projectile : NetworkBehaviour
 				float halfMax = 0.5f;
 				float rateOfChange = curveX < halfMax ? curveX / halfMax : (1f - curveX) / halfMax;
 				rateOfChange = rateOfChange * (2 - rateOfChange); // Ease out
-				float moveX = (rateOfChange * maxHeight) / 2;
-				sprite.transform.localScale = new Vector3(startScale.x + moveX, startScale.y + moveX, startScale.z);
+				float scaleGrowth = (rateOfChange * maxHeight) / 2;
+				sprite.transform.localScale = new Vector3(startScale.x + scaleGrowth, startScale.y + scaleGrowth, startScale.z);
 				sprite.transform.localPosition = new Vector3(0f, rateOfChange * maxHeight, 0f);
 				if (distanceMoved >= maxRange)
 				{
@@ -622,7 +621,7 @@ public class Projectile : NetworkBehaviour
 		{
 			return;
 		}
-		MultiplyVelocity(acceleration * 60f * Time.fixedDeltaTime);
+		MultiplyVelocity(acceleration * Constants.FRAME_RATE * Time.fixedDeltaTime);
 	}
 
 	void AddCollision(GameObject collisionObject)
