@@ -467,7 +467,7 @@ public class NetManager : PhotonNetworkManager {
     }
     IEnumerator SendConnectionCheck(ConnectionCheckMessage connectionCheckMessage, NetworkConnection networkConnection) {
         yield return new WaitForSeconds(1f);
-        NetworkServer.SendToClient(networkConnection.connectionId, (short)5001, connectionCheckMessage);
+        NetworkServer.SendToClient(networkConnection.connectionId, (short)QUAMEBEX.NetMessages.connectionCheck, connectionCheckMessage);
     }
 
     public override void OnServerDisconnect(NetworkConnection networkConnection) {
@@ -550,10 +550,10 @@ public class NetManager : PhotonNetworkManager {
         EventManager.shared.TriggerEvent(Notifications.NetConnectionCheckEvent, new Hashtable() { { "passed", readyToConnect } });
     }
     void RegisterAdditionalClientCallbacks() {
-        client.RegisterHandler((short)5001, ConnectionCheck);
+        client.RegisterHandler((short)QUAMEBEX.NetMessages.connectionCheck, ConnectionCheck);
     }
     void RegisterAdditionalServerCallbacks() {
-        NetworkServer.RegisterHandler((short)5003, ClientDisconnectMessage);
+        NetworkServer.RegisterHandler((short)QUAMEBEX.NetMessages.clientDisconnection, ClientDisconnectMessage);
     }
 
     #region SERVER MANAGEMENT
