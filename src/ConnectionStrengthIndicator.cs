@@ -15,11 +15,11 @@ public class ConnectionStrengthIndicator : UnityEngine.MonoBehaviour {
     public void SetRtt(int newRtt) {
         DebugManager.LOG_NET("rtt: {0}", new object[]{newRtt});
         if (newRtt < 0) {
-            if ((UnityEngine.Object)image != (UnityEngine.Object)null) {
+            if (image != null) {
                 image.sprite = errorSprite;
-                ((UnityEngine.UI.Graphic)image).color = UnityEngine.Color.white;
+                image.color = UnityEngine.Color.white;
             }
-            if ((UnityEngine.Object)rttLabel != (UnityEngine.Object)null) {
+            if (rttLabel != null) {
                 rttLabel.text = string.Empty;
             }
             return;
@@ -27,13 +27,13 @@ public class ConnectionStrengthIndicator : UnityEngine.MonoBehaviour {
         rtt = UnityEngine.Mathf.Clamp(newRtt, 0, newRtt);
         float quality = 1f - (float)rtt / (float)worstRtt;
         int index = UnityEngine.Mathf.Clamp(UnityEngine.Mathf.RoundToInt((connectionSprites.Length - 1) * quality), 0, connectionSprites.Length - 1);
-        if ((UnityEngine.Object)image != (UnityEngine.Object)null) {
+        if (image != null) {
             image.sprite = connectionSprites[index];
-            ((UnityEngine.UI.Graphic)image).color = connectionColors[index];
+            image.color = connectionColors[index];
         }
-        if ((UnityEngine.Object)rttLabel != (UnityEngine.Object)null) {
+        if (rttLabel != null) {
             rttLabel.text = rtt.ToString();
-            ((UnityEngine.UI.Graphic)rttLabel).color = connectionColors[index];
+            rttLabel.color = connectionColors[index];
         }
     }
 }
