@@ -314,11 +314,10 @@ public class NetManager : PhotonNetworkManager {
 
     WaitForSeconds spawnTimeWait;
     public void SpawnWithClientAuthority(GameObject objectToSpawn, string connectionGUID) {
-        string coroutine = "SpawnWithClientAuthorityCoroutine";
         Hashtable data = new Hashtable();
         data.Add("gameObject",objectToSpawn);
         data.Add("connectionGUID",connectionGUID);
-        StartCoroutine(coroutine,data);
+        StartCoroutine("SpawnWithClientAuthorityCoroutine",data);
     }
     IEnumerator SpawnWithClientAuthorityCoroutine(Hashtable data) {
         GameObject objectToSpawn = (GameObject)data["gameObject"];
@@ -683,14 +682,12 @@ public class NetManager : PhotonNetworkManager {
     }
 
     public string PackedMatchName(Mods mods) {
-        string packedName = string.Format("{0}|{1}|{2}|{3}|{4}",
+        return string.Format("{0}|{1}|{2}|{3}|{4}",
             "jc="+(mods.privateServer ? joinCode : publicRoomName),
             "gm="+mods.selectedGameMode,
             "pi="+mods.selectedPlanetIndex,
             "mi="+mods.selectedMapIndex,
             "v="+Version.Number());
-
-        return packedName;
     }
 
     public Hashtable UnpackedMatchName(string name) {
