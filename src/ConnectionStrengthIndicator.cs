@@ -6,8 +6,6 @@ public class ConnectionStrengthIndicator : UnityEngine.MonoBehaviour {
     public UnityEngine.UI.Text rttLabel;
     private int rtt;
     private int worstRtt = 400;
-    public ConnectionStrengthIndicator() {
-    }
     private void Awake() {
         image = base.GetComponentInChildren<UnityEngine.UI.Image>();
         base.gameObject.SetActive(NetManager.shared.IsOnline());
