@@ -51,7 +51,7 @@ public class MatchListButton : MonoBehaviour
         this.resultNumber = resultNumber;
         this.nameLabel.text = resultNumber.ToString();
 
-        // Check if we're dealing with a GameLobby.
+        // Check if we're dealing with a LAN match: ping its host.
         if ( data != null && data [ "ipAddress" ] != null )
         {
             this.StopAllCoroutines();
