@@ -11,7 +11,7 @@ public class ConnectionStrengthIndicator : UnityEngine.MonoBehaviour {
         base.gameObject.SetActive(NetManager.shared.IsOnline());
     }
     public void SetRtt(int newRtt) {
-        DebugManager.LOG_NET("rtt: {0}", new object[]{newRtt});
+        DebugManager.LOG_NET("rtt: {0}", newRtt);
         if (newRtt < 0) {
             if (image != null) {
                 image.sprite = errorSprite;
