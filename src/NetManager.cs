@@ -314,11 +314,10 @@ public class NetManager : PhotonNetworkManager {
 
     WaitForSeconds spawnTimeWait;
     public void SpawnWithClientAuthority(GameObject objectToSpawn, string connectionGUID) {
-        string coroutine = "SpawnWithClientAuthorityCoroutine";
         Hashtable data = new Hashtable();
         data.Add("gameObject",objectToSpawn);
         data.Add("connectionGUID",connectionGUID);
-        StartCoroutine(coroutine,data);
+        StartCoroutine("SpawnWithClientAuthorityCoroutine",data);
     }
     IEnumerator SpawnWithClientAuthorityCoroutine(Hashtable data) {
         GameObject objectToSpawn = (GameObject)data["gameObject"];
@@ -467,7 +466,7 @@ public class NetManager : PhotonNetworkManager {
     }
     IEnumerator SendConnectionCheck(ConnectionCheckMessage connectionCheckMessage, NetworkConnection networkConnection) {
         yield return new WaitForSeconds(1f);
-        NetworkServer.SendToClient(networkConnection.connectionId, (short)5001, connectionCheckMessage);
+        NetworkServer.SendToClient(networkConnection.connectionId, (short)QUAMEBEX.NetMessages.connectionCheck, connectionCheckMessage);
     }
 
     public override void OnServerDisconnect(NetworkConnection networkConnection) {
@@ -550,10 +549,10 @@ public class NetManager : PhotonNetworkManager {
         EventManager.shared.TriggerEvent(Notifications.NetConnectionCheckEvent, new Hashtable() { { "passed", readyToConnect } });
     }
     void RegisterAdditionalClientCallbacks() {
-        client.RegisterHandler((short)5001, ConnectionCheck);
+        client.RegisterHandler((short)QUAMEBEX.NetMessages.connectionCheck, ConnectionCheck);
     }
     void RegisterAdditionalServerCallbacks() {
-        NetworkServer.RegisterHandler((short)5003, ClientDisconnectMessage);
+        NetworkServer.RegisterHandler((short)QUAMEBEX.NetMessages.clientDisconnection, ClientDisconnectMessage);
     }
 
     #region SERVER MANAGEMENT
@@ -683,14 +682,12 @@ public class NetManager : PhotonNetworkManager {
     }
 
     public string PackedMatchName(Mods mods) {
-        string packedName = string.Format("{0}|{1}|{2}|{3}|{4}",
+        return string.Format("{0}|{1}|{2}|{3}|{4}",
             "jc="+(mods.privateServer ? joinCode : publicRoomName),
             "gm="+mods.selectedGameMode,
             "pi="+mods.selectedPlanetIndex,
             "mi="+mods.selectedMapIndex,
             "v="+Version.Number());
-
-        return packedName;
     }
 
     public Hashtable UnpackedMatchName(string name) {
