@@ -67,7 +67,7 @@ public class DestructionEffects : MonoBehaviour {
 
                     spawnObject.SetActive(true);
 
-                    randomAngle                     = UnityEngine.Random.value * 3.14159265f * 2;
+                    randomAngle                     = UnityEngine.Random.value * Mathf.PI * 2;
 
                     randomX                         = Mathf.Abs(Mathf.Sin(randomAngle) * UnityEngine.Random.Range(destructionEffect.minMagnitude, destructionEffect.maxMagnitude)) * (UnityEngine.Random.value < 0.5f ? -1 : 1);
                     randomY                         = Mathf.Abs(Mathf.Cos(randomAngle) * UnityEngine.Random.Range(destructionEffect.minMagnitude * destructionEffect.ellipseFactor, destructionEffect.maxMagnitude * destructionEffect.ellipseFactor)) * (UnityEngine.Random.value < 0.5f ? -1 : 1);
