@@ -316,10 +316,9 @@ public class AudioManager : MonoBehaviour {
       return;
     }
 
-    Vector3 z = point == null ? Vector3.zero : point.Value;
     AddQueuedClip(new QueuedClip {
       audioEvent = audioEvent,
-      point = z,
+      point = point == null ? Vector3.zero : point.Value,
       volumeMultiplier = 1f,
       pitchMultiplier = 1f,
       isReplay = true
