@@ -107,7 +107,7 @@ namespace UnityEngine {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
             if (original is ScriptableObject so) {
-                return (Object)Cloner.CloneAsset(so);
+                return Cloner.CloneAsset(so);
             }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             GameObject copy = Cloner.CloneHierarchy(source);
